@@ -1,0 +1,9 @@
+namespace RoboCritters.BugReporting
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class ZipArchive
+    {
+    }
+}

@@ -1,0 +1,246 @@
+namespace RoboCritters
+{
+    using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Graphics;
+    using System;
+    using System.Collections.Generic;
+    using System.Threading;
+
+    /// <summary>
+    /// Sums several danger sources into one grid: predicted missile and shell paths, crater zones
+    /// around predicted impacts, sprite footprints and every tank's current aim line.
+    /// </summary>
+    internal class InfluenceMap_Common : InfluenceMap
+    {
+        public List<Sprite> missiles;
+        public List<List<Sprite>> projList;
+        public List<List<Sprite>> sprList;
+        public Landscape landscape;
+        public TankSprite[] tanks;
+
+        /// <summary>
+        /// The two trailing base arguments, 0.91 and 5, are passed through unchanged; their meaning
+        /// lives in InfluenceMap.
+        /// </summary>
+        public InfluenceMap_Common(int dimensionsX, int dimensionsY, Texture2D texture, List<Sprite> missiles, List<List<Sprite>> projList, List<List<Sprite>> sprList, Landscape land, TankSprite[] tanks)
+            : base(dimensionsX, dimensionsY, 0.91f, texture, 0x5)
+        {
+            this.missiles = missiles;
+            this.projList = projList;
+            this.sprList = sprList;
+            this.tanks = tanks;
+            this.landscape = land;
+        }
+
+        /// <summary>
+        /// Polls about every 17 ms while runThread is set and exits once abortThread is raised.
+        /// </summary>
+        protected virtual void threadMethod()
+        {
+            while (!base.abortThread)
+            {
+                if (base.runThread)
+                {
+                    this.update();
+                }
+                Thread.Sleep(0x11);
+            }
+        }
+
+        public override bool update()
+        {
+            // All stamping below happens only when the base update reports true; otherwise the map
+            // is left as it is and false is returned.
+            if (base.update())
+            {
+                lock (this.missiles)
+                {
+                    // Each entry is cast to ProjectileSprite and then MissileProjectileSprite, so
+                    // any other sprite type in this list throws InvalidCastException.
+                    foreach (ProjectileSprite sprite in this.missiles)
+                    {
+                        Vector2 velocity = sprite.velocity;
+                        Vector2 position = sprite.position;
+                        if (((MissileProjectileSprite)sprite).controlAllowed)
+                        {
+                            // Steered missiles get a constant thrust of length 0.3 along their
+                            // rotation; sin(5π/2 − r) equals cos r, so this is (0.3·cos r, 0.3·sin
+                            // r).
+                            Vector2 vector3 = new Vector2((float)(Math.Sin(7.853981633974483 - sprite.rotation) * 0.3f), ((float)Math.Cos(7.853981633974483 - sprite.rotation)) * 0.3f);
+                            while (true)
+                            {
+                                // Gravity and thrust are added before the move, so the first
+                                // sampled point is one step ahead of the sprite.
+                                velocity.Y += GameVariables.Gravity;
+                                velocity += vector3;
+                                position += velocity;
+                                // The play field is taken as 1600 by 900 pixels; leaving by the
+                                // sides or bottom ends the trace.
+                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                {
+                                    break;
+                                }
+                                // Points above the top edge are not stamped, which keeps the row
+                                // index non-negative while the arc can still come back down.
+                                if (position.Y >= 0f)
+                                {
+                                    // Cells are 16 by 24 pixels, so (800, 450) lands in cell (50,
+                                    // 18). Missile paths add 0.5, half the weight of shells.
+                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    if (Game1.isInsideLandscape(position))
+                                    {
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            while (true)
+                            {
+                                velocity.Y += GameVariables.Gravity;
+                                position += velocity;
+                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                {
+                                    break;
+                                }
+                                if (position.Y >= 0f)
+                                {
+                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    if (Game1.isInsideLandscape(position))
+                                    {
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                // Each inner list is locked on its own, so one list's contents cannot change while
+                // it is being traced.
+                foreach (List<Sprite> list in this.projList)
+                {
+                    lock (list)
+                    {
+                        foreach (Sprite sprite2 in list)
+                        {
+                            if (sprite2 != null)
+                            {
+                                Vector2 vector4 = sprite2.velocity;
+                                Vector2 vector5 = sprite2.position;
+                                bool impact = false;
+                                while (true)
+                                {
+                                    vector4.Y += GameVariables.Gravity;
+                                    vector5 += vector4;
+                                    if ((vector5.X < 0f) || (vector5.X >= 1600f))
+                                    {
+                                        break;
+                                    }
+                                    // Unlike the side edges, leaving through the bottom counts as
+                                    // an impact, so a crater is still stamped there.
+                                    if (vector5.Y >= 900f)
+                                    {
+                                        impact = true;
+                                        break;
+                                    }
+                                    if (vector5.Y >= 0f)
+                                    {
+                                        base.mapValues[((int)vector5.X) / 0x10, ((int)vector5.Y) / 0x18] += 1f;
+                                        if (Game1.isInsideLandscape(vector5))
+                                        {
+                                            impact = true;
+                                            break;
+                                        }
+                                    }
+                                }
+                                if (impact && (sprite2 is ProjectileSprite))
+                                {
+                                    // The crater zone reaches (craterSize + 3) / 3 pixels each
+                                    // way; a crater size of 30 gives 11, a 22 by 22 pixel square.
+                                    int num16 = (((int)((ProjectileSprite)sprite2).craterSize) + 3) / 3;
+                                    int num17 = (int)(vector5.X + num16);
+                                    for (int n = (int)(vector5.X - num16); n < num17; n++)
+                                    {
+                                        int num18 = (int)(vector5.Y + num16);
+                                        for (int num19 = (int)(vector5.Y - num16); num19 < num18; num19++)
+                                        {
+                                            // Out-of-screen pixels are skipped so the cell index
+                                            // stays inside the map.
+                                            if (((n >= 0) && (n < SCREEN_X)) && ((num19 >= 0) && (num19 < SCREEN_Y)))
+                                            {
+                                                base.mapValues[n / 0x10, num19 / 0x18] += 0.2f;
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                foreach (List<Sprite> list2 in this.sprList)
+                {
+                    lock (list2)
+                    {
+                        foreach (Sprite sprite3 in list2)
+                        {
+                            // The loop starts at a cell index but steps 8 cells at a time, and
+                            // rows step 12, so a sprite narrower than 128 pixels or shorter than
+                            // 288 marks at most its top-left cell.
+                            for (int num20 = ((int)sprite3.position.X) / 0x10; num20 < ((int)(sprite3.position.X + sprite3.width)) / 0x10; num20 += 8)
+                            {
+                                for (int num21 = ((int)sprite3.position.Y) / 0x18; num21 < ((int)(sprite3.position.Y + sprite3.height)) / 0x18; num21 += 12)
+                                {
+                                    if ((((num20 >= 0) && (num20 < base.mapValues.GetLength(0))) && (num21 >= 0)) && (num21 < base.mapValues.GetLength(1)))
+                                    {
+                                        base.mapValues[num20, num21] += 1f;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                lock (this.tanks)
+                {
+                    foreach (TankSprite sprite4 in this.tanks)
+                    {
+                        // Tanks in the hurling state are not given an aim line.
+                        if ((sprite4 != null) && (sprite4.tankstate != TankState.hurling))
+                        {
+                            // The turret angle is shifted by π before the same sin/cos direction
+                            // formula, and the tank's own velocity is added to the launch speed.
+                            float turretAngle = (float)(sprite4.turretAngle - 3.1415926535897931);
+                            // Launch speed scales with shotPower.X times the global ShotPower
+                            // factor.
+                            Vector2 vector6 = new Vector2((float)Math.Sin(7.853981633974483 - turretAngle), (float)Math.Cos(7.853981633974483 - turretAngle)) * sprite4.shotPower.X * GameVariables.ShotPower + sprite4.velocity;
+                            Vector2 position = sprite4.turretOrigin;
+                            while (true)
+                            {
+                                vector6.Y += GameVariables.Gravity;
+                                position += vector6;
+                                if ((position.X < 0f) || (position.X >= 1600f))
+                                {
+                                    break;
+                                }
+                                if (position.Y >= 900f)
+                                {
+                                    break;
+                                }
+                                if (position.Y >= 0f)
+                                {
+                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 1f;
+                                    if (Game1.isInsideLandscape(position))
+                                    {
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,94 @@
+namespace RoboCritters
+{
+    using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Graphics;
+    using System.Threading;
+
+    /// <summary>
+    /// Traces each sprite's ballistic path; only ProjectileSprite entries can stop on landscape or
+    /// score an impact.
+    /// </summary>
+    internal class InfluenceMap_ProjectileAvoidance : InfluenceMap
+    {
+        public Sprite[] sprites;
+        public Landscape landscape;
+
+        public InfluenceMap_ProjectileAvoidance(int dimensionsX, int dimensionsY, Texture2D texture, Sprite[] sprites, Landscape land)
+            : base(dimensionsX, dimensionsY, 0.95f, texture, 5)
+        {
+            this.sprites = sprites;
+            this.landscape = land;
+        }
+
+        protected virtual void threadMethod()
+        {
+            while (!base.abortThread)
+            {
+                if (base.runThread)
+                {
+                    this.update();
+                }
+                Thread.Sleep(0x11);
+            }
+        }
+
+        public override bool update()
+        {
+            if (base.update())
+            {
+                lock (this.sprites)
+                {
+                    foreach (Sprite sprite in this.sprites)
+                    {
+                        Vector2 velocity = sprite.velocity;
+                        Vector2 position = sprite.position;
+                        bool impact = false;
+                        while (true)
+                        {
+                            velocity.Y += GameVariables.Gravity;
+                            position += velocity;
+                            if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                            {
+                                // Leaving through the bottom counts as an impact for projectiles,
+                                // but not leaving through the sides.
+                                if ((sprite is ProjectileSprite) && (position.Y >= 900f))
+                                {
+                                    impact = true;
+                                }
+                                break;
+                            }
+                            if (position.Y >= 0f)
+                            {
+                                base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 1f;
+                                // Sprites that are not projectiles pass through terrain and are
+                                // traced until they leave the field.
+                                if (Game1.isInsideLandscape(position) && (sprite is ProjectileSprite))
+                                {
+                                    impact = true;
+                                    break;
+                                }
+                            }
+                        }
+                        if (impact)
+                        {
+                            // This zone size goes up as craterSize gets smaller: a size of 100
+                            // gives 1000 / 100 + 3 = 13. A size below 1 truncates to 0 and throws
+                            // DivideByZeroException.
+                            int num = (1000 / (int)((ProjectileSprite)sprite).craterSize) + 3;
+                            int num5 = (int)(position.X + num);
+                            for (int i = (int)(position.X - num); i < num5; i++)
+                            {
+                                for (int j = (int)(position.Y - (num - i)); j < num5; j++)
+                                {
+                                    base.mapValues[i, j] += 1f;
+                                }
+                            }
+                        }
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+    }
+}

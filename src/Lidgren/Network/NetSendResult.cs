@@ -1,0 +1,10 @@
+namespace Lidgren.Network
+{
+    public enum NetSendResult
+    {
+        /// <summary>
+        /// Outcome of handing a message to a connection.
+        /// </summary>
+        FailedNotConnected, Sent, Queued, Dropped
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lidgren.Network
+{
+    public enum UPnPStatus
+    {
+        /// <summary>
+        /// Result of discovering a UPnP router.
+        /// </summary>
+        Discovering, NotAvailable, Available
+    }
+}
