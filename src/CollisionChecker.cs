@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 #endregion
 namespace RoboCritters
 {
@@ -75,7 +74,7 @@ namespace RoboCritters
                             {
                                 minimumCollisionSpeed = 3.5f;
                             }
-                            if (other.tankstate == TankState.onGround)
+                            if (other.tankstate == TankState.normal)
                             {
                                 //Reflect so that the shield hit tank stays on ground
                                 Vector2 changedVel = Vector2.Reflect(effectiveOtherBottom - tank.position, normal);
@@ -175,14 +174,14 @@ namespace RoboCritters
                                 {
                                     other.velocity += tank.velocity;
                                 }
-                                if (other.tankstate == TankState.onGround)
+                                if (other.tankstate == TankState.normal)
                                 {
                                     other.moveDisableTimer.reset();
                                     other.moveDisableTimer.start();
                                 }
                             }
                         }
-                        else if (other.tankstate == TankState.onGround)
+                        else if (other.tankstate == TankState.normal)
                         {
                             
                             Vector2 posDiff = other.position - tank.position;
@@ -721,7 +720,7 @@ namespace RoboCritters
                     float interest = 0.6f;
                     foreach (TankSprite tank in Game1.tanks)
                     {
-                        if (tank.weaponsInStock[(int)WeaponType.Flag] == -1)
+                        if (tank.weaponsInStock[(int)ProjectileType.nuke] == -1)
                         {
                             interest *= 0.5f;
                             break;
@@ -1052,7 +1051,7 @@ namespace RoboCritters
                             // A grounded tank whose ground normal faces away from the wave (dot <=
                             // 0.1) is launched along the reflected direction. Every other tank
                             // gets the gradual shockwave push.
-                            if (tank.tankstate == TankState.onGround && Vector2.Dot(normTank, posDiff) <= 0.1f)
+                            if (tank.tankstate == TankState.normal && Vector2.Dot(normTank, posDiff) <= 0.1f)
                             {
                                 /*
                                  * Tank is on ground and the wave is in front of the tank facing away from the ground normal.
@@ -1479,7 +1478,7 @@ namespace RoboCritters
                     {
                         force *= 0.667f;
                     }
-                    else if (tank.tankstate == TankState.onGround)
+                    else if (tank.tankstate == TankState.normal)
                     {
                         force *= 0.667f;
                         tank.tankstate = TankState.falling;

@@ -263,17 +263,17 @@ namespace RoboCritters
 
 
         /// <summary>
-        /// Weights sum to 38, so homing is picked 18/38 of the time, controllable 12/38, mine 6/38
+        /// Weights sum to 38, so a bomb is picked 18/38 of the time, a large bomb 12/38, mine 6/38
         /// and MERV 2/38.
         /// </summary>
         public static ProjectileType chooseRandomProj()
         {
             List<KeyValuePair<int, int>> prefProjDistri = new List<KeyValuePair<int, int>>();
 
-            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.HOMING, 18)); // STD_HOMING
-            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.MINE, 6)); // STD_MINE
-            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.MERV, 2)); // STD_MERV
-            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.CONTROLLABLE, 12)); // STD_CONTROLLABLE
+            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.bomb, 18)); // STD_HOMING
+            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.mine, 6)); // STD_MINE
+            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.merv, 2)); // STD_MERV
+            prefProjDistri.Add(new KeyValuePair<int, int>((int)ProjectileType.largeBomb, 12)); // STD_CONTROLLABLE
 
             return (ProjectileType)Game1.theGame.weightedRandom(prefProjDistri, null);
         }
@@ -374,7 +374,7 @@ namespace RoboCritters
         {
             for (int checkY = pos.Y - checkDist / 2; checkY < pos.Y + checkDist / 2; checkY++)
             {
-                if (!Landscape.isTrans(pos.X, checkY, MapStandards.SIZE_WIDTH, gData))
+                if (!Landscape.isTrans(pos.X, checkY, Game1.RENDER_AREA_X, gData))
                 {
                     return false;
                 }

@@ -132,8 +132,8 @@ namespace RoboCritters
                 for (int i = 0; i < (int)(30 * EMPDurationTimer.currentTime / EMPDurationTimer.totalTime); ++i)
                 {
                     startPos.Add(firedBy.position);
-                    endPos.Add(new Vector2(Game1.random.Next(-MapStandards.SIZE_WIDTH, MapStandards.SIZE_WIDTH * 2),
-                        Game1.random.Next(-MapStandards.SIZE_HEIGHT, MapStandards.SIZE_HEIGHT * 2)));
+                    endPos.Add(new Vector2(Game1.random.Next(-Game1.RENDER_AREA_X, Game1.RENDER_AREA_X * 2),
+                        Game1.random.Next(-Game1.RENDER_AREA_Y, Game1.RENDER_AREA_Y * 2)));
                 }
 
                 for (int k = 0; k < startPos.Count && k < endPos.Count; ++k)

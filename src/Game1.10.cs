@@ -7,11 +7,13 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using RoboCritters.Menu;
-using RoboCritters.Waves;
 namespace RoboCritters
 {
     public partial class Game1 : Game
     {
+        // Menu layouts were designed for a 768-pixel height; this scales them to 900.
+        const float BG_SCALE = 900f / 768f;
+
         private void drawStrJustify(SpriteBatch spriteBatch, String word, Vector2 pos, float scale, Text_Justification justif)
         {
             switch(justif)
@@ -30,7 +32,7 @@ namespace RoboCritters
             float bgScale = BG_SCALE * 768f / (float)mainMenuBgPIC.Height;
             Vector2 SCALE_VEC = new Vector2(bgScale);
             Vector2 vidpos = new Vector2(800, 450);
-            spriteBatch.Draw(mainMenuBgPIC, vidpos, null, null, new Vector2(mainMenuBgPIC.Width / 2, mainMenuBgPIC.Height / 2), 0, SCALE_VEC, new Color?());
+            spriteBatch.Draw(mainMenuBgPIC, vidpos, null, Color.White, 0, new Vector2(mainMenuBgPIC.Width / 2, mainMenuBgPIC.Height / 2), SCALE_VEC, SpriteEffects.None, 0f);
             Texture2D texture = null;
             // The video is drawn in a batch of its own so that NukeVideoEffect applies only to it.
             spriteBatch.End();
@@ -71,14 +73,14 @@ namespace RoboCritters
                 // terrain height worked out above, plus 10.
                 Vector2 offs = new Vector2(x, VidPlayer.Video == bigNukeVideo ? 0f : y + 10f);
                 if (texture != null)
-                    spriteBatch.Draw(texture, offs, null, null, new Vector2(texture.Width / 2, 0f));
+                    spriteBatch.Draw(texture, offs, null, Color.White, 0f, new Vector2(texture.Width / 2, 0f), Vector2.One, SpriteEffects.None, 0f);
             }
             spriteBatch.End();
             // A second End follows the one just above it. The caller's batch must be open on
             // entry, and any reorder here changes which Begin each End closes.
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null);
-            spriteBatch.Draw(mainMenuBgPIC2, vidpos, null, null, new Vector2(mainMenuBgPIC2.Width / 2, mainMenuBgPIC2.Height / 2), 0, SCALE_VEC);
+            spriteBatch.Draw(mainMenuBgPIC2, vidpos, null, Color.White, 0, new Vector2(mainMenuBgPIC2.Width / 2, mainMenuBgPIC2.Height / 2), SCALE_VEC, SpriteEffects.None, 0f);
             spriteBatch.End();
 
             Vector2 SUN_SCALE_VEC = SCALE_VEC;
@@ -89,16 +91,16 @@ namespace RoboCritters
             // Additive blending makes the sun layers brighten the scenery beneath them. Each layer
             // turns and pulses at its own rate so they never line up.
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null);
-            spriteBatch.Draw(mainMenuSunPIC, SUN_POS, null, null, new Vector2(mainMenuSunPIC.Width / 2, mainMenuSunPIC.Height / 2),
-                menuTime * 3, SUN_SCALE_VEC * (1 + 0.04f * (float)Math.Sin((menuTime + 0.75f) * 6)), new Color(Color.White, 80));
-            spriteBatch.Draw(mainMenuSunPIC, SUN_POS, null, null, new Vector2(mainMenuSunPIC.Width / 2, mainMenuSunPIC.Height / 2),
-                -menuTime * 1.5f, SUN_SCALE_VEC * (1 + 0.03f * (float)Math.Sin(menuTime * 5)), new Color(Color.White, 80));
+            spriteBatch.Draw(mainMenuSunPIC, SUN_POS, null, new Color(Color.White, 80), menuTime * 3, new Vector2(mainMenuSunPIC.Width / 2, mainMenuSunPIC.Height / 2),
+                SUN_SCALE_VEC * (1 + 0.04f * (float)Math.Sin((menuTime + 0.75f) * 6)), SpriteEffects.None, 0f);
+            spriteBatch.Draw(mainMenuSunPIC, SUN_POS, null, new Color(Color.White, 80), -menuTime * 1.5f, new Vector2(mainMenuSunPIC.Width / 2, mainMenuSunPIC.Height / 2),
+                SUN_SCALE_VEC * (1 + 0.03f * (float)Math.Sin(menuTime * 5)), SpriteEffects.None, 0f);
             spriteBatch.Draw(mainMenuSunHazePIC,
-                SUN_POS, null, null, new Vector2(mainMenuSunHazePIC.Width / 2, mainMenuSunHazePIC.Height / 2),
-                menuTime * 4, SUN_SCALE_VEC * (1 + 0.125f * (float)Math.Sin(menuTime * 7)), new Color(Color.White, 200));
+                SUN_POS, null, new Color(Color.White, 200), menuTime * 4, new Vector2(mainMenuSunHazePIC.Width / 2, mainMenuSunHazePIC.Height / 2),
+                SUN_SCALE_VEC * (1 + 0.125f * (float)Math.Sin(menuTime * 7)), SpriteEffects.None, 0f);
             spriteBatch.Draw(mainMenuSunHaze2PIC,
-                SUN_POS, null, null, new Vector2(mainMenuSunHaze2PIC.Width / 2, mainMenuSunHaze2PIC.Height / 2),
-                menuTime * 4, SUN_SCALE_VEC * (1 + 0.05f * (float)Math.Sin((menuTime + 1) * 5)), new Color(Color.White, 170));
+                SUN_POS, null, new Color(Color.White, 170), menuTime * 4, new Vector2(mainMenuSunHaze2PIC.Width / 2, mainMenuSunHaze2PIC.Height / 2),
+                SUN_SCALE_VEC * (1 + 0.05f * (float)Math.Sin((menuTime + 1) * 5)), SpriteEffects.None, 0f);
             spriteBatch.End();
 
             // Leave a batch open for the caller, which keeps drawing into it after this returns.

@@ -6,10 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
-using Steam;
 using log4net;
 using Ionic.Zip;
-using Extensions;
 using Steamworks;
 
 
@@ -75,7 +73,7 @@ namespace RoboCritters
 
                 // Space clouds also show for a preset level, but only when that level is not a
                 // cavern. Gothic mist has no such check.
-                if (GameVariables.landscapeTypeCopy == LandscapeType.Space && (GameVariables.typeOfLevel == GameVariables.LevelType.Randomized || !Landscape.isLevelCavern()))
+                if (GameVariables.landscapeTypeCopy == LandscapeType.Woodland && (GameVariables.typeOfLevel == TypeOfLevel.Custom || !Landscape.isLevelCavern()))
                 {
                     // Only the first five sixths of the array is drawn here, for example 10 of 12.
                     // Items are drawn at half their in-game scale to suit the small preview.
@@ -231,12 +229,12 @@ namespace RoboCritters
                         spriteBatch.DrawOutlinedString(
                              cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_PLEASE_WAIT),
                              new Vector2(800 + 170f * scale, 675 * scale),
-                             new Color(255, 255, 255, (byte)dyingAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_PLEASE_WAIT)) / 2,
+                             new Color(255, 255, 255, (int)(byte)dyingAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_PLEASE_WAIT)) / 2,
                              0.75f, SpriteEffects.None, 0.0f, null, 1.5f);
                         spriteBatch.DrawOutlinedString(
                             cartoonFONT, winnername + " " + Translator.theTranslator.get(LangPhrase.LEVEL_SELECT_CHOOSINGLEV),
                             new Vector2(800 + 170f * scale, 725 * scale),
-                            new Color(255, 255, 255, (byte)dyingAlpha), 0f, cartoonFONT.MeasureString(winnername + " " + Translator.theTranslator.get(LangPhrase.LEVEL_SELECT_CHOOSINGLEV)) / 2,
+                            new Color(255, 255, 255, (int)(byte)dyingAlpha), 0f, cartoonFONT.MeasureString(winnername + " " + Translator.theTranslator.get(LangPhrase.LEVEL_SELECT_CHOOSINGLEV)) / 2,
                             0.75f, SpriteEffects.None, 0.0f, null, 1.5f);
 
                 }
@@ -283,7 +281,7 @@ namespace RoboCritters
 
                 // Row 2 depends on the level type. Randomized levels show the plateau setting,
                 // while preset levels show the preset number, which has no translation.
-                if (GameVariables.typeOfLevel == GameVariables.LevelType.Randomized)
+                if (GameVariables.typeOfLevel == TypeOfLevel.Custom)
                 {
                     textscale = 1.0f;
                     if (currentlySelectedOption == 2)
@@ -325,7 +323,7 @@ namespace RoboCritters
                 // Randomized levels have both hilliness (row 3) and features (row 4). Preset
                 // levels have no hilliness, so features moves up to row 3 and takes that row's
                 // position.
-                if (GameVariables.typeOfLevel == GameVariables.LevelType.Randomized)
+                if (GameVariables.typeOfLevel == TypeOfLevel.Custom)
                 {
                     textscale = 1.0f;
                     if (currentlySelectedOption == 3)
@@ -477,19 +475,19 @@ namespace RoboCritters
                 }
                 // Both overlays are always drawn, even at zero alpha. The loading overlay comes
                 // last, so it covers the waiting overlay.
-                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (byte)waitOnPlayersAlpha));
+                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)waitOnPlayersAlpha));
                 spriteBatch.DrawOutlinedString(
                     cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS),
                     new Vector2(800f, 450f - 20f * scale),
-                    new Color(255, 255, 255, (byte)waitOnPlayersAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS)) / 2,
+                    new Color(255, 255, 255, (int)(byte)waitOnPlayersAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS)) / 2,
                     1.0f, SpriteEffects.None, 0.0f, null, 1.5f);
 
                 // LevGenLoadAlpha is cast straight to a byte, so it has to stay within 0..255.
-                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (byte)LevGenLoadAlpha));
+                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)LevGenLoadAlpha));
                 spriteBatch.DrawOutlinedString(
                     cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_LOADING),
                     new Vector2(800f, 450f - 20f * scale),
-                    new Color(255, 255, 255, (byte)LevGenLoadAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2,
+                    new Color(255, 255, 255, (int)(byte)LevGenLoadAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2,
                     1.0f, SpriteEffects.None, 0.0f, null, 1.5f);
 
             

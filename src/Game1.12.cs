@@ -7,9 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using System.Windows.Forms;
-using RoboCritters.Steam;
 using Ionic.Zip;
 using System.Xml.Serialization;
 #if !STEAM
@@ -171,8 +169,8 @@ namespace RoboCritters
             {
                 lobbyJoinAlpha = 0;
             }
-            spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (byte)lobbyJoinAlpha));
-            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.LOBBY_JOINGAME), new Vector2(800, 450 - 20 * scale), new Color(255, 255, 255, (byte)lobbyJoinAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.LOBBY_JOINGAME)) / 2f,
+            spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)lobbyJoinAlpha));
+            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.LOBBY_JOINGAME), new Vector2(800, 450 - 20 * scale), new Color(255, 255, 255, (int)(byte)lobbyJoinAlpha), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.LOBBY_JOINGAME)) / 2f,
                                           1f, SpriteEffects.None, 0, null, 1.5f);
         }
 

@@ -13,53 +13,6 @@ namespace RoboCritters
 {
     public partial class Game1 : Microsoft.Xna.Framework.Game
     {
-        public const int RENDER_AREA_X = 1600;
-        public const int RENDER_AREA_Y = 900;
-        
-        public SpriteBatch spriteBatch;  
-        private bool draw;
-        private Texture2D videoTexture;
-
-        private Texture2D shopscreenPIC;                //The background
-        public static Texture2D icon_red;
-        public static Texture2D icon_orange;
-        public static Texture2D icon_green;
-        private Texture2D hostRect;
-        public static Texture2D tankCheckSpotsPIC;     //The ready bar
-        private Texture2D playerIcon;                   //The player icon where a photo is not available
-        private Texture2D lockIcons;                    //The closed and open lock icons
-
-        public static Texture2D fuelEndPIC;             //Image for drawing the end of the players ready bar
-        private Texture2D buttonAPIC;                   //Controller button images
-        private Texture2D buttonXPIC;
-        private Texture2D buttonBPIC;
-        private Texture2D buttonYPIC;
-        private Texture2D buttonLeftTriggerPIC;
-        private Texture2D buttonRightTriggerPIC;
-        private Texture2D buttonStartPIC;
-
-        public static SpriteFont cartoonFONT;
-        
-        private Texture2D nukeFlashPIC;                    //Used for fading out the screen in the LevelGen background effect
-        public Texture2D menuArrow;                        //The menu arrow to indecate the selected slot
-
-        Texture2D tickBox;
-        Texture2D tick;
-
-        public float LevGenLoadAlpha = 0;                                                                      //The loading fade value
-        internal Menu.MenuOptionSet gameOptionMenuNetwork;
-
-        public Color videoGrayOverlayColor;
-
-        /// <summary>
-        /// Counts down toward the game start; the ready bar reads it as a 3-second span.
-        /// </summary>
-        float joinHostGameTimer = GameConstants.CRITTER_GAME_JOIN_TIME;                     //Counts down until the game is ready to start
-        /// <summary>
-        /// Keyed by slot index. Entries are created on demand when an occupied slot is drawn and
-        /// are not removed here when the slot empties.
-        /// </summary>
-        public Dictionary<int, LobbySprite> lobbySprites = new Dictionary<int, LobbySprite>(); //The animated sprites of the occupied slots
 
         private void drawHostScreen()
         {
@@ -98,7 +51,7 @@ namespace RoboCritters
                     // within this branch equals i.
                     if (gameOptionMenuNetwork.getSpecialOptionsIndex() != null &&
                         i == gameOptionMenuNetwork.getSpecialOptionsIndex().Value &&
-                        NetworkMgr.NetMap.NodeType == PhotonNodeType.Game)
+                        NetworkMgr.NetMap.NodeType == NodeType.HOST)
                     {
                         spriteBatch.Draw(menuArrow, new Vector2(middlePointOfBoxes - 28, heightOfBoxes + 170 + i * spaceBetweenBoxes),
                             null, Color.White, 0.0f, new Vector2(menuArrow.Width / 2, menuArrow.Height / 2), optionScale, SpriteEffects.None, 0.0f);
@@ -164,7 +117,7 @@ namespace RoboCritters
                                 Texture2D tex = TankSprite.getTexFromEmote(emote);
                                 Vector3 v = GameConstants.EmoteSheetSizes[emote];
                                 lobbySprites[i] = lSprite = new LobbySprite(
-                                    new AnimatedSprite((int)v.Y, tex.Width >= 25 ? 25 : (int)v.X, 2.5f, tex, tex.Width >= 25 ? tex.Width / (int)(v.X + v.Z * 2) : 1),
+                                    new AnimatedSprite((int)v.Y, tex.Width >= 25 ? 25 : (int)v.X, 2.5f, tex, tex.Width >= 25 ? tex.Width / (int)(v.X + v.Z * 2) : 1, null),
                                     emote, (NetworkMgr.slots[i].Gamer as LocalNetGamer)?.controllerNum, NetworkMgr.slots[i].TankColor);
                                 // The gutter must be set before the origin is recalculated, and
                                 // the profile and position after, or the sprite is centred on the
@@ -321,12 +274,12 @@ namespace RoboCritters
                 buttonStartPIC.Height / 2), 0.8f, SpriteEffects.None, 0.0f);
 
             //Fade out the Level Generation background
-            spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (byte)LevGenLoadAlpha));
+            spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)LevGenLoadAlpha));
 
             // The loading text shares the fade's alpha, so it appears as the screen darkens and is
             // invisible at 0.
             spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_LOADING), new Vector2(RENDER_AREA_X / 2, RENDER_AREA_Y / 2 - 20 * scaler),
-                new Color(255, 255, 255, (byte)LevGenLoadAlpha), 0.0f,  cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2, 1.0f,SpriteEffects.None, 0.0f, null, 1.5f, false);
+                new Color(255, 255, 255, (int)(byte)LevGenLoadAlpha), 0.0f,  cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2, 1.0f,SpriteEffects.None, 0.0f, null, 1.5f, false);
         }
 
     }

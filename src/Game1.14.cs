@@ -72,7 +72,7 @@ namespace RoboCritters
 				{
 					this.spriteBatch.Draw(this.landscape.getBgTex(), this.screenSize, this.backgroundColor);
 				}
-				if (GameVariables.landscapeType == LandscapeType.SummerEvening && (GameVariables.typeOfLevel != LevelType.Galaxy || !Landscape.isLevelCavern()))
+				if (GameVariables.landscapeType == LandscapeType.Woodland && (GameVariables.typeOfLevel != TypeOfLevel.Preset || !Landscape.isLevelCavern()))
 				{
 					// Only the first 5/6 of the clouds are drawn here, behind the tanks and
 					// landscape; the rest are drawn later in front. Integer division means 12
@@ -283,7 +283,7 @@ namespace RoboCritters
 				// drawn over the bottom of the landscape.
 				this.spriteBatch.Draw(this.rockPIC, new Rectangle(0, 887, RENDER_AREA_X, 13), this.rockBedColor);
 				TankSprite.drawHUDFrontAll(this.tanks, this.spriteBatch);
-				if (GameVariables.landscapeType == LandscapeType.SummerEvening && (GameVariables.typeOfLevel != LevelType.Galaxy || !Landscape.isLevelCavern()))
+				if (GameVariables.landscapeType == LandscapeType.Woodland && (GameVariables.typeOfLevel != TypeOfLevel.Preset || !Landscape.isLevelCavern()))
 				{
 					// The remaining sixth of the clouds starts where the first loop stopped, so
 					// each cloud is drawn exactly once per frame.
@@ -312,7 +312,7 @@ namespace RoboCritters
 				// Motion blur draws with the GraphicsDevice directly, so the sprite batch is ended
 				// first and reopened afterwards.
 				this.spriteBatch.End();
-				using (List<MotionBlur>.Enumerator enumerator11 = this.moBlur.GetEnumerator())
+				using (IEnumerator<MotionBlur> enumerator11 = ((IEnumerable<MotionBlur>)this.moBlur).GetEnumerator())
 				{
 					while (enumerator11.MoveNext())
 					{
@@ -324,8 +324,8 @@ namespace RoboCritters
 				// The gap between status panels is the width left over after one 256-pixel panel
 				// per player, split into numberOfPlayers + 1 equal gaps. With a width of 1600 and
 				// 4 players the gap is (1600 - 1024) / 5 = 115.
-				int num13 = (RENDER_AREA_X - 256 * GameVariables.numberOfPlayers) / (GameVariables.numberOfPlayers + 1);
-				for (int m4 = 0; m4 < GameVariables.numberOfPlayers; m4++)
+				int num13 = (RENDER_AREA_X - 256 * this.numberOfPlayers) / (this.numberOfPlayers + 1);
+				for (int m4 = 0; m4 < this.numberOfPlayers; m4++)
 				{
 					// Panel m starts after m panels and m + 1 gaps. With the numbers above, panel
 					// 1 starts at 256 + 230 = 486.
@@ -482,7 +482,7 @@ namespace RoboCritters
 				{
 					int num19 = 0;
 					int num20 = -1;
-					for (int m5 = 0; m5 < GameVariables.numberOfPlayers; m5++)
+					for (int m5 = 0; m5 < this.numberOfPlayers; m5++)
 					{
 						// Tanks that are dead or in the hurling state do not count as survivors.
 						// No survivors means a draw. Otherwise the banner names the survivor with
@@ -784,10 +784,10 @@ namespace RoboCritters
 				{
 					if (this.roundBeginTimer.currentTime < 10.0)
 					{
-						string text2 = Translator.theTranslator.get(LangPhrase.GENERAL_ROUND) + " " + (GameVariables.numberOfRoundsPlayed.Value + 1);
+						string text2 = Translator.theTranslator.get(LangPhrase.GENERAL_ROUND) + " " + (this.numberOfRoundsPlayed + 1);
 						// When exactly one round remains, the round number is replaced by the
 						// final-round text.
-						if (GameVariables.numberOfRoundsPlayed.Value == GameVariables.NumberOfRoundsPerGame - 1f)
+						if (this.numberOfRoundsPlayed == GameVariables.NumberOfRoundsPerGame - 1f)
 						{
 							text2 = Translator.theTranslator.get(LangPhrase.GENERAL_FINALROUND);
 						}

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
@@ -427,8 +426,8 @@ namespace RoboCritters
             else
             {
                 // A disrupter landing near the tank that fired it, without a direct hit, pushes at
-                // a tenth of the normal strength.
-                if (!directHit && isTank && obj_pusher is ProjectileSprite && ((ProjectileSprite)obj_pusher).projectileType == ProjectileType.disrupter && ((ProjectileSprite)obj_pusher).playerPos == tnk.tankPos)
+                // a tenth of the normal strength. No weapon is a disrupter now (-1 is no type).
+                if (!directHit && isTank && obj_pusher is ProjectileSprite && (int)((ProjectileSprite)obj_pusher).projectileType == -1 && ((ProjectileSprite)obj_pusher).playerPos == tnk.tankPos)
                 {
                     rangeMod = (float)(0.065 * explosionSize * 0.1);   // take into account bounce, 0.1 should change to ratio of the image resize
                 }
@@ -866,7 +865,7 @@ namespace RoboCritters
 
             // When only the host is set to check tanks on explosions, clients skip the per-tank
             // damage check here. The crater and mine checks below always run.
-            if (!NetworkMgr.IsNetworkGame || !NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == MapNodeType.Host)
+            if (!NetworkMgr.IsNetworkGame || !NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
             {
                 foreach (TankSprite t in tanks)
                 {
@@ -880,7 +879,7 @@ namespace RoboCritters
             // send message to clients that they had died by removing the tank AFTER the crater and sfx
             if (NetworkMgr.IsNetworkGame)
             {
-                if (NetworkMgr.NetMap.NodeType == MapNodeType.Host)
+                if (NetworkMgr.NetMap.NodeType == NodeType.HOST)
                     NetworkMgr.host_send_gameScreen_command_tankDeath(tanks[tankPos]);
                 else
                     NetworkMgr.client_send_gameScreen_command_suicide(tanks[tankPos]);
@@ -907,10 +906,10 @@ namespace RoboCritters
 
                 // About one bomb in three is a small bomb and the rest are large bombs.
                 if (random.Next(3) == 0)
-                    bombs.Add(new ProjectileSprite(ProjectileType.bomb, tankPosa + angleVel * dispRad, angleVel * randMinMax(minRad, maxRad) + tanks[tankPos].velocity / 2, tanks[tankPos].facing, tankPos));
+                    bombs.Add(new ProjectileSprite(ProjectileType.bomb, tankPosa + angleVel * dispRad, angleVel * randMinMax(minRad, maxRad) + tanks[tankPos].velocity / 2, tanks[tankPos].facing, tankPos, -1));
 
                 else
-                    largeBombs.Add(new ProjectileSprite(ProjectileType.largeBomb, tankPosa + angleVel * dispRad, angleVel * randMinMax(minRad, maxRad) + tanks[tankPos].velocity / 2, tanks[tankPos].facing, tankPos));
+                    largeBombs.Add(new ProjectileSprite(ProjectileType.largeBomb, tankPosa + angleVel * dispRad, angleVel * randMinMax(minRad, maxRad) + tanks[tankPos].velocity / 2, tanks[tankPos].facing, tankPos, -1));
             }
 
             // The networkHasSuicided flag stops a second blast for the same tank.
@@ -1069,7 +1068,7 @@ namespace RoboCritters
 
                     if ((GameVariables.shopping && gamemode == Gamemode.Jet_Skirmish) || (gamemode == Gamemode.Basic_Survival || gamemode == Gamemode.Survival))
                     {
-                        SoundMgr.playMusic(SoundMgr.MusicType.OPTIONS);
+                        SoundMgr.playMusic(MusicType.OPTIONS);
                         
                         // go straight into the shops for NETWORK games
                         if (NetworkMgr.IsNetworkGame)
@@ -1120,7 +1119,7 @@ namespace RoboCritters
                             activateTransition(GameState.levelSelectScreen);
 
                             currentlySelectedOption = 0;
-                            SoundMgr.playMusic(SoundMgr.MusicType.OPTIONS);
+                            SoundMgr.playMusic(MusicType.OPTIONS);
                         }
                     }
                 }
@@ -1128,7 +1127,7 @@ namespace RoboCritters
 
                 else
                 {
-                    SoundMgr.playMusic(SoundMgr.MusicType.ENDING);
+                    SoundMgr.playMusic(MusicType.ENDING);
                     activateTransition(GameState.winnerScreen);
                 }
             }

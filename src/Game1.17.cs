@@ -538,7 +538,7 @@ namespace RoboCritters
 					tank4.update(gameTime, false);
 				}
 			}
-			if (GameVariables.landscapeType == LandscapeType.COLOUR)
+			if (GameVariables.landscapeType == LandscapeType.Woodland)
 			{
 				this.clouds = new Cloud[(int)(25f * ApproxScreenScale)];
 				for (int i = 0; i < this.clouds.Length; i++)
@@ -643,7 +643,7 @@ namespace RoboCritters
 		{
 			// Each option maps to a multiplier. Values not listed leave the previous GameVariables
 			// value in place.
-			if (this.amountOfMoney == AmountOfMoney.Nill)
+			if (this.amountOfMoney == AmountOfMoney.Low)
 			{
 				GameVariables.MoneyRate = 1f;
 			}
@@ -675,7 +675,7 @@ namespace RoboCritters
 			{
 				GameVariables.FireWaitWeight = 0.5f;
 			}
-			if (this.energyRate == EnergyRate.OFF)
+			if (this.energyRate == EnergyRate.Off)
 			{
 				GameVariables.EnergyRate = 0f;
 			}
@@ -695,7 +695,7 @@ namespace RoboCritters
 			{
 				GameVariables.EnergyRate = 2f;
 			}
-			if (this.tankHealth == TankHealth.Wimp)
+			if (this.tankHealth == TankHealth.Instadeath)
 			{
 				GameVariables.tankHealth = 4f;
 			}

@@ -193,7 +193,7 @@ namespace RoboCritters
             }
 
             // move landscape up and down)
-            if (GameVariables.typeOfLevel == TypeOfLevel.Randomized)
+            if (GameVariables.typeOfLevel == TypeOfLevel.Custom)
             {
                 currentLevelType = (LevelType)(random.Next(5));
                 // Hillyness is truncated to a multiple of 5, then scaled by 670/50. For example,
@@ -334,9 +334,9 @@ namespace RoboCritters
                     // Speed is 2 to 5, because Next excludes its upper bound. The fuse falls
                     // between MineFuseTime - 15 and MineFuseTime.
                     if (playerPos != -1)
-                        mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(8, 3), fireVector * (random.Next(2, 6)), Facing.LEFT, playerPos, GameVariables.MineFuseTime - 15 + (float)(random.NextDouble() * 15), clusterWaveInvunerability, playerPos));
+                        mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(8, 3), fireVector * (random.Next(2, 6)), Facing.LEFT, playerPos, GameVariables.MineFuseTime - 15 + (float)(random.NextDouble() * 15), clusterWaveInvunerability, playerPos, true, -1));
                     else
-                        mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(8, 3), fireVector * (random.Next(2, 6)), Facing.LEFT, playerPos, GameVariables.MineFuseTime - 15 + (float)(random.NextDouble() * 15), clusterWaveInvunerability));
+                        mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(8, 3), fireVector * (random.Next(2, 6)), Facing.LEFT, playerPos, GameVariables.MineFuseTime - 15 + (float)(random.NextDouble() * 15), clusterWaveInvunerability, -1, true, -1));
                 }
             }
         }
@@ -432,7 +432,7 @@ namespace RoboCritters
 
         public void createEMP(Vector2 pos, int tankIndex)
         {
-            EMPs.Add(new EMP(bolt1PIC, bolt2PIC, bolt, tanks, random, noise, pos, tanks[tankIndex], mines, mervs, missiles, crates, plane));
+            EMPs.Add(new EMP(bolt1PIC, bolt2PIC, bolt, tanks, random, noise, pos, tanks[tankIndex], mines, mervs, missiles, crates, plane, false));
         }
 
         public void createSonicWave(Vector2 pos, int tankIndex)
@@ -858,7 +858,7 @@ namespace RoboCritters
             // The factor is 900 / 768, about 1.17, which scales layout from a 768-tall design.
             float scale = 900f / 768f;
 
-            if (GameVariables.landscapeType == LandscapeType.Fun)
+            if (GameVariables.landscapeType == LandscapeType.Woodland)
             {
                 rockBedColor = Color.White;
                 foreach (Cloud cloud in clouds)

@@ -383,10 +383,10 @@ namespace RoboCritters
                 // shifted by the outline padding.
                 float subCacheScale = scale / cacheEntry.scale;
 
-                batch.Draw(cacheEntry.texture, pos, null, null,
-                        origin * cacheEntry.scale + outlineOffset,
+                batch.Draw(cacheEntry.texture, pos, null, Color.White,
                         rotation,
-                        new Vector2(subCacheScale), null,
+                        origin * cacheEntry.scale + outlineOffset,
+                        new Vector2(subCacheScale),
                         effects,
                         layerDepth);
             }

@@ -534,7 +534,7 @@ Logger.Info("STAGE 1 COMPLETE");
 
 
 #region WINDOW_CLOSED
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             // Networking is shut down first, before the threads are stopped and before the base
             // exit runs.
@@ -542,13 +542,13 @@ Logger.Info("STAGE 1 COMPLETE");
 
             if (lobbyThread != null)
             {
-                lobbyThread.Abort();
+                requestStopLobbySearch = true;
             }
-            // The content thread is aborted only while it is still running. Once it has finished,
-            // there is nothing to stop.
+            // The content thread is let go (made a background thread) only while it is still
+            // running. Once it has finished, there is nothing to stop.
             if (ContentLoadThread != null && ContentLoadThread.IsAlive)
             {
-                ContentLoadThread.Abort();
+                ContentLoadThread.IsBackground = true;
             }
             
 

@@ -10,12 +10,9 @@ using Microsoft.Xna.Framework.Input;
 using System.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework.Media; 
-using RoboCritters.UniversalMultiplayerLib;
 using Microsoft.Xna.Framework.Net;
 using Ionic.Zip;
 using log4net;
-using RoboCritters.UniversalMultiplayerLib.Enums;
-using RoboCritters.Modules.P2P.Entities;using RoboCritters.Modules.P2P.Enums;
 using RoboCritters.Modules.Networking.Enums;
 using Newtonsoft.Json;
 #endregion
@@ -43,13 +40,13 @@ namespace RoboCritters
                 // presses cannot start overlapping joins.
                 if (Input.getGpadState(pI).Buttons.A == ButtonState.Pressed
                     && Input.getPrevGpadState(pI).Buttons.A == ButtonState.Released
-                    && NetworkMgr.networkingEnvMgr.GetLobbyJoinStatus() == LobbyJoinStatus.NONE)
+                    && NetworkMgr.networkingEnvMgr.GetLobbyJoinStatus() == LobbyJoinState.NOT_IN_ROOM)
                 {
                     // -1 is the "nothing selected" value used when the list is empty, and the
                     // count check guards against a list that shrank under the refresh thread.
                     if (NetworkMgr.availableGames.Count > lobbySelection
                     && lobbySelection != -1
-                    && NetworkMgr.isSpaceInSession(lobbySelection))
+                    && NetworkMgr.isSpaceInSession(lobbySelection, 1))
                     {
                         SoundMgr.slidingPlaySound(SoundEffectType.menuSelect2, 800);
                         if (!NetworkMgr.joinSessionFromLobbySelect(pI, (lobbySelection)))
@@ -536,14 +533,14 @@ namespace RoboCritters
                                     SoundMgr.slidingPlaySound(SoundEffectType.noitif_notallowed3, 800);
                                     // Client ready changes go to the host as commands and do not
                                     // set the local slot, which follows the host's state.
-                                    NetworkMgr.client_send_hostScreen_command_toggleReady(curNetPos);
+                                    NetworkMgr.client_send_hostScreen_command_toggleReady(curNetPos, null);
                                 }
                                 else
                                 {
                                     if (failMaker == null)
                                     {
                                         SoundMgr.slidingPlaySound(SoundEffectType.click_drop1, 800);
-                                        NetworkMgr.client_send_hostScreen_command_toggleReady(curNetPos);
+                                        NetworkMgr.client_send_hostScreen_command_toggleReady(curNetPos, null);
                                     }
                                     else
                                     {
@@ -682,7 +679,7 @@ namespace RoboCritters
             //only our continuing players will be updating
             foreach (TankSprite tank in tanks)
             {
-                tank.stopAllJetpackNoises();
+                tank.stopAllJetpackNoises(false);
                 tank.resetVibrations();
             }
 

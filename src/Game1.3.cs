@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using System.Media;
 using System.Threading;
 using RoboCritters.Menu;
 
@@ -196,7 +195,7 @@ namespace RoboCritters {
                     // screen. The program runs the exit handler, asks the framework to exit, waits
                     // 750 ms and then ends the process outright.
                     if (nukeFlashTimer.timeUp() && endingFlash) {
-                        OnExiting(this, new EventArgs());
+                        OnExiting(this, new ExitingEventArgs());
                         Exit();
                         Thread.Sleep(750);
                         Environment.Exit(0);

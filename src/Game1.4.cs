@@ -320,7 +320,7 @@ namespace RoboCritters
 			tanks = new TankSprite[numberOfPlayers];
 			for (int i = 0; i < numberOfPlayers-0; i++)
 			{
-                tanks[i] = new TankSprite(18, 22, nameEntryObjects[i].tankColor, gamemode);
+                tanks[i] = new TankSprite(18, 22, nameEntryObjects[i].tankColor, gamemode, null);
                 tanks[i].playerIndex = nameEntryObjects[i].playerIndex;
 				// roundWinner starts as the slot of the player running the setup screen.
 				if(tanks[i].playerIndex == this.optScreenPIndex) this.roundWinner = i;
@@ -343,7 +343,7 @@ namespace RoboCritters
 			// Since tanks has exactly numberOfPlayers entries, this loop never runs as written.
 			for (int i = numberOfPlayers-0; i < tanks.Length; i++)
 			{
-                tanks[i] = new TankSprite(18, 22, Color.Red, gamemode);
+                tanks[i] = new TankSprite(18, 22, Color.Red, gamemode, null);
 				tanks[i].playerIndex = (PlayerIndex)i;
 				tanks[i].tankPos = i;
                 tanks[i].setTankNameAndColour(tankNames[i%tankNames.Length], tankColors[i%tankColors.Length], (EmoteCharacterType)(i%Enum.GetValues(typeof(EmoteCharacterType)).Length)); 
@@ -394,7 +394,7 @@ namespace RoboCritters
                 // custom.
                 if (random.NextDouble() < 0.25)
                     GameVariables.typeOfLevel = TypeOfLevel.Preset;
-                this.randomiseLandscape();
+                this.randomiseLandscape(false);
             }
             this.doLevelGenerate();
         }
@@ -417,7 +417,7 @@ namespace RoboCritters
                     // and generation starts, so the worker thread reads settled options.
                     this.gameOptionMenu.applyAllCallbacks();
                     this.finaliseOptionScreenVariables();
-                    this.changeGameModeTo(Game1.gamemode);
+                    this.changeGameModeTo(Game1.gamemode, false);
                     this.optScreen_isMovingToNextScreen = true;
                     SoundMgr.slidingPlaySound(SoundEffectType.menuSelect, 800f);
                     // The level is generated on another thread, then the game screen is built; the

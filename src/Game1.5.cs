@@ -177,7 +177,7 @@ namespace RoboCritters
             // Randomise landscape select too in survival mode
             if(!levelIsInitialising && requestRandomise)
             {
-                randomiseLandscape();
+                randomiseLandscape(true);
                 requestLevelGen();
             }
 
@@ -459,10 +459,8 @@ namespace RoboCritters
                 {
                     // thread may be called from any instance, when it does exit this won't be null and the instance
                     // that originally created it will know it has ceased (Which is what we're doing here)
-                    levelGenThread.Abort();
-                    // Abort only asks the thread to stop, so it can still be alive for a few
-                    // frames. This flag stops Abort being called again every frame while waiting
-                    // for it to finish.
+                    // The running generation is left to finish, so the thread can still be alive
+                    // for a few frames. This flag marks that we are waiting for it to finish.
                     levGenIsAborting = true;
                 }
                 else if(levGenIsAborting && !ThreadActive(levelGenThread))
@@ -586,7 +584,7 @@ namespace RoboCritters
                 GameVariables.TerrainJagginess = 7;
                 GameVariables.Persistance = 6;
             }
-            else if(currentLevelType == LevelType.Hills)
+            else if(currentLevelType == LevelType.Pointy)
             {
                 GameVariables.TerrainJagginess = 7;
                 GameVariables.Persistance = 3;

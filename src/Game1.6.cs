@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using Ionic.Zlib;
 using System.Xml.Serialization;
-using RoboCritters.ParentalControls;
 using Microsoft.Xna.Framework.Input;
-using RoboCritters.NetworkUtils;
 using Steamworks;
 using log4net;
 
@@ -118,12 +116,12 @@ namespace RoboCritters
 
                     // A local game starts counting down at once. The countdown runs at 1.5 times
                     // real speed, so its 4 to 0 range takes about 2.7 seconds.
-                    if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || startGameSyncTimer < 0) roundBeginTimer.update(gameTime, 1.5f);
+                    if (!NetworkMgr.IsNetworkGame || startGameSyncTimer < 0) roundBeginTimer.update(gameTime, 1.5f);
                 }
 
                 // Pausing on controller disconnect is limited to local games whose countdown has
                 // finished. A network game cannot stop for one peer's pad.
-                if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && roundBeginTimer.currentTime < 0d)
+                if (!NetworkMgr.IsNetworkGame && roundBeginTimer.currentTime < 0d)
                 {
                     pauseOnControllerDisconnect();
                 }
@@ -493,7 +491,7 @@ namespace RoboCritters
                                     // The mine is let go 55 pixels behind the plane, on the side
                                     // opposite its flying direction, and keeps 60% of the plane's
                                     // velocity. Owner -1 marks it as a plane drop, not a player's.
-                                    mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(55, 0) * new Vector2(-(int)plane.flyingDirection, 1), plane.velocity * 0.6f, Facing.LEFT, -1, GameVariables.MineFuseTime, null, -1, true));
+                                    mines.Add(new MineProjectileSprite(ProjectileType.mine, plane.position + new Vector2(55, 0) * new Vector2(-(int)plane.flyingDirection, 1), plane.velocity * 0.6f, Facing.LEFT, -1, GameVariables.MineFuseTime, null, -1, true, -1));
 
                                 }
                             }
@@ -510,22 +508,22 @@ namespace RoboCritters
                             // When the flag says only the host checks explosions, clients skip the
                             // damage check here. The crater, the dropped contents and the mine
                             // checks still run for everyone who gets this far.
-                            if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || !RoboCritters.NetworkUtils.NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                            if (!NetworkMgr.IsNetworkGame || !NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                             {
                                 //check to see if explosion from plane effects tanks
                                 foreach (TankSprite tank in tanks)
                                 {
                                     if (!tank.Dead)
                                     {
-                                        tank.checkTankOnExpolosion(plane, CraterSize.medium, false);
+                                        tank.checkTankOnExpolosion(plane, CraterSize.medium, false, plane.getLastPlayerToHitPlane());
                                     }
                                 }
                             }
                             //check to see if explosion from plane effects mines
                             CollisionChecker.checkMinesOnExplosion(false, plane, CraterSize.medium);
 
-                            makeCrater(CraterSize.medium, plane.position, true);
-                            planeDropsContentsOnExplosion(plane.getLastPlayerToHitPlane());
+                            makeCrater(CraterSize.medium, plane.position, true, null, false, true, -1);
+                            planeDropsContentsOnExplosion(plane.getLastPlayerToHitPlane(), null);
                             // setInactive ends the plane's explosion handling, so the health check
                             // below cannot make a second crater in the same tick as long as
                             // isActive becomes false.
@@ -534,11 +532,11 @@ namespace RoboCritters
                         }
                         if (plane.health <= 0f)
                         {
-                            if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                            if (!NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                             {
                                 addInterestingEventToReplay(0.5f);
-                                makeCrater(CraterSize.medium, plane.position, true);
-                                planeDropsContentsOnExplosion(plane.getLastPlayerToHitPlane());
+                                makeCrater(CraterSize.medium, plane.position, true, null, false, true, -1);
+                                planeDropsContentsOnExplosion(plane.getLastPlayerToHitPlane(), null);
                                 plane.setInactive();
                                 SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.mediumHit, plane.position.X, plane, true);
                             }
@@ -567,7 +565,7 @@ namespace RoboCritters
                 bool planeIsActiveOrAppearing = (plane.isActive || plane.appearanceTimer.isRunning);
 
                 // Only the host or a non-network game should control spawning crates
-                if ((!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST) && timeBetweenCrates.timeUp() && !planeIsActiveOrAppearing)
+                if ((!NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST) && timeBetweenCrates.timeUp() && !planeIsActiveOrAppearing)
                 {
                     if (crates.Count < maxCratesOnScreen)
                     {
@@ -684,7 +682,7 @@ namespace RoboCritters
                 {
                     // The suicide beeps for remote players are only reset so their display
                     // matches. Their timers and the detonation stay with their own machine.
-                    if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && !RoboCritters.NetworkUtils.NetworkMgr.isLocalPlayer(tanks[i].netGamer.GamerName))
+                    if (NetworkMgr.IsNetworkGame && !NetworkMgr.isLocalPlayer(tanks[i].netGamer.GamerName))
                     {
                         if (tanks[i].commandSuicide && !tanks[i].prevCommandSuicide)
                         {
@@ -718,7 +716,7 @@ namespace RoboCritters
                             }
                             if (!tanks[i].Dead && tanks[i].commandSuicide && tanks[i].suicideTimer.timeUp())
                             {
-                                if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || RoboCritters.NetworkUtils.NetworkMgr.isLocalPlayer(tanks[i].netGamer.GamerName))
+                                if (!NetworkMgr.IsNetworkGame || NetworkMgr.isLocalPlayer(tanks[i].netGamer.GamerName))
                                     doSuicideBomb(i);
                             }
                         }
@@ -769,7 +767,7 @@ namespace RoboCritters
                             {
                                 lock (mines)
                                 {
-                                    mines.Add(new MineProjectileSprite(ProjectileType.mine, tanks[i].bulletOriginPos + turretNorm_ * turretRadius, turretNorm_ * (tanks[i].shotPower.X * GameVariables.ShotPower) + tanks[i].velocity, tanks[i].facing, i, GameVariables.MineFuseTime, null, -1, false));
+                                    mines.Add(new MineProjectileSprite(ProjectileType.mine, tanks[i].bulletOriginPos + turretNorm_ * turretRadius, turretNorm_ * (tanks[i].shotPower.X * GameVariables.ShotPower) + tanks[i].velocity, tanks[i].facing, i, GameVariables.MineFuseTime, null, -1, false, -1));
                                 }
                                 if (tanks[i].weaponsInStock[2] != -1)
                                     tanks[i].weaponsInStock[2]--;
@@ -882,12 +880,12 @@ namespace RoboCritters
                                     addInterestingEventToReplay(INTEREST_DEAD_TANK);
                                 }
 
-                                makeCrater(CraterSize.medium, tanks[i].position, true, tanks[i]);
+                                makeCrater(CraterSize.medium, tanks[i].position, true, tanks[i], false, true, -1);
                                 SoundMgr.playCrowd(CrowdEvent.hurl_collide, 1f, tanks[i]);
                                 // The host sends the death at once, without waiting for mines and
                                 // similar to settle, so clients agree early.
-                                if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)//server sends death as soon as player dyes from hurling (so as not to wait for mines etc)                 
-                                    RoboCritters.NetworkUtils.NetworkMgr.host_send_gameScreen_command_tankDeath(tanks[i]);
+                                if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)//server sends death as soon as player dyes from hurling (so as not to wait for mines etc)                 
+                                    NetworkMgr.host_send_gameScreen_command_tankDeath(tanks[i]);
 
                                 tanks[i].Dead = true;
                                 // The state goes back to normal so this block does not run again
@@ -895,7 +893,7 @@ namespace RoboCritters
                                 tanks[i].tankstate = TankState.normal;
 
 
-                                if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || !RoboCritters.NetworkUtils.NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                                if (!NetworkMgr.IsNetworkGame || !NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                                 {
                                     //check to see if explosion from this tank effects other tanks
                                     foreach (TankSprite effectedTank in tanks)
@@ -944,10 +942,10 @@ namespace RoboCritters
                         {
                             // A merv owned by another machine is detonated by asking its owner.
                             // Only the owner detonates it locally.
-                            if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && !RoboCritters.NetworkUtils.NetworkMgr.isProjLocal(merv))
-                                RoboCritters.NetworkUtils.NetworkMgr.client_gameScreen_command_mervDetonate(merv);
+                            if (NetworkMgr.IsNetworkGame && !NetworkMgr.isProjLocal(merv))
+                                NetworkMgr.client_gameScreen_command_mervDetonate(merv);
 
-                            if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || RoboCritters.NetworkUtils.NetworkMgr.isProjLocal(merv))//is local player
+                            if (!NetworkMgr.IsNetworkGame || NetworkMgr.isProjLocal(merv))//is local player
                             {
                                 doMervDetonate(merv);
                                 merv.setInactive(false, true);
@@ -971,7 +969,7 @@ namespace RoboCritters
                 listOfLists.Add(mines);
 
                 // Only the host or a non-network game should handle what happens when you pick up crates
-                if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                if (!NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                 {
                     foreach (Crate crate in crates)
                     {
@@ -996,8 +994,8 @@ namespace RoboCritters
                                                     tank.energy = 100f;
                                                 }
 
-                                                if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
-                                                    RoboCritters.NetworkUtils.NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.ENERGY, -1);
+                                                if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                                                    NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.ENERGY, -1);
                                             }
                                             break;
                                         case CrateType.MONEY:
@@ -1007,8 +1005,8 @@ namespace RoboCritters
                                             float moneyGiven = (int)(30 * GameVariables.MoneyRate);
                                             tank.money += (int)moneyGiven;
                                             new FloatingText("$" + (int)moneyGiven, tank.drawPosition, tank.color);
-                                            if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
-                                                RoboCritters.NetworkUtils.NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.MONEY, -1);
+                                            if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                                                NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.MONEY, -1);
                                             break;
                                         case CrateType.HEALTH:
                                             {
@@ -1037,8 +1035,8 @@ namespace RoboCritters
                                                         }
                                                     }
 
-                                                    if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
-                                                        RoboCritters.NetworkUtils.NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.HEALTH, -1);
+                                                    if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                                                        NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.HEALTH, -1);
                                                 }
                                                 break;
                                             }
@@ -1084,8 +1082,8 @@ namespace RoboCritters
                                                 while (tank.weaponsInStock[randWeapIndx] == -1 || tank.weaponsInStock[randWeapIndx] == -2 || tank.weaponsInStock[randWeapIndx] == GameConstants.MaxAllowedWeapons[randWeapIndx]);
                                                
                                                 // Host sends index of crate buff it picked up, the others simply compare this locally with their own int version 
-                                                if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
-                                                    RoboCritters.NetworkUtils.NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.WEAPON, randWeapIndx);
+                                                if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                                                    NetworkMgr.host_send_gameScreen_command_crateBuff(tank, CrateType.WEAPON, randWeapIndx);
 
                                                 tank.weaponsInStock[randWeapIndx]++;
                                                 if (tank.weaponsInStock[randWeapIndx] > GameConstants.MaxAllowedWeapons[randWeapIndx])
@@ -1116,7 +1114,7 @@ namespace RoboCritters
                                         deleteList.Add(crate);
                                         removeStuffOnDeleteListFLAG = true;
                                     }
-                                    crateDestroyEffect(crate);
+                                    crateDestroyEffect(crate, false, false, Vector2.Zero);
                                 }
                             }
                         }
@@ -1154,7 +1152,7 @@ namespace RoboCritters
                 // check, so the lists are not changed while being walked.
                 while (CollisionChecker.craters.Count > 0)
                 {
-                    makeCrater(CollisionChecker.craters[0].craterSize, CollisionChecker.craters[0].craterPosition, CollisionChecker.craters[0].playSound, CollisionChecker.craters[0].proj);
+                    makeCrater(CollisionChecker.craters[0].craterSize, CollisionChecker.craters[0].craterPosition, CollisionChecker.craters[0].playSound, CollisionChecker.craters[0].proj, false, true, -1);
                     CollisionChecker.craters.RemoveAt(0);
                 }
 
@@ -1345,24 +1343,24 @@ namespace RoboCritters
                     // These exact-equality checks on 7.5 hold only while the countdown has not
                     // moved from its start value. In a network game that is while the sync timer
                     // is holding it.
-                    if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && roundBeginTimer.currentTime == 7.5)
+                    if (NetworkMgr.IsNetworkGame && roundBeginTimer.currentTime == 7.5)
                     {
-                        if (RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                        if (NetworkMgr.NetMap.NodeType == NodeType.HOST)
                         {
-                            if (RoboCritters.NetworkUtils.NetworkMgr.areAllClientsLoaded() && !RoboCritters.NetworkUtils.NetworkMgr.startCommandSent)
+                            if (NetworkMgr.areAllClientsLoaded() && !NetworkMgr.startCommandSent)
                             {
-                                RoboCritters.NetworkUtils.NetworkMgr.startCommandSent = true;
-                                RoboCritters.NetworkUtils.NetworkMgr.host_gameScreen_commenceCountdown();
-                                RoboCritters.NetworkUtils.NetworkMgr.timeWaitingOnGameStart = 0;
+                                NetworkMgr.startCommandSent = true;
+                                NetworkMgr.host_gameScreen_commenceCountdown();
+                                NetworkMgr.timeWaitingOnGameStart = 0;
                             }
                             else
                             {
-                                RoboCritters.NetworkUtils.NetworkMgr.timeWaitingOnGameStart += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                                NetworkMgr.timeWaitingOnGameStart += (float)gameTime.ElapsedGameTime.TotalSeconds;
                                 // The host waits 10 seconds for every client to load and then
                                 // drops the ones that have not.
-                                if (RoboCritters.NetworkUtils.NetworkMgr.timeWaitingOnGameStart > 10f)
+                                if (NetworkMgr.timeWaitingOnGameStart > 10f)
                                 {
-                                    RoboCritters.NetworkUtils.NetworkMgr.forceDropNonLoadedPlayers();
+                                    NetworkMgr.forceDropNonLoadedPlayers();
                                 }
                             }
                         }
@@ -1370,8 +1368,8 @@ namespace RoboCritters
                         {
                             if (!nukeFlashActive && roundBeginTimer.currentTime == 7.5)
                             {
-                                RoboCritters.NetworkUtils.NetworkMgr.client_gameScreen_loadingcomplete();
-                                RoboCritters.NetworkUtils.NetworkMgr.loadingCompleteCommandSent = true;
+                                NetworkMgr.client_gameScreen_loadingcomplete();
+                                NetworkMgr.loadingCompleteCommandSent = true;
                             }
                         }
                     }
@@ -1404,7 +1402,7 @@ namespace RoboCritters
                         timeBetweenCrates.completeResetTo(timeBeforeFirstCrate);
                         timeBetweenCrates.start();
 
-                        if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame)
+                        if (!NetworkMgr.IsNetworkGame)
                         {
                             GameVariables.MineFuseTime = 35f;
                             GameVariables.planeNumDroppedOnExplosion = 17;
@@ -1452,7 +1450,7 @@ namespace RoboCritters
                     // Check if will end replay early
                     foreach (TankSprite tank in tanks)
                     {
-                        GamePadState input = Controls.Input.getGpadState(tank.playerIndex);
+                        GamePadState input = Input.getGpadState(tank.playerIndex);
                         if (input.IsButtonDown(Buttons.A))
                         {
                             if (!replaySkipVotes.Contains(tank))
@@ -1583,7 +1581,7 @@ namespace RoboCritters
                             tanks[roundWinner].roundsWon++;
 
                             //give the player who is left alive some money
-                            if (gamemode == Gamemode.Move_2_Box || gamemode == Gamemode.Jet_Skirmish || gamemode == Gamemode.Survival)
+                            if (gamemode == Gamemode.Basic_Survival || gamemode == Gamemode.Jet_Skirmish || gamemode == Gamemode.Survival)
                             {
                                 tanks[roundWinner].money += (int)(25 * GameVariables.MoneyRate); //roundWinner's money is incremented
                             }
@@ -1598,17 +1596,17 @@ namespace RoboCritters
 
                     // End of round here
                     Logger.Info("End of round");
-                    if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame)
+                    if (NetworkMgr.IsNetworkGame)
                     {
-                        if (RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                        if (NetworkMgr.NetMap.NodeType == NodeType.HOST)
                         {
                             // The host picks the next round's seed, keeps it on shopScreenTimer2
                             // and sends it so every peer builds the same round.
                             int netSeed = random.Next();
                             shopScreenTimer2.linkedObject = netSeed;
                             Logger.Info("Host set new round seed to '" + netSeed + "' and forwarding progress-msg to clients");
-                            RoboCritters.NetworkUtils.NetworkMgr.host_gameScreen_command_nextRound(gameTime, netSeed);
-                            RoboCritters.NetworkUtils.NetworkMgr.removeDroppedTanks();
+                            NetworkMgr.host_gameScreen_command_nextRound(gameTime, netSeed);
+                            NetworkMgr.removeDroppedTanks();
                         }
                         else
                         {
@@ -1618,10 +1616,10 @@ namespace RoboCritters
                         }
                     }
 
-                    if (!RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                    if (!NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                     {
                         //only host proceeds with timer2 (others receive msg from host, and are not responsible for managing timer)
-                        if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame && RoboCritters.NetworkUtils.NetworkMgr.NetMap.NodeType == NodeType.HOST)
+                        if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType == NodeType.HOST)
                             Logger.Info("This machine is host. Starting NextLevTimer..");
                         //make sure an individual player isn't paused
                         pausedBy = -1;
@@ -1665,7 +1663,7 @@ namespace RoboCritters
                 if (shopScreenTimer2.timeUp())
                 {
                     int? seedIfNetGame = null;
-                    if (RoboCritters.NetworkUtils.NetworkMgr.IsNetworkGame)
+                    if (NetworkMgr.IsNetworkGame)
                     {
                         // Seed set on the host above. On clients it has to come from the host's
                         // message before this timer ends.

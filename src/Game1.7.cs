@@ -10,10 +10,7 @@ using Ionic.Zip;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Net;
-using RoboCritters.UniversalMultiplayerLib;
 using log4net;
-using RoboCritters.UniversalMultiplayerLib.Enums;
-using RoboCritters.Modules.P2P.Entities;using RoboCritters.Modules.P2P.Enums;
 using RoboCritters.Modules.Networking.Enums;
 using Newtonsoft.Json;
 #endregion

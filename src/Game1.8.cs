@@ -37,7 +37,7 @@ namespace RoboCritters
 			// zero when no rounds were won.
 			if (SoundMgr.lastPlayedCrowd.Item1 != CrowdSound.crowd_laugh_long && numRounds > 0 && (scoreList[0].roundsWon / (float)numRounds > 0.65f))
 			{
-				SoundMgr.playCrowd(CrowdEvent.winner_whitewash);
+				SoundMgr.playCrowd(CrowdEvent.winner_whitewash, 1f, null);
 			}
 
 			int prevWinValue = -1;
@@ -175,65 +175,65 @@ namespace RoboCritters
 				// Menu alpha is the elapsed fraction of titleOptionsTimer, so the options fade in
 				// as the timer counts down. The selected option is red and drawn at optionScale;
 				// the others are white at scale 1.
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_ONLINE);
 			if (this.startScreenChoice == StartScreenChoice.NETWORK) {
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			} else {
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_INSTRUCTIONS);
 			if (this.startScreenChoice == StartScreenChoice.MANUAL)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_CONTROLS);
 			if (this.startScreenChoice == StartScreenChoice.HELP)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_OPTIONS);
 			if (this.startScreenChoice == StartScreenChoice.OPTIONS)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_EXIT);
 			if (this.startScreenChoice == StartScreenChoice.EXIT)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 0, 0, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 255, 255, (byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			if (nukeFlashActive)
 			{
 				// The flash alpha follows the remaining time, so the white flash fades out over
 				// the timer's span (2.6 s when set on the results screen).
-				spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(255, 255, 255, (byte)((nukeFlashTimer.currentTime / nukeFlashTimer.totalTime) * 255)));
+				spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(255, 255, 255, (int)(byte)((nukeFlashTimer.currentTime / nukeFlashTimer.totalTime) * 255)));
 			}
 		}
 
@@ -335,8 +335,8 @@ namespace RoboCritters
                             float scale = 1 / Math.Max(1, Math.Max(manualPageSize[i].X / maxWidth, manualPageSize[i].Y / maxHeight));
                             // The origin is the texture's top centre, so every page is centred on
                             // x = 800 at its scroll offset.
-                            spriteBatch.Draw(manualPageTex[i], renderOffset + new Vector2(800, 0), null, null,
-                                new Vector2(manualPageTex[i].Width / 2, 0), 0, new Vector2(scale), null);
+                            spriteBatch.Draw(manualPageTex[i], renderOffset + new Vector2(800, 0), null, Color.White,
+                                0, new Vector2(manualPageTex[i].Width / 2, 0), new Vector2(scale), SpriteEffects.None, 0f);
                         }
 
                         if (firstManualRender)

@@ -3,10 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
-using MonoGame.Utilities;
 using System.Linq;
-using DestructiveFramebuffer;
-using LoroFS;
 using Steamworks;
 using System.Xml;
 using System.Text.RegularExpressions;
@@ -279,10 +276,12 @@ namespace RoboCritters
                             img,
                             tempPos + offset.Value,
                             null,
-                            null,
-                            origin,
+                            Color.White,
                             0f,
-                            scalar
+                            origin,
+                            scalar,
+                            SpriteEffects.None,
+                            0f
                             );
                     }
 
@@ -636,7 +635,7 @@ namespace RoboCritters
             drawMenuBackground(spriteBatch);
 
             //draw explicitly scaled text
-            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.HEADER_CONTROLS), new Vector2(1600 / 2, 75 * SCALE_TO_VANILLA), Color.White, 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.HEADER_CONTROLS)) / 2f, 1.5f, ratio: 1.5f);
+            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.HEADER_CONTROLS), new Vector2(1600 / 2, 75 * SCALE_TO_VANILLA), Color.White, 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.HEADER_CONTROLS)) / 2f, 1.5f, outlineWidth: 1.5f);
 
 
             spriteBatch.Draw(controllersPIC, new Vector2(1600 / 2, 450), null, Color.White, 0f, new Vector2(controllersPIC.Width / 2, controllersPIC.Height / 2), SCALE_TO_VANILLA, SpriteEffects.None, 0f);
@@ -668,7 +667,7 @@ namespace RoboCritters
             // of the two side columns.
             drawStrJustify(spriteBatch, Translator.theTranslator.get(LangPhrase.CONTROLS_SELFDESTRUCT), new Vector2(1600 / 2 - 196 * SCALE_TO_VANILLA, 403 * SCALE_TO_VANILLA), .4f, Game1.Text_Justification.LEFT);
 
-            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_BACK), new Vector2(162 * SCALE_TO_VANILLA, 675 * SCALE_TO_VANILLA), new Color(190, 190, 190), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_BACK)) / 2f, 0.75f, ratio: 1.5f);
+            spriteBatch.DrawOutlinedString(cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_BACK), new Vector2(162 * SCALE_TO_VANILLA, 675 * SCALE_TO_VANILLA), new Color(190, 190, 190), 0f, cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_BACK)) / 2f, 0.75f, outlineWidth: 1.5f);
             spriteBatch.Draw(buttonBPIC, new Vector2(162 * SCALE_TO_VANILLA, 725 * SCALE_TO_VANILLA), null, Color.White, 0f, new Vector2(buttonBPIC.Width / 2, buttonBPIC.Height / 2), 0.85f, SpriteEffects.None, 0f);
         }
     }

@@ -709,14 +709,14 @@ namespace RoboCritters
 			// Tidy up networking
 			NetworkMgr.DisposeNetworking();
 
-			// Abort threads
+			// Stop threads
 			if (lobbyThread != null)
-				lobbyThread.Abort();
+				requestStopLobbySearch = true;
 
-			// The IsAlive check means a load thread that has already finished is not aborted. The
-			// lobby thread above gets no such check, only a null test.
+			// The IsAlive check means a load thread that has already finished is left alone; a
+			// running one becomes a background thread, which does not hold the process open.
 			if (ContentLoadThread != null && ContentLoadThread.IsAlive)
-				ContentLoadThread.Abort();
+				ContentLoadThread.IsBackground = true;
 		}
 	}
 }

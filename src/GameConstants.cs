@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Ionic.Zip;
-using RoboCritters.Game_Screens;
 using Microsoft.Xna.Framework;
 using System.Diagnostics;
 

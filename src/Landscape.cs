@@ -134,7 +134,7 @@ namespace RoboCritters
 			Color[] texData;
 			texData = new Color[tex.Height * tex.Width];
 			tex.GetData(texData);
-			if (texType == LandscapeTexType.Ground)
+			if (texType == LandscapeTexType.EARTH)
 			{
 				loadedGroundTextures[(int)type] = new TextureData(texData, tex.Width, tex.Height);
 			}
@@ -809,7 +809,7 @@ namespace RoboCritters
 						throw new Exception();
 				}
 
-				if (current_monoLevData.overlayFormat == OverlayFormat.Normal)
+				if (current_monoLevData.overlayFormat == MonoLevelData.OverlayFormat.Mono)
 				{
 					// Normal overlays darken by overlayA (255 gives black) and take the alpha from
 					// GroundAlpha, not the ground type.

@@ -55,7 +55,7 @@ namespace RoboCritters
 				{
 					// Uses the same row-major order as ColorPos, so indexes match across the CPU
 					// and GPU maps.
-					colorData[i] = collisionMap[i] ? new Color(0, isFeature[i] ? (byte)255 : (byte)0, 0, 255) : new Color(255, 0, 0, 255);
+					colorData[i] = collisionMap[i] ? new Color(0, isFeature[i] ? 255 : 0, 0, 255) : new Color(255, 0, 0, 255);
 				}
 
 				alphaMap.SetData(colorData);

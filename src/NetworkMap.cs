@@ -16,7 +16,7 @@ namespace RoboCritters
         private Dictionary<NetGamer, List<NetGamer>> networkMap;
         private List<NetGamer> otherPrims;
         private List<NetGamer> deleteList;
-        private NodeType nodeType = NodeType.UNINITATED;
+        private NodeType nodeType;
         private LocalNetGamer primaryClient;
 
         public NodeType NodeType { get { return nodeType; } }

@@ -177,7 +177,8 @@ namespace RoboCritters
                     {
                         if (netThread.ThreadState != System.Threading.ThreadState.AbortRequested)
                         {
-                            netThread.Abort();
+                            netThread.IsBackground = true;
+                            break;
                         }
                     }
                 }
@@ -594,7 +595,7 @@ namespace RoboCritters
             bool assigned = false;
             for (int s = 0; s < slots.Length; s++)
             {
-                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.EMPTY)
+                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.OPEN)
                 {
                     slots[s].assignPlayerToSlot(newNetGamer, true);
                     assigned = true;
@@ -804,7 +805,7 @@ namespace RoboCritters
                             bool assigned = false;
                             for (int s = 0; s < slots.Length; s++)
                             {
-                                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.EMPTY)
+                                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.OPEN)
                                 {
                                     slots[s].assignPlayerToSlot(remoteGamer, true);
                                     assigned = true;
@@ -1956,7 +1957,7 @@ namespace RoboCritters
                 NetGamer hostGamer = networkingEnvMgr.Host;//Just communicate with host gamer
                 NetOutgoingMessage messageToSend = packetMgr.initNewNetMsg(NetMap.PrimaryClient, hostGamer, Lidgren.Network.NetDeliveryMethod.ReliableUnordered);
                 messageToSend.Write((byte)NetMessageType.LOBBYUDP);
-                messageToSend.Write((byte)LOBBYUPDTYPE.CL_NULL);
+                messageToSend.Write((byte)LOBBYUPDTYPE.CL_HEARTBEAT);
                 messageToSend.Write((int)1);//Just to keep number of bytes consistent
                 packetMgr.SendMessage(messageToSend);
 
@@ -2866,7 +2867,7 @@ namespace RoboCritters
         {
             int tankPos = packetReader.ReadInt32();
             TankSprite tank = Game1.tanks[tankPos];
-            if (tank.tankstate == TankState.grounded)
+            if (tank.tankstate == TankState.normal)
             {
                 tank.tankstate = TankState.falling;
                 tank.position.Y = tank.position.Y - 2f;
@@ -2997,7 +2998,7 @@ namespace RoboCritters
             byte tankPos = packetReader.ReadByte();
             CrateType buffType = (CrateType)packetReader.ReadByte();
             TankSprite tank = Game1.tanks[(int)tankPos];
-            if (buffType == CrateType.BUFF)
+            if (buffType == CrateType.HEALTH)
             {
                 SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.healing, tank.position.X, tank, true);
             }
@@ -3025,7 +3026,7 @@ namespace RoboCritters
                     tank.weaponsInStock[weapStockAdd] = GameConstants.MaxAllowedWeapons[weapStockAdd];
                 }
 
-                if (weapStockAdd != (int)ProjectileType.random)
+                if (weapStockAdd != (int)ProjectileType.jetPack)
                 {
                     tank.selectedWeapon = (ProjectileType)weapStockAdd;
                     tank.setWaitTimer((ProjectileType)weapStockAdd);
@@ -4275,7 +4276,7 @@ namespace RoboCritters
             Game1.plane.position = pos;
             Game1.plane.velocity = vel;
             PlaneState planeState00 = (PlaneState)packetReader.ReadByte();
-            if (Game1.plane.planeState == PlaneState.Flying && planeState00 == PlaneState.Crashing)
+            if (Game1.plane.planeState == PlaneState.Normal && planeState00 == PlaneState.Crashing)
             {
                 SoundMgr.stopSpriteSounds(Game1.plane, false);
                 SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.planeCrashing, Game1.plane.position.X, Game1.plane, true);
@@ -4840,7 +4841,7 @@ namespace RoboCritters
             int available = 0;
             for (int s = 0; s < slots.Length; s++)
             {
-                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.EMPTY)
+                if (slots[s].LobbyRoomSlotState == LobbyRoomSlotState.OPEN)
                 {
                     available++;
                 }

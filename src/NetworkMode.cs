@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lidgren.Network;
 using RoboCritters.Modules.Networking.Enums;
-using RoboCritters.Modules.Networking.Managers;
 using Steamworks;
 
 

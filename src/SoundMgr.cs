@@ -355,7 +355,7 @@ namespace RoboCritters
         /// resets that position to zero. Nothing is saved when the player is paused or stopped,
         /// because the State check fails.
         /// </summary>
-        public static void stopCurrentMusic(bool fullStop)
+        public static void stopCurrentMusic(bool fullStop = false)
         {
             if (MediaPlayer.State == MediaState.Playing)
             {
@@ -444,7 +444,7 @@ namespace RoboCritters
         public static void playCrowd(CrowdEvent crEvent, float chance, TankSprite tank, object extra)
         {
             //in online games, only the host decides on crowd reactions
-            if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType != NetworkNode.NetType.Host)
+            if (NetworkMgr.IsNetworkGame && NetworkMgr.NetMap.NodeType != NodeType.HOST)
                 return;
 
             //check against our chance value
@@ -579,7 +579,7 @@ namespace RoboCritters
                     ProjectileSprite projSpr = (ProjectileSprite)extra;
                     // LengthSquared > 100 means a speed above 10. This avoids a square root.
                     if (projSpr.velocity.LengthSquared() > 100f &&
-                        projSpr.craterSize >= etc.missile_craters_large)
+                        projSpr.craterSize >= CraterSize.medium)
                         performCrowdSound(CrowdSound.crowd_seeBigPain_wowOnly, crEvent, tank, false);
                     break;
                 case CrowdEvent.plane_begin_crash:
@@ -589,7 +589,7 @@ namespace RoboCritters
                     bool hitPlayerHasWeapon = false;
                     for (int i = 0; i < Game1.tanks.Length; i++)
                         if (i != lastPlayerHitPlane)
-                            if (Game1.tanks[i].weaponsInStock[(int)etc.MISSILE_RADIO] != 0 ||
+                            if (Game1.tanks[i].weaponsInStock[(int)ProjectileType.missile] != 0 ||
                                 Game1.tanks[i].jetPackFuel > 0)
                             {
                                 hitPlayerHasWeapon = true;
@@ -604,7 +604,7 @@ namespace RoboCritters
 
                     if (projSpr2.velocity.LengthSquared() > 100 &&
                         projSpr2.playerPos != -1 &&
-                      projSpr2.craterSize >= etc.missile_craters_large)
+                      projSpr2.craterSize >= CraterSize.medium)
                         performCrowdSound(CrowdSound.crowd_gasp, crEvent, tank, false);
                     break;
                 case CrowdEvent.missile_hitself:
@@ -624,7 +624,7 @@ namespace RoboCritters
             // The host forwards every chosen sound to the clients before its own interrupt check.
             // Clients replay it through netPlayCrowd, which skips the host-only rules.
             if (NetworkMgr.IsNetworkGame &&
-                NetworkMgr.NetMap.NodeType == NetworkNode.NetType.Host)
+                NetworkMgr.NetMap.NodeType == NodeType.HOST)
             {
                 NetworkMgr.host_gameScreen_command_crowd(sound, crEvent, tank, forceInterupt);
             }

@@ -337,7 +337,7 @@ namespace RoboCritters {
         int tankBallsOnWidth;
         float tankBallsY; 
         byte highlightAlpha;
-        float ballHighlightRotation = (float)(Game1.draw_random.NextDouble() * GameConstants._2PI);
+        float ballHighlightRotation = (float)(Game1.draw_random.NextDouble() * MathHelper.TwoPi);
 
         public TankSprite(int pHeight, int pWidth, Color pColor, Gamemode gamemode, Ai ai)
             : base(pHeight, pWidth, 1.0f, Game1.tank_mainTex, pWidth == 22 ? 1 : pWidth / 25, null) {
@@ -389,7 +389,7 @@ namespace RoboCritters {
             this.ai = ai;
 
             for (int i = 0; i < weaponSelectRotation.Length; i++) {
-                weaponSelectRotation[i] = (float)Game1.draw_random.NextDouble() * GameConstants._2PI;
+                weaponSelectRotation[i] = (float)Game1.draw_random.NextDouble() * MathHelper.TwoPi;
 
             }
             initDecals();
@@ -695,8 +695,8 @@ namespace RoboCritters {
                     // out of the wheel, so with seven entries there are six slots of 60 degrees
                     // each. Adding PI moves the atan2 range from -PI..PI to 0..2PI. The final %
                     // itmCount folds a rounded angle of a full turn back onto slot 0.
-                    float angle = (float)Math.PI + (float)Math.Atan2(-commandWantedAim.Y, commandWantedAim.X) % GameConstants._2PI;
-                    float angleStep = (float)GameConstants._2PI / itmCount;
+                    float angle = (float)Math.PI + (float)Math.Atan2(-commandWantedAim.Y, commandWantedAim.X) % MathHelper.TwoPi;
+                    float angleStep = (float)MathHelper.TwoPi / itmCount;
                     int part = (int)Math.Round(angle / angleStep) % itmCount;
                     if (this.weaponWheelCurSelection != part) {
                         this.weaponWheelCurSelection = part;
@@ -1457,7 +1457,7 @@ namespace RoboCritters {
                                 // Tilts the tank toward its sideways speed, scaled so that 4 px
                                 // per frame gives a fixed lean.
                                 float offsetFactor = velocity.X / (-4);
-                                rotation = (float)(GameConstants._2PI - MathHelper.ToRadians(7) * Math.PI * offsetFactor);
+                                rotation = (float)(MathHelper.TwoPi - MathHelper.ToRadians(7) * Math.PI * offsetFactor);
                             }
                             else {
                                 float offsetFactor = velocity.X / (4);
@@ -3209,16 +3209,16 @@ namespace RoboCritters {
 
         public void drawHUDBehind(SpriteBatch spriteBatch) {
             if (isJumpAiming && curJumpType == JumpType.JUMP) {
-                Color baseColor = new Color(40, 150, 40, (byte)jumpAimFade);
+                Color baseColor = new Color(40, 150, 40, (int)(byte)jumpAimFade);
 
                 if (GameVariables.landscapeType == LandscapeType.Cheesetastic) {
-                    baseColor = new Color(40, 40, 40, (byte)jumpAimFade);
+                    baseColor = new Color(40, 40, 40, (int)(byte)jumpAimFade);
                 }
                 else if (GameVariables.landscapeType == LandscapeType.WildWest) {
-                    baseColor = new Color(40, 90, 40, (byte)jumpAimFade);
+                    baseColor = new Color(40, 90, 40, (int)(byte)jumpAimFade);
                 }
-                else if (GameVariables.landscapeType == LandscapeType.Farm) {
-                    baseColor = new Color(50, 120, 50, (byte)jumpAimFade);
+                else if (GameVariables.landscapeType == LandscapeType.Woodland) {
+                    baseColor = new Color(50, 120, 50, (int)(byte)jumpAimFade);
                 }
                 Vector2 pos = turretOrigin + drawPosition - position;
                 spriteBatch.Draw(
@@ -3229,15 +3229,15 @@ namespace RoboCritters {
 
         public void drawHUDBehindAdditive(SpriteBatch spriteBatch) {
             if (isJumpAiming && curJumpType == JumpType.JUMP) {
-                Color baseColor = new Color(40, 150, 40, (byte)jumpAimFade);
+                Color baseColor = new Color(40, 150, 40, (int)(byte)jumpAimFade);
                 if (GameVariables.landscapeType == LandscapeType.Cheesetastic) {
-                    baseColor = new Color(40, 140, 40, (byte)jumpAimFade);
+                    baseColor = new Color(40, 140, 40, (int)(byte)jumpAimFade);
                 }
                 else if (GameVariables.landscapeType == LandscapeType.WildWest) {
-                    baseColor = new Color(40, 200, 40, (byte)jumpAimFade);
+                    baseColor = new Color(40, 200, 40, (int)(byte)jumpAimFade);
                 }
-                else if (GameVariables.landscapeType == LandscapeType.Farm) {
-                    baseColor = new Color(40, 140, 40, (byte)jumpAimFade);
+                else if (GameVariables.landscapeType == LandscapeType.Woodland) {
+                    baseColor = new Color(40, 140, 40, (int)(byte)jumpAimFade);
                 }
                 Vector2 pos = turretOrigin + drawPosition - position;
                 spriteBatch.Draw(
@@ -3832,7 +3832,7 @@ namespace RoboCritters {
         public void draw(SpriteBatch spriteBatch) {
             if (KnockedDown) {
                 Vector2 vUp = Vector2.Transform(new Vector2(0, 8), Matrix.CreateRotationX(drawRotation));
-                this.drawnRotation = drawRotation - GameConstants._PI_D_2;
+                this.drawnRotation = drawRotation - MathHelper.PiOver2;
                 if (vUp.Y < 0) {
                     vUp.Y = -vUp.Y;
                 }
@@ -3842,9 +3842,9 @@ namespace RoboCritters {
                 drawnRotation = drawRotation;
                 drawnPos = drawPosition;
             }
-            float tAngNorm = (float)((drawnRotation < 0 ? GameConstants._2PI : 0) + drawnRotation % GameConstants._2PI);
-            float headAngle = (float)(turretAngle - GameConstants._PI_D_2);
-            headAngle = (float)((headAngle < 0 ? GameConstants._2PI : 0) + headAngle % GameConstants._2PI);
+            float tAngNorm = (float)((drawnRotation < 0 ? MathHelper.TwoPi : 0) + drawnRotation % MathHelper.TwoPi);
+            float headAngle = (float)(turretAngle - MathHelper.PiOver2);
+            headAngle = (float)((headAngle < 0 ? MathHelper.TwoPi : 0) + headAngle % MathHelper.TwoPi);
             float diff = tAngNorm - headAngle;
             // The head flips to face the turret, but only when they differ by more than 0.1 rad
             // and never while rolling.

@@ -17,7 +17,7 @@ namespace RoboCritters
 
         public object linkedObject;
 
-        public Timer(double pTotalTime, bool pStartTiming, object ob)
+        public Timer(double pTotalTime, bool pStartTiming = false, object ob = null)
         {
             totalTime = pTotalTime;
             currentTime = totalTime;
@@ -75,7 +75,7 @@ namespace RoboCritters
             return (float)(currentTime * currentTime / (totalTime * totalTime));
         }
 
-        public void update(GameTime gametime, float speedModifier)
+        public void update(GameTime gametime, float speedModifier = 1f)
         {
             if (!beenInitialised)
             {
