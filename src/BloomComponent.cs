@@ -5,8 +5,8 @@ using Microsoft.Xna.Framework.Graphics;
 namespace RoboCritters
 {
     /// <summary>
-    /// Post-process that runs after Game1.Draw has rendered the frame into Game1.defaultRenderTarget:
-    /// it extracts the bright parts, blurs them horizontally then vertically, and combines them with
+    /// Post-process that runs after Game1.Draw has rendered the frame into Game1.defaultRenderTarget,
+    /// which is still bound when components draw: it extracts the bright parts, blurs them horizontally then vertically, and combines them with
     /// the frame onto the back buffer. The buffers are full size, so shaders that only copy their
     /// texture still show the frame unchanged.
     /// </summary>
@@ -63,7 +63,7 @@ namespace RoboCritters
 
         public override void Draw(GameTime gameTime)
         {
-            RenderTarget2D scene = Game1.defaultRenderTarget;
+            RenderTarget2D scene = (RenderTarget2D)GraphicsDevice.GetRenderTargets()[0].RenderTarget;
             if (target1 == null)
             {
                 target1 = new RenderTarget2D(GraphicsDevice, scene.Width, scene.Height);
