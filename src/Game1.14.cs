@@ -45,7 +45,7 @@ namespace RoboCritters
 					this.hazeBlockHeight2 = (int)Math.Ceiling(28.125);
 					// The haze phase only advances while nobody has paused, so the heat shimmer
 					// freezes during a pause.
-					if (this.pausedBy == -1)
+					if (Game1.pausedBy == -1)
 					{
 						this.hazeCount += this.hazeFrequency;
 						// The phase is wrapped into [0, 2π) so the float never grows large enough
@@ -97,23 +97,23 @@ namespace RoboCritters
 						this.spriteBatch.Draw(this.snowPIC, this.snow[l].position, null, Color.White, this.snow[l].rotation, vector, this.snow[l].scale, SpriteEffects.None, 0f);
 					}
 				}
-				for (int m = 0; m < this.EMPs.Count; m++)
+				for (int m = 0; m < Game1.EMPs.Count; m++)
 				{
-					this.EMPs[m].draw(this.spriteBatch);
+					Game1.EMPs[m].draw(this.spriteBatch);
 				}
 				this.drawParticles(time);
-				for (int n = 0; n < this.smokeParticles.Count; n++)
+				for (int n = 0; n < Game1.smokeParticles.Count; n++)
 				{
-					if (this.smokeParticles[n].isActive)
+					if (Game1.smokeParticles[n].isActive)
 					{
-						this.spriteBatch.Draw(this.smokePIC, this.smokeParticles[n].position, null, this.smokeParticles[n].transparencyColor, this.smokeParticles[n].rotation, new Vector2((float)(this.smokePIC.Width / 2), (float)(this.smokePIC.Height / 2)), this.smokeParticles[n].scale, SpriteEffects.None, 0f);
+						this.spriteBatch.Draw(this.smokePIC, Game1.smokeParticles[n].position, null, Game1.smokeParticles[n].transparencyColor, Game1.smokeParticles[n].rotation, new Vector2((float)(this.smokePIC.Width / 2), (float)(this.smokePIC.Height / 2)), Game1.smokeParticles[n].scale, SpriteEffects.None, 0f);
 					}
 				}
-				for (int num3 = 0; num3 < this.smallParticles.Count; num3++)
+				for (int num3 = 0; num3 < Game1.smallParticles.Count; num3++)
 				{
-					if (this.smallParticles[num3].isActive)
+					if (Game1.smallParticles[num3].isActive)
 					{
-						this.spriteBatch.Draw(this.smallParticlePIC, this.smallParticles[num3].position, null, this.smallParticles[num3].color, this.smallParticles[num3].rotation, new Vector2((float)(this.smallParticlePIC.Width / 2), (float)(this.smallParticlePIC.Height / 2)), this.smallParticles[num3].scale, SpriteEffects.None, 0f);
+						this.spriteBatch.Draw(this.smallParticlePIC, Game1.smallParticles[num3].position, null, Game1.smallParticles[num3].color, Game1.smallParticles[num3].rotation, new Vector2((float)(this.smallParticlePIC.Width / 2), (float)(this.smallParticlePIC.Height / 2)), Game1.smallParticles[num3].scale, SpriteEffects.None, 0f);
 					}
 				}
 				// Crates are drawn first, then all portal shades. An additive batch is opened only
@@ -154,20 +154,20 @@ namespace RoboCritters
 				}
 				// Tank extras are drawn before the landscape, so the ground covers whatever part
 				// of them lies below the surface.
-				TankSprite.drawExtra(this.tanks, this.spriteBatch);
+				TankSprite.drawExtra(Game1.tanks, this.spriteBatch);
 				// The mask is bound before the batch that draws the landscape. Only that one
 				// texture is drawn inside the shader's batch, so the alpha mask affects nothing
 				// else.
-				this.AlphaShader.Parameters["MaskTexture"].SetValue(this.landscape.alphaMap);
+				Game1.AlphaShader.Parameters["MaskTexture"].SetValue(this.landscape.alphaMap);
 				this.spriteBatch.End();
 				this.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, null, null, null, null, default(Matrix?));
-				this.AlphaShader.CurrentTechnique.Passes[0].Apply();
+				Game1.AlphaShader.CurrentTechnique.Passes[0].Apply();
 				this.spriteBatch.Draw(this.landscape.finishedLandscapeTex, Vector2.Zero, Color.White);
 				this.spriteBatch.End();
 				this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, default(Matrix?));
 				// Tanks and explosions are drawn after the landscape so they appear on top of the
 				// ground.
-				TankSprite.draw(this.tanks, this.spriteBatch);
+				TankSprite.draw(Game1.tanks, this.spriteBatch);
 				for (int num4 = 0; num4 < this.tinyExplosions.Count; num4++)
 				{
 					this.tinyExplosions[num4].draw(this.spriteBatch);
@@ -188,18 +188,18 @@ namespace RoboCritters
 				{
 					this.largeExplosions[num8].draw(this.spriteBatch);
 				}
-				for (int num9 = 0; num9 < this.fireRings.Count; num9++)
+				for (int num9 = 0; num9 < Game1.fireRings.Count; num9++)
 				{
-					this.fireRings[num9].draw(this.spriteBatch);
+					Game1.fireRings[num9].draw(this.spriteBatch);
 				}
 				this.spriteBatch.End();
 				// This batch and the next one carry the overscanOffset translation, so sonic waves
 				// and projectiles are shifted by it. Batches opened later without a matrix are not
 				// shifted.
 				this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null, new Matrix?(Matrix.CreateTranslation(new Vector3(this.overscanOffset, 0f))));
-				for (int num10 = 0; num10 < this.SonicWaves.Count; num10++)
+				for (int num10 = 0; num10 < Game1.SonicWaves.Count; num10++)
 				{
-					this.SonicWaves[num10].draw(this.spriteBatch);
+					Game1.SonicWaves[num10].draw(this.spriteBatch);
 				}
 				this.spriteBatch.End();
 				this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, new Matrix?(Matrix.CreateTranslation(new Vector3(this.overscanOffset, 0f))));
@@ -221,7 +221,7 @@ namespace RoboCritters
 				}
 				foreach (Sprite sprite6 in this.mines)
 				{
-					((MineProjectileSprite)sprite6).draw(this.spriteBatch, this.cartoonFONT);
+					((MineProjectileSprite)sprite6).draw(this.spriteBatch, Game1.cartoonFONT);
 				}
 				foreach (Sprite sprite7 in this.mervs)
 				{
@@ -270,19 +270,19 @@ namespace RoboCritters
 						}
 					}
 				}
-				if (this.plane.isActive)
+				if (Game1.plane.isActive)
 				{
-					this.spriteBatch.Draw(this.planePIC, this.plane.position, null, Color.White, this.plane.rotation, new Vector2((float)(this.planePIC.Width / 2), (float)(this.planePIC.Height / 2)), 1f, (this.plane.flyingDirection == Facing.LEFT) ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0f);
+					this.spriteBatch.Draw(this.planePIC, Game1.plane.position, null, Color.White, Game1.plane.rotation, new Vector2((float)(this.planePIC.Width / 2), (float)(this.planePIC.Height / 2)), 1f, (Game1.plane.flyingDirection == Facing.LEFT) ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0f);
 					// The propeller shares the plane's origin. When flipped, the origin shifts by
 					// the width difference so the propeller stays at the nose. propAnim at 0.5 or
 					// above shifts the origin down by half the plane height to show the second
 					// propeller frame.
-					this.spriteBatch.Draw(this.planePropPIC, this.plane.position, new Rectangle?(this.plane.PropRect), Color.White, this.plane.rotation, new Vector2((float)(this.planePIC.Width / 2), (float)(this.planePIC.Height / 2)) - (((this.plane.flyingDirection == Facing.LEFT) ? Vector2.Zero : new Vector2((float)(this.planePIC.Width - this.planePropPIC.Width), 0f)) + ((this.plane.propAnim < 0.5f) ? Vector2.Zero : new Vector2(0f, (float)(this.planePIC.Height / 2)))), 1f, (this.plane.flyingDirection == Facing.LEFT) ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0f);
+					this.spriteBatch.Draw(Game1.planePropPIC, Game1.plane.position, new Rectangle?(Game1.plane.PropRect), Color.White, Game1.plane.rotation, new Vector2((float)(this.planePIC.Width / 2), (float)(this.planePIC.Height / 2)) - (((Game1.plane.flyingDirection == Facing.LEFT) ? Vector2.Zero : new Vector2((float)(this.planePIC.Width - Game1.planePropPIC.Width), 0f)) + ((Game1.plane.propAnim < 0.5f) ? Vector2.Zero : new Vector2(0f, (float)(this.planePIC.Height / 2)))), 1f, (Game1.plane.flyingDirection == Facing.LEFT) ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0f);
 				}
 				// The rock bed strip covers rows 887 to 899 across the whole render width and is
 				// drawn over the bottom of the landscape.
 				this.spriteBatch.Draw(this.rockPIC, new Rectangle(0, 887, RENDER_AREA_X, 13), this.rockBedColor);
-				TankSprite.drawHUDFrontAll(this.tanks, this.spriteBatch);
+				TankSprite.drawHUDFrontAll(Game1.tanks, this.spriteBatch);
 				if (GameVariables.landscapeType == LandscapeType.Woodland && (GameVariables.typeOfLevel != TypeOfLevel.Preset || !Landscape.isLevelCavern()))
 				{
 					// The remaining sixth of the clouds starts where the first loop stopped, so
@@ -301,9 +301,9 @@ namespace RoboCritters
 						this.spriteBatch.Draw(this.mistPIC, this.mist[m2].position, null, new Color(255, 255, 255, 150), this.mist[m2].rotation, new Vector2((float)(this.mistPIC.Width / 2), (float)(this.mistPIC.Height / 2)), this.mist[m2].scale, SpriteEffects.None, 0f);
 					}
 				}
-				for (int m3 = 0; m3 < this.EMPs.Count; m3++)
+				for (int m3 = 0; m3 < Game1.EMPs.Count; m3++)
 				{
-					this.EMPs[m3].Draw2(this.spriteBatch);
+					Game1.EMPs[m3].Draw2(this.spriteBatch);
 				}
 				foreach (Sprite sprite9 in this.missiles)
 				{
@@ -332,31 +332,31 @@ namespace RoboCritters
 					int num14 = 256 * m4 + num13 * (m4 + 1);
 					Vector2 vector2 = new Vector2(67f, 23f);
 					Vector2 vector3 = new Vector2(27f, 8f);
-					this.spriteBatch.Draw(this.hudBack2PIC, new Vector2((float)(num14 + 14), 1f), this.tanks[m4].color);
+					this.spriteBatch.Draw(this.hudBack2PIC, new Vector2((float)(num14 + 14), 1f), Game1.tanks[m4].color);
 					// Energy of 0 to 100 maps to 0 to 111 pixels; 7 pixels are taken off the bar
 					// to make room for the end cap drawn next. At 100 energy the bar is 104 pixels
 					// wide. The bar turns red while the tank is knocked down.
-					this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 115, 50, (int)(this.tanks[m4].energy * 111f / 100f) - 7, 7), (!this.tanks[m4].KnockedDown) ? Color.Cyan : Color.Red);
-					this.spriteBatch.Draw(this.hudBarEndPIC, new Rectangle(num14 + 115 + (int)(this.tanks[m4].energy * 111f / 100f) - 7, 50, 7, 7), null, (!this.tanks[m4].KnockedDown) ? Color.Cyan : Color.Red, 0f, Vector2.Zero, SpriteEffects.FlipHorizontally, 0f);
+					this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 115, 50, (int)(Game1.tanks[m4].energy * 111f / 100f) - 7, 7), (!Game1.tanks[m4].KnockedDown) ? Color.Cyan : Color.Red);
+					this.spriteBatch.Draw(this.hudBarEndPIC, new Rectangle(num14 + 115 + (int)(Game1.tanks[m4].energy * 111f / 100f) - 7, 50, 7, 7), null, (!Game1.tanks[m4].KnockedDown) ? Color.Cyan : Color.Red, 0f, Vector2.Zero, SpriteEffects.FlipHorizontally, 0f);
 					// The health bar is skipped at zero or below so no negative-width rectangle is
 					// drawn. Full health (tankHealth) gives 120 - 7 = 113 pixels before the cap.
-					if (this.tanks[m4].health > 0f)
+					if (Game1.tanks[m4].health > 0f)
 					{
-						this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 115, 27, (int)(this.tanks[m4].health * 120f / GameVariables.tankHealth) - 7, 10), new Color(0, 160, 0));
-						this.spriteBatch.Draw(this.hudBarEndPIC, new Vector2((float)(num14 + 115 + (int)(this.tanks[m4].health * 120f / GameVariables.tankHealth) - 7), 27f), new Color(0, 160, 0));
+						this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 115, 27, (int)(Game1.tanks[m4].health * 120f / GameVariables.tankHealth) - 7, 10), new Color(0, 160, 0));
+						this.spriteBatch.Draw(this.hudBarEndPIC, new Vector2((float)(num14 + 115 + (int)(Game1.tanks[m4].health * 120f / GameVariables.tankHealth) - 7), 27f), new Color(0, 160, 0));
 					}
-					if (this.tanks[m4].ai == null)
+					if (Game1.tanks[m4].ai == null)
 					{
-						NetGamer netGamer = this.tanks[m4].netGamer;
+						NetGamer netGamer = Game1.tanks[m4].netGamer;
 						// A human player without a profile picture gets the generic icon tinted in
 						// the tank's colour. The profile picture itself is drawn untinted.
 						if (netGamer == null || netGamer.profilePic == null)
 						{
-							this.spriteBatch.Draw(this.playerIcon, new Rectangle(num14 + (int)vector3.X, 0 + (int)vector3.Y, 48, 48), null, this.tanks[m4].color, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(this.playerIcon, new Rectangle(num14 + (int)vector3.X, 0 + (int)vector3.Y, 48, 48), null, Game1.tanks[m4].color, 0f, Vector2.Zero, SpriteEffects.None, 0f);
 						}
 						else
 						{
-							this.spriteBatch.Draw(this.tanks[m4].netGamer.profilePic, new Rectangle(num14 + (int)vector3.X, 0 + (int)vector3.Y, 48, 48), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(Game1.tanks[m4].netGamer.profilePic, new Rectangle(num14 + (int)vector3.X, 0 + (int)vector3.Y, 48, 48), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0f);
 						}
 					}
 					else
@@ -366,27 +366,27 @@ namespace RoboCritters
 					Color color3 = new Color(86, 144, 189);
 					// The ammo bar is 107 pixels split into one segment per unit of the weapon's
 					// maximum stock. A maximum of 4 gives 26.75 pixels per segment.
-					int num15 = GameConstants.MaxAllowedWeapons[this.tanks[m4].currentWeapon];
+					int num15 = GameConstants.MaxAllowedWeapons[Game1.tanks[m4].currentWeapon];
 					float num16 = 107f / (float)num15;
 					// A stock of -1 marks an unlimited weapon, which fills the whole bar. Zero
 					// stock draws no bar at all.
-					if (this.tanks[m4].weaponsInStock[this.tanks[m4].currentWeapon] == -1)
+					if (Game1.tanks[m4].weaponsInStock[Game1.tanks[m4].currentWeapon] == -1)
 					{
 						this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 116, 41, 107, 9), color3);
 					}
-					else if (this.tanks[m4].weaponsInStock[this.tanks[m4].currentWeapon] > 0)
+					else if (Game1.tanks[m4].weaponsInStock[Game1.tanks[m4].currentWeapon] > 0)
 					{
 						// The filled width is rounded up, so any ammo left shows at least one
 						// pixel. A stock of 3 out of 4 gives ceil(80.25) = 81.
-						this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 116, 41, (int)Math.Ceiling((double)((float)this.tanks[m4].weaponsInStock[this.tanks[m4].currentWeapon] * num16)), 9), color3);
+						this.spriteBatch.Draw(this.hudBarPIC, new Rectangle(num14 + 116, 41, (int)Math.Ceiling((double)((float)Game1.tanks[m4].weaponsInStock[Game1.tanks[m4].currentWeapon] * num16)), 9), color3);
 					}
-					this.spriteBatch.Draw(this.hudBackPIC, new Vector2((float)num14, 0f), this.tanks[m4].color);
+					this.spriteBatch.Draw(this.hudBackPIC, new Vector2((float)num14, 0f), Game1.tanks[m4].color);
 					this.spriteBatch.Draw(this.hudBallsPIC, new Vector2((float)(num14 + 14), 1f), Color.White);
 					// The energy lights are revealed by cropping: 110 pixels plus 30 for each full
 					// 25 energy. 60 energy shows 110 + 2 * 30 = 170 pixels.
-					this.spriteBatch.Draw(this.hudBalls2PIC, new Vector2((float)(num14 + 14), 1f), new Rectangle(0, 0, 110 + (int)(this.tanks[m4].energy / 25f) * 30, this.hudBalls2PIC.Height), Color.White);
+					this.spriteBatch.Draw(this.hudBalls2PIC, new Vector2((float)(num14 + 14), 1f), new Rectangle(0, 0, 110 + (int)(Game1.tanks[m4].energy / 25f) * 30, this.hudBalls2PIC.Height), Color.White);
 					this.spriteBatch.Draw(this.hudShadePIC, new Vector2((float)num14, 0f), Color.White);
-					if (this.tanks[m4].weaponsInStock[this.tanks[m4].currentWeapon] > 0)
+					if (Game1.tanks[m4].weaponsInStock[Game1.tanks[m4].currentWeapon] > 0)
 					{
 						for (int num17 = 1; num17 <= num15; num17++)
 						{
@@ -398,7 +398,7 @@ namespace RoboCritters
 					this.spriteBatch.End();
 					this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, null, default(Matrix?));
 					this.spriteBatch.Draw(this.hudAddPIC, new Vector2((float)num14, 0f), Color.White);
-					if (this.tanks[m4].weaponsInStock[this.tanks[m4].currentWeapon] > 0)
+					if (Game1.tanks[m4].weaponsInStock[Game1.tanks[m4].currentWeapon] > 0)
 					{
 						for (int num18 = 1; num18 <= num15; num18++)
 						{
@@ -421,34 +421,34 @@ namespace RoboCritters
 					}
 					this.spriteBatch.End();
 					this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, default(Matrix?));
-					if (!this.tanks[m4].Dead)
+					if (!Game1.tanks[m4].Dead)
 					{
 						// Weapon indices 0 to 5 map to bomb, large bomb, mine, missile, merv and
 						// nuke. The mine icon is drawn in three layers so its base and top can
 						// take the tank's colours.
-						if (this.tanks[m4].currentWeapon == 0)
+						if (Game1.tanks[m4].currentWeapon == 0)
 						{
 							this.spriteBatch.Draw(this.iconBombPIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
-						if (this.tanks[m4].currentWeapon == 1)
+						if (Game1.tanks[m4].currentWeapon == 1)
 						{
 							this.spriteBatch.Draw(this.iconLargeBombPIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
-						if (this.tanks[m4].currentWeapon == 2)
+						if (Game1.tanks[m4].currentWeapon == 2)
 						{
 							this.spriteBatch.Draw(this.iconMinePIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
-							this.spriteBatch.Draw(this.iconMineBasePIC, new Vector2((float)num14, 0f) + vector2, null, this.tanks[m4].color, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
-							this.spriteBatch.Draw(this.iconMineTopPIC, new Vector2((float)num14, 0f) + vector2, null, this.tanks[m4].mineTopColor, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(this.iconMineBasePIC, new Vector2((float)num14, 0f) + vector2, null, Game1.tanks[m4].color, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(this.iconMineTopPIC, new Vector2((float)num14, 0f) + vector2, null, Game1.tanks[m4].mineTopColor, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
-						if (this.tanks[m4].currentWeapon == 3)
+						if (Game1.tanks[m4].currentWeapon == 3)
 						{
 							this.spriteBatch.Draw(this.iconMissilePIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
-						if (this.tanks[m4].currentWeapon == 4)
+						if (Game1.tanks[m4].currentWeapon == 4)
 						{
 							this.spriteBatch.Draw(this.iconMervPIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
-						if (this.tanks[m4].currentWeapon == 5)
+						if (Game1.tanks[m4].currentWeapon == 5)
 						{
 							this.spriteBatch.Draw(this.iconNukePIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 						}
@@ -458,22 +458,22 @@ namespace RoboCritters
 						this.spriteBatch.Draw(this.deathIconPIC, new Vector2((float)num14, 0f) + vector2, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 					}
 					string text;
-					if (this.tanks[m4].netGamer != null)
+					if (Game1.tanks[m4].netGamer != null)
 					{
-						text = this.tanks[m4].netGamer.GamerName;
+						text = Game1.tanks[m4].netGamer.GamerName;
 					}
 					else
 					{
-						text = this.tanks[m4].playerName;
+						text = Game1.tanks[m4].playerName;
 					}
-					this.drawName(this.spriteBatch, text, new Vector2((float)(num14 + 155), 17f), 0f, null, new float?(142f), false, new float?(0.9f), 0.2f, null, null);
+					Game1.drawName(this.spriteBatch, text, new Vector2((float)(num14 + 155), 17f), 0f, null, new float?(142f), false, new float?(0.9f), 0.2f, null, null);
 					if (NetworkMgr.IsNetworkGame)
 					{
 						// RoundTripTime is a TimeSpan, and Milliseconds is only its millisecond
 						// component, so a one-and-a-half-second ping reads as 500ms. In network
 						// games netGamer is dereferenced without a null check.
-						string pingText = this.tanks[m4].netGamer.RoundTripTime.Milliseconds.ToString();
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, pingText + "ms", new Vector2((float)(num14 + 52), 49f), Color.White, 0f, this.cartoonFONT.MeasureString(pingText + "ms") / 2f, 0.25f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						string pingText = Game1.tanks[m4].netGamer.RoundTripTime.Milliseconds.ToString();
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, pingText + "ms", new Vector2((float)(num14 + 52), 49f), Color.White, 0f, Game1.cartoonFONT.MeasureString(pingText + "ms") / 2f, 0.25f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
 				}
 				// The result banner appears once more than half the shop timer remains, or while
@@ -488,7 +488,7 @@ namespace RoboCritters
 						// No survivors means a draw. Otherwise the banner names the survivor with
 						// the highest index, so with several survivors only the last one found is
 						// shown.
-						if (!this.tanks[m5].Dead && this.tanks[m5].tankstate != TankState.hurling)
+						if (!Game1.tanks[m5].Dead && Game1.tanks[m5].tankstate != TankState.hurling)
 						{
 							num19++;
 							num20 = m5;
@@ -496,18 +496,18 @@ namespace RoboCritters
 					}
 					if (num19 == 0)
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_DRAW).ToUpper(), new Vector2(800f, 360f), Color.White, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_DRAW).ToUpper()) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_DRAW).ToUpper(), new Vector2(800f, 360f), Color.White, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_DRAW).ToUpper()) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
 					else
 					{
-						this.drawTankName(this.spriteBatch, this.tanks[num20], new Vector2(800f, 360f), 0f, null, new float?((float)1400), false, new float?(0.9f), 1f, true, " " + Translator.theTranslator.get(LangPhrase.GENERAL_WINS).ToUpper(), null);
+						Game1.drawTankName(this.spriteBatch, Game1.tanks[num20], new Vector2(800f, 360f), 0f, null, new float?((float)1400), false, new float?(0.9f), 1f, true, " " + Translator.theTranslator.get(LangPhrase.GENERAL_WINS).ToUpper(), null);
 					}
 				}
-				else if (this.plane.appearanceTimer.isRunning && this.planeWarningSW.Value > 1f)
+				else if (Game1.plane.appearanceTimer.isRunning && this.planeWarningSW.Value > 1f)
 				{
-					this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_INCOMING), new Vector2(800f, 150f * num), Color.White, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_INCOMING)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+					this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_INCOMING), new Vector2(800f, 150f * num), Color.White, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_INCOMING)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 				}
-				foreach (TankSprite tankSprite in this.tanks)
+				foreach (TankSprite tankSprite in Game1.tanks)
 				{
 					// Weapon icons float 80 pixels above the tank, with the pointer 28 pixels
 					// below the icon.
@@ -521,84 +521,84 @@ namespace RoboCritters
 						{
 							if (tankSprite.currentWeapon == 0)
 							{
-								this.spriteBatch.Draw(this.theGame.iconBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.currentWeapon == 1)
 							{
-								this.spriteBatch.Draw(this.theGame.iconLargeBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconLargeBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.currentWeapon == 2)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMinePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
-								this.spriteBatch.Draw(this.theGame.iconMineBasePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.color.ToVector3().X, tankSprite.color.ToVector3().Y, tankSprite.color.ToVector3().Z, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
-								this.spriteBatch.Draw(this.theGame.iconMineTopPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.mineTopColor.ToVector3().X, tankSprite.mineTopColor.ToVector3().Y, tankSprite.mineTopColor.ToVector3().Z, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMinePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMineBasePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.color.ToVector3().X, tankSprite.color.ToVector3().Y, tankSprite.color.ToVector3().Z, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMineTopPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.mineTopColor.ToVector3().X, tankSprite.mineTopColor.ToVector3().Y, tankSprite.mineTopColor.ToVector3().Z, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.currentWeapon == 3)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMissilePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMissilePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.currentWeapon == 4)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMervPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMervPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.currentWeapon == 5)
 							{
-								this.spriteBatch.Draw(this.theGame.iconNukePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconNukePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
 							}
-							this.spriteBatch.Draw(this.theGame.pointyBitPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21 + 28f), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.pointyBitPIC), 1f, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(Game1.theGame.pointyBitPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21 + 28f), null, new Color(1f, 1f, 1f, tankSprite.changedWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.pointyBitPIC), 1f, SpriteEffects.None, 0f);
 						}
 						else if (tankSprite.crateWeaponIconTranspar > 0f)
 						{
 							if (tankSprite.crateLastWeaponCollected == 0)
 							{
-								this.spriteBatch.Draw(this.theGame.iconBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 1)
 							{
-								this.spriteBatch.Draw(this.theGame.iconLargeBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconLargeBombPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 2)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMinePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
-								this.spriteBatch.Draw(this.theGame.iconMineBasePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.color.ToVector3().X, tankSprite.color.ToVector3().Y, tankSprite.color.ToVector3().Z, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
-								this.spriteBatch.Draw(this.theGame.iconMineTopPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.mineTopColor.ToVector3().X, tankSprite.mineTopColor.ToVector3().Y, tankSprite.mineTopColor.ToVector3().Z, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMinePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMineBasePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.color.ToVector3().X, tankSprite.color.ToVector3().Y, tankSprite.color.ToVector3().Z, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMineTopPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(tankSprite.mineTopColor.ToVector3().X, tankSprite.mineTopColor.ToVector3().Y, tankSprite.mineTopColor.ToVector3().Z, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 3)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMissilePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMissilePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 4)
 							{
-								this.spriteBatch.Draw(this.theGame.iconMervPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconMervPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 5)
 							{
-								this.spriteBatch.Draw(this.theGame.iconNukePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.iconNukePIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
 							}
 							else if (tankSprite.crateLastWeaponCollected == 6)
 							{
-								this.spriteBatch.Draw(this.theGame.jetPackPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.jetPackPIC), 1f, SpriteEffects.None, 0f);
+								this.spriteBatch.Draw(Game1.theGame.jetPackPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.jetPackPIC), 1f, SpriteEffects.None, 0f);
 							}
 							this.spriteBatch.Draw(this.iconWhiteFrame, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.iconWhiteFrame), 1f, SpriteEffects.None, 0f);
-							this.spriteBatch.Draw(this.theGame.pointyBitPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21 + 28f), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(this.theGame.pointyBitPIC), 1f, SpriteEffects.None, 0f);
+							this.spriteBatch.Draw(Game1.theGame.pointyBitPIC, new Vector2(tankSprite.drawPosition.X, tankSprite.drawPosition.Y + num21 + 28f), null, new Color(1f, 1f, 1f, tankSprite.crateWeaponIconTranspar), 0f, tankSprite.getCentreOrigin(Game1.theGame.pointyBitPIC), 1f, SpriteEffects.None, 0f);
 						}
 					}
 				}
-				if (this.replayMode)
+				if (Game1.replayMode)
 				{
-					this.spriteBatch.DrawOutlinedString(this.cartoonFONT, "R", new Vector2(120f * num, 120f * num), new Color(255, 0, 0, 180), 0f, this.cartoonFONT.MeasureString("R") / 2f, 1.75f * (this.optionScale * 1.2f), SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+					this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, "R", new Vector2(120f * num, 120f * num), new Color(255, 0, 0, 180), 0f, Game1.cartoonFONT.MeasureString("R") / 2f, 1.75f * (this.optionScale * 1.2f), SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					if (!this.skipReplayCountdownTimer.isRunning)
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, "Skip", new Vector2(1600f - 134f * num, 95f * num), new Color(255, 255, 255, 180), 0f, this.cartoonFONT.MeasureString("Skip") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, "Skip", new Vector2(1600f - 134f * num, 95f * num), new Color(255, 255, 255, 180), 0f, Game1.cartoonFONT.MeasureString("Skip") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 						this.spriteBatch.Draw(this.buttonAPIC, new Vector2(1600f - 134f * num, 150f * num), null, new Color(255, 255, 255, 220), 0f, new Vector2((float)(this.buttonAPIC.Width / 2), (float)(this.buttonAPIC.Height / 2)), 0.95f, SpriteEffects.None, 0f);
 						if (this.replaySkipVotes.Count > 0)
 						{
-							this.spriteBatch.DrawOutlinedString(this.cartoonFONT, this.replaySkipVotes.Count + " Votes", new Vector2(1600f - 134f * num, 200f * num), new Color(255, 0, 0, 240), 0f, this.cartoonFONT.MeasureString(this.replaySkipVotes.Count + " Votes") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+							this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, this.replaySkipVotes.Count + " Votes", new Vector2(1600f - 134f * num, 200f * num), new Color(255, 0, 0, 240), 0f, Game1.cartoonFONT.MeasureString(this.replaySkipVotes.Count + " Votes") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 						}
 					}
 					else
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, "Skipping..", new Vector2(1600f - 134f * num, 150f * num), new Color(255, 255, 255, 180), 0f, this.cartoonFONT.MeasureString("Skipping..") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, "Skipping..", new Vector2(1600f - 134f * num, 150f * num), new Color(255, 255, 255, 180), 0f, Game1.cartoonFONT.MeasureString("Skipping..") / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
 				}
 				// Round intro timing: names fade in over 0 to 3.6 seconds, stay fully opaque until
@@ -629,11 +629,11 @@ namespace RoboCritters
 						Gamemode.Lottery,
 						Gamemode.Mirror_Lottery
 					};
-					foreach (TankSprite tankSprite2 in this.tanks)
+					foreach (TankSprite tankSprite2 in Game1.tanks)
 					{
 						// In lottery modes, and in Shuffle when the shuffled mode is a lottery,
 						// every unlimited (-1) weapon is shown above the tank, 95 pixels up.
-						if (array.Contains(this.gamemode) || (this.gamemode == Gamemode.Shuffle && array.Contains(this.lastShuffledGameMode)))
+						if (array.Contains(Game1.gamemode) || (Game1.gamemode == Gamemode.Shuffle && array.Contains(Game1.lastShuffledGameMode)))
 						{
 							List<int> list = new List<int>();
 							for (int num27 = 0; num27 < tankSprite2.weaponsInStock.Length; num27++)
@@ -657,33 +657,33 @@ namespace RoboCritters
 									float num32 = num29 * num30;
 									if (num31 == 0)
 									{
-										this.spriteBatch.Draw(this.theGame.iconBombPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconBombPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconBombPIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 1)
 									{
-										this.spriteBatch.Draw(this.theGame.iconLargeBombPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconLargeBombPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconLargeBombPIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 2)
 									{
-										this.spriteBatch.Draw(this.theGame.iconMinePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
-										this.spriteBatch.Draw(this.theGame.iconMineBasePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(tankSprite2.color.ToVector3().X, tankSprite2.color.ToVector3().Y, tankSprite2.color.ToVector3().Z, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
-										this.spriteBatch.Draw(this.theGame.iconMineTopPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(tankSprite2.mineTopColor.ToVector3().X, tankSprite2.mineTopColor.ToVector3().Y, tankSprite2.mineTopColor.ToVector3().Z, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconMinePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconMinePIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconMineBasePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(tankSprite2.color.ToVector3().X, tankSprite2.color.ToVector3().Y, tankSprite2.color.ToVector3().Z, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconMineBasePIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconMineTopPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(tankSprite2.mineTopColor.ToVector3().X, tankSprite2.mineTopColor.ToVector3().Y, tankSprite2.mineTopColor.ToVector3().Z, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconMineTopPIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 3)
 									{
-										this.spriteBatch.Draw(this.theGame.iconMissilePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconMissilePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconMissilePIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 4)
 									{
-										this.spriteBatch.Draw(this.theGame.iconMervPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconMervPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconMervPIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 5)
 									{
-										this.spriteBatch.Draw(this.theGame.iconNukePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.iconNukePIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.iconNukePIC), 1f, SpriteEffects.None, 0f);
 									}
 									if (num31 == 6)
 									{
-										this.spriteBatch.Draw(this.theGame.jetPackPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(this.theGame.jetPackPIC), 1f, SpriteEffects.None, 0f);
+										this.spriteBatch.Draw(Game1.theGame.jetPackPIC, new Vector2(tankSprite2.drawPosition.X + num32, tankSprite2.drawPosition.Y + num28), null, new Color(1f, 1f, 1f, num25), 0f, tankSprite2.getCentreOrigin(Game1.theGame.jetPackPIC), 1f, SpriteEffects.None, 0f);
 									}
 									num30 = 1f;
 								}
@@ -693,7 +693,7 @@ namespace RoboCritters
 						// for that tank, so placeholder positions are never labelled.
 						if (!NetworkMgr.IsNetworkGame || NetworkMgr.recievedAnyUpd(tankSprite2))
 						{
-							this.drawTankName(this.spriteBatch, tankSprite2, new Vector2(tankSprite2.drawPosition.X, tankSprite2.drawPosition.Y - 50f), 0f, new Color?(new Color(tankSprite2.color.ToVector3().X, tankSprite2.color.ToVector3().Y, tankSprite2.color.ToVector3().Z, num25)), new float?((float)350), false, new float?(0.75f), 0.5f, false, null, null);
+							Game1.drawTankName(this.spriteBatch, tankSprite2, new Vector2(tankSprite2.drawPosition.X, tankSprite2.drawPosition.Y - 50f), 0f, new Color?(new Color(tankSprite2.color.ToVector3().X, tankSprite2.color.ToVector3().Y, tankSprite2.color.ToVector3().Z, num25)), new float?((float)350), false, new float?(0.75f), 0.5f, false, null, null);
 						}
 					}
 				}
@@ -726,7 +726,7 @@ namespace RoboCritters
 						BlurAmount = blurAmount + blurAmount * 30f * num33
 					};
 				}
-				foreach (TankSprite tankSprite3 in this.tanks)
+				foreach (TankSprite tankSprite3 in Game1.tanks)
 				{
 					if (!tankSprite3.Dead && tankSprite3.emoticonTimer > 0f)
 					{
@@ -743,19 +743,19 @@ namespace RoboCritters
 						{
 							num38 = tankSprite3.emoticonTimer / 1.3333334f;
 						}
-						this.spriteBatch.Draw(this.emoteSpeechBubble, new Vector2(tankSprite3.drawPosition.X + num36, tankSprite3.drawPosition.Y + num37), null, new Color(1f, 1f, 1f, num38), 0f, tankSprite3.getCentreOrigin(this.emoteSpeechBubble), 1f, tankSprite3.doSpeechLeftFlip ? SpriteEffects.FlipHorizontally : SpriteEffects.None, 0f);
+						this.spriteBatch.Draw(Game1.emoteSpeechBubble, new Vector2(tankSprite3.drawPosition.X + num36, tankSprite3.drawPosition.Y + num37), null, new Color(1f, 1f, 1f, num38), 0f, tankSprite3.getCentreOrigin(Game1.emoteSpeechBubble), 1f, tankSprite3.doSpeechLeftFlip ? SpriteEffects.FlipHorizontally : SpriteEffects.None, 0f);
 						int currentEmoteIndex = (int)tankSprite3.currentEmoteIndex;
 						Texture2D texture2D = null;
 						switch (tankSprite3.currentEmoteType)
 						{
 						case EmoteType.Taunt:
-							texture2D = this.emoteLaughTex;
+							texture2D = Game1.emoteLaughTex;
 							break;
 						case EmoteType.Scared:
-							texture2D = this.emoteScaredTex;
+							texture2D = Game1.emoteScaredTex;
 							break;
 						case EmoteType.Death:
-							texture2D = this.emoteGrrTex;
+							texture2D = Game1.emoteGrrTex;
 							break;
 						}
 						// Emote sheets are grids five frames wide of 34x34 frames. Index 7 reads
@@ -777,7 +777,7 @@ namespace RoboCritters
 				}
 				if (this.roundBeginTimer.currentTime > 0.0)
 				{
-					this.spriteBatch.Draw(this.tankCheckSpotsPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(50, 50, 50, (int)num39));
+					this.spriteBatch.Draw(Game1.tankCheckSpotsPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(50, 50, 50, (int)num39));
 				}
 				// The round banner shows between 4.1 and 7.2 seconds of the intro.
 				if (!this.gameBegun && this.roundBeginTimer.currentTime < 7.199999809265137 && this.roundBeginTimer.currentTime > 4.099999904632568)
@@ -791,16 +791,16 @@ namespace RoboCritters
 						{
 							text2 = Translator.theTranslator.get(LangPhrase.GENERAL_FINALROUND);
 						}
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, text2, this.roundEffectPos, Color.White, 0f, this.cartoonFONT.MeasureString(text2) / 2f, 2f * num, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, text2, this.roundEffectPos, Color.White, 0f, Game1.cartoonFONT.MeasureString(text2) / 2f, 2f * num, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
-					if (this.gamemode == Gamemode.Shuffle)
+					if (Game1.gamemode == Gamemode.Shuffle)
 					{
 						int num41 = 85;
 						Vector2 vector4 = new Vector2(800f, 900f - (float)num41 * num);
 						// The enum name doubles as the label shown, with underscores turned into
 						// spaces, and its value indexes gamemodeColors.
-						string text3 = this.lastShuffledGameMode.ToString().Replace("_", " ");
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, "(" + text3 + ")", vector4, this.gamemodeColors[(int)this.lastShuffledGameMode], 0f, this.cartoonFONT.MeasureString("(" + text3 + ")") / 2f, 0.8f * num, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						string text3 = Game1.lastShuffledGameMode.ToString().Replace("_", " ");
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, "(" + text3 + ")", vector4, Game1.gamemodeColors[(int)Game1.lastShuffledGameMode], 0f, Game1.cartoonFONT.MeasureString("(" + text3 + ")") / 2f, 0.8f * num, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
 				}
 				if (this.shopScreenTimer2.isRunning)
@@ -814,20 +814,20 @@ namespace RoboCritters
 					// nuke flash is cancelled, so the flash cannot carry into the next screen.
 					if (num42 > 1.9f)
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_LOADING), new Vector2(800f, 450f - 20f * num), new Color(255f, 255f, 255f, num43), 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_LOADING), new Vector2(800f, 450f - 20f * num), new Color(255f, 255f, 255f, num43), 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_LOADING)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 						this.nukeFlashTimer.currentTime = 0.0;
 						this.nukeFlashActive = false;
 					}
 				}
-				if (this.pausedBy != -1 && !this.pauseShowControls)
+				if (Game1.pausedBy != -1 && !this.pauseShowControls)
 				{
 					this.spriteBatch.Draw(this.nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(180, 180, 180, 128));
 					// Pause value 99 outside a network game shows a generic paused title. Any
 					// other value indexes tanks, so it must be a valid player index.
-					if (NetworkMgr.IsNetworkGame || this.pausedBy != 99)
+					if (NetworkMgr.IsNetworkGame || Game1.pausedBy != 99)
 					{
 						SpriteBatch spriteBatch = this.spriteBatch;
-						TankSprite tankSprite4 = this.tanks[this.pausedBy];
+						TankSprite tankSprite4 = Game1.tanks[Game1.pausedBy];
 						Vector2 pos = new Vector2(800f, 134f * num);
 						float rotation = 0f;
 						Color? color2 = null;
@@ -841,22 +841,22 @@ namespace RoboCritters
 						// with the paused-by phrase.
 						string beforeText = NetworkMgr.IsNetworkGame ? "(" : (Translator.theTranslator.get(LangPhrase.MENU_PAUSEDBY) + " ");
 						string afterText = NetworkMgr.IsNetworkGame ? ")" : null;
-						this.drawTankName(spriteBatch, tankSprite4, pos, rotation, color3, num44, flag, num45, num46, doGlow, afterText, beforeText);
+						Game1.drawTankName(spriteBatch, tankSprite4, pos, rotation, color3, num44, flag, num45, num46, doGlow, afterText, beforeText);
 					}
 					else
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_PAUSED), new Vector2(800f, 134f * num), this.tanks[this.pausedBy].color, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_PAUSED)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_PAUSED), new Vector2(800f, 134f * num), Game1.tanks[Game1.pausedBy].color, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_PAUSED)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					}
 					this.drawScores(this.spriteBatch, 225f, 800f, 60f, 900f, false, true);
-					this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_QUIT), new Vector2(800f - 282f * num, 642f * num), Color.Gray, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_QUIT)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+					this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_QUIT), new Vector2(800f - 282f * num, 642f * num), Color.Gray, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_QUIT)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					this.spriteBatch.Draw(this.buttonStartPIC, new Vector2(800f - 282f * num, 688f * num), null, Color.White, 0f, new Vector2((float)(this.buttonStartPIC.Width / 2), (float)(this.buttonStartPIC.Height / 2)), 0.8f, SpriteEffects.FlipHorizontally, 0f);
 					// The controls option is offered only offline.
 					if (!NetworkMgr.IsNetworkGame)
 					{
-						this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_CONTROLS), new Vector2(800f, 642f * num), Color.Gray, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_CONTROLS)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+						this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_CONTROLS), new Vector2(800f, 642f * num), Color.Gray, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_CONTROLS)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 						this.spriteBatch.Draw(this.buttonYPIC, new Vector2(800f, 688f * num), null, Color.White, 0f, new Vector2((float)(this.buttonYPIC.Width / 2), (float)(this.buttonYPIC.Height / 2)), 0.85f, SpriteEffects.None, 0f);
 					}
-					this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_RESUME), new Vector2(800f + 282f * num, 642f * num), Color.Gray, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_RESUME)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+					this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_RESUME), new Vector2(800f + 282f * num, 642f * num), Color.Gray, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_RESUME)) / 2f, 0.8f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					this.spriteBatch.Draw(this.buttonStartPIC, new Vector2(800f + 282f * num, 688f * num), null, Color.White, 0f, new Vector2((float)(this.buttonStartPIC.Width / 2), (float)(this.buttonStartPIC.Height / 2)), 0.8f, SpriteEffects.None, 0f);
 				}
 				if (this.pauseShowControls)
@@ -883,7 +883,7 @@ namespace RoboCritters
 					this.drawStrJustify(this.spriteBatch, Translator.theTranslator.get(LangPhrase.CONTROLS_MEGAHOP), new Vector2(num50, 528f * num + num47), 0.4f, Game1.Text_Justification.LEFT);
 					this.drawStrJustify(this.spriteBatch, Translator.theTranslator.get(LangPhrase.CONTROLS_AIMING), new Vector2(num50, 558f * num + num47), 0.4f, Game1.Text_Justification.LEFT);
 					this.drawStrJustify(this.spriteBatch, Translator.theTranslator.get(LangPhrase.CONTROLS_SELFDESTRUCT), new Vector2(800f - 196f * num, 403f * num + num47), 0.4f, Game1.Text_Justification.LEFT);
-					this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_RETURN), new Vector2(800f, 665f * num), Color.White, 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_RETURN)) / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+					this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.MENU_RETURN), new Vector2(800f, 665f * num), Color.White, 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.MENU_RETURN)) / 2f, 0.75f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 					this.spriteBatch.Draw(this.buttonBPIC, new Vector2(800f, 710f * num), null, Color.White, 0f, new Vector2((float)(this.buttonBPIC.Width / 2), (float)(this.buttonBPIC.Height / 2)), 0.85f, SpriteEffects.None, 0f);
 				}
 				if (!this.gameBegun)
@@ -902,7 +902,7 @@ namespace RoboCritters
 					if (this.roundBeginTimer.currentTime < 4.0)
 					{
 						float num52 = (float)(this.countdownPIC.Height / 4);
-						this.spriteBatch.Draw(this.countdownPIC, new Vector2(800f, 378f), new Rectangle?(new Rectangle(0, (int)(num52 * (float)(3 - (int)this.roundBeginTimer.currentTime)), this.countdownPIC.Width, (int)num52)), this.tankColors[(int)this.roundBeginTimer.currentTime], 0f, new Vector2((float)(this.countdownPIC.Width / 2), num52 / 2f), num51, SpriteEffects.None, 0f);
+						this.spriteBatch.Draw(this.countdownPIC, new Vector2(800f, 378f), new Rectangle?(new Rectangle(0, (int)(num52 * (float)(3 - (int)this.roundBeginTimer.currentTime)), this.countdownPIC.Width, (int)num52)), Game1.tankColors[(int)this.roundBeginTimer.currentTime], 0f, new Vector2((float)(this.countdownPIC.Width / 2), num52 / 2f), num51, SpriteEffects.None, 0f);
 					}
 				}
 				// The waiting fade only rises while a network round timer is stopped at exactly
@@ -927,7 +927,7 @@ namespace RoboCritters
 				// The overlay and text are drawn every frame, even when waitOnPlayersAlpha is 0
 				// and they are invisible.
 				this.spriteBatch.Draw(this.nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)this.waitOnPlayersAlpha));
-				this.spriteBatch.DrawOutlinedString(this.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS), new Vector2(800f, 430f), new Color(255, 255, 255, (int)(byte)this.waitOnPlayersAlpha), 0f, this.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
+				this.spriteBatch.DrawOutlinedString(Game1.cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS), new Vector2(800f, 430f), new Color(255, 255, 255, (int)(byte)this.waitOnPlayersAlpha), 0f, Game1.cartoonFONT.MeasureString(Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS)) / 2f, 1f, SpriteEffects.None, 0f, default(Color?), 1.5f, false, true);
 			}
 		}
 	}

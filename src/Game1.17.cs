@@ -214,7 +214,7 @@ namespace RoboCritters
 			else if (GameVariables.typeOfLevel == TypeOfLevel.Preset)
 			{
 				GameVariables.PresetLevelNo = (int)GameVariables.PresetLevelNo;
-				bool survivalFlag = this.isCurrentlySurvivalMode();
+				bool survivalFlag = Game1.isCurrentlySurvivalMode();
 				int existing = (int)GameVariables.PresetLevelNo;
 				do
 				{
@@ -240,17 +240,17 @@ namespace RoboCritters
 			// round of a game.
 			if (this.numberOfRoundsPlayed == 0)
 			{
-				this.lotteryWeapWeightTots = new Dictionary<TankSprite, float>();
-				for (int t2 = 0; t2 < this.tanks.Length; t2++)
+				Game1.lotteryWeapWeightTots = new Dictionary<TankSprite, float>();
+				for (int t2 = 0; t2 < Game1.tanks.Length; t2++)
 				{
-					this.lotteryWeapWeightTots[this.tanks[t2]] = 0f;
+					Game1.lotteryWeapWeightTots[Game1.tanks[t2]] = 0f;
 				}
 			}
-			for (int i = 0; i < this.tanks.Length; i++)
+			for (int i = 0; i < Game1.tanks.Length; i++)
 			{
-				for (int j = 0; j < this.tanks[i].weaponsInStock.Length; j++)
+				for (int j = 0; j < Game1.tanks[i].weaponsInStock.Length; j++)
 				{
-					this.tanks[i].weaponsInStock[j] = 0;
+					Game1.tanks[i].weaponsInStock[j] = 0;
 				}
 			}
 			bool actuallyPlayShuffle = false;
@@ -278,7 +278,7 @@ namespace RoboCritters
 				// saved, since survival modes may replace it.
 				if (chosenRandGameMode == Gamemode.Basic_Survival || chosenRandGameMode == Gamemode.Survival)
 				{
-					if (this.lastShuffledGameMode != Gamemode.Basic_Survival && this.lastShuffledGameMode != Gamemode.Survival)
+					if (Game1.lastShuffledGameMode != Gamemode.Basic_Survival && Game1.lastShuffledGameMode != Gamemode.Survival)
 					{
 						this.shufPlaneType = Game1.ThePlaneType;
 					}
@@ -286,7 +286,7 @@ namespace RoboCritters
 				// On leaving survival for a non-survival mode, the saved plane type is restored.
 				if (this.numberOfRoundsPlayed > 0)
 				{
-					if (this.lastShuffledGameMode == Gamemode.Basic_Survival || this.lastShuffledGameMode == Gamemode.Survival)
+					if (Game1.lastShuffledGameMode == Gamemode.Basic_Survival || Game1.lastShuffledGameMode == Gamemode.Survival)
 					{
 						if (chosenRandGameMode != Gamemode.Basic_Survival && chosenRandGameMode != Gamemode.Survival)
 						{
@@ -302,31 +302,31 @@ namespace RoboCritters
 			}
 			// Every mode starts from the default stock. The lottery modes below then clear it and
 			// grant only their weapons.
-			for (int k = 0; k < this.tanks.Length; k++)
+			for (int k = 0; k < Game1.tanks.Length; k++)
 			{
-				for (int j = 0; j < this.tanks[k].weaponsInStock.Length; j++)
+				for (int j = 0; j < Game1.tanks[k].weaponsInStock.Length; j++)
 				{
-					this.tanks[k].weaponsInStock[j] = GameConstants.InitialWeapons[j];
+					Game1.tanks[k].weaponsInStock[j] = GameConstants.InitialWeapons[j];
 				}
 			}
 			if (Game1.gamemode == Gamemode.Lottery)
 			{
 				// Tanks are ranked by the advantage they have received so far, lowest first.
 				// Ranking position drives how much chooseLotteryWeaps biases toward lower indexes.
-				List<KeyValuePair<TankSprite, float>> tankWeaps = this.lotteryWeapWeightTots.ToList<KeyValuePair<TankSprite, float>>();
+				List<KeyValuePair<TankSprite, float>> tankWeaps = Game1.lotteryWeapWeightTots.ToList<KeyValuePair<TankSprite, float>>();
 				tankWeaps.Sort((KeyValuePair<TankSprite, float> firstPair, KeyValuePair<TankSprite, float> nextPair) => firstPair.Value.CompareTo(nextPair.Value));
-				for (int i = 0; i < this.tanks.Length; i++)
+				for (int i = 0; i < Game1.tanks.Length; i++)
 				{
 					int tankWeapPosition = 0;
 					for (int j = 0; j < tankWeaps.Count; j++)
 					{
-						if (tankWeaps[j].Key == this.tanks[i])
+						if (tankWeaps[j].Key == Game1.tanks[i])
 						{
 							break;
 						}
 						// Only dictionary entries that are still current tanks count toward the
 						// position.
-						if (this.tanks.Contains(tankWeaps[j].Key))
+						if (Game1.tanks.Contains(tankWeaps[j].Key))
 						{
 							tankWeapPosition++;
 						}
@@ -334,32 +334,32 @@ namespace RoboCritters
 					// The first round is an unbiased draw. Later rounds apply the catch-up bias.
 					bool doReduct = this.numberOfRoundsPlayed > 0;
 					int[] nextTwoWeaps = this.chooseLotteryWeaps(tankWeapPosition, doReduct, customRand);
-					for (int k = 0; k < this.tanks[i].weaponsInStock.Length; k++)
+					for (int k = 0; k < Game1.tanks[i].weaponsInStock.Length; k++)
 					{
-						this.tanks[i].weaponsInStock[k] = 0;
+						Game1.tanks[i].weaponsInStock[k] = 0;
 					}
 					for (int k = 0; k < 2; k++)
 					{
 						int ptype = nextTwoWeaps[k];
 						// -1 marks a weapon as granted in this mode, in place of a finite count.
-						this.tanks[i].weaponsInStock[ptype] = -1;
-						this.lotteryWeapWeightTots[this.tanks[i]] += (float)GameConstants.weaponAdvantageWeights[ptype];
+						Game1.tanks[i].weaponsInStock[ptype] = -1;
+						Game1.lotteryWeapWeightTots[Game1.tanks[i]] += (float)GameConstants.weaponAdvantageWeights[ptype];
 					}
 				}
 			}
 			else if (Game1.gamemode == Gamemode.Flying_Lottery)
 			{
-				for (int l = 0; l < this.tanks.Length; l++)
+				for (int l = 0; l < Game1.tanks.Length; l++)
 				{
-					for (int j = 0; j < this.tanks[l].weaponsInStock.Length; j++)
+					for (int j = 0; j < Game1.tanks[l].weaponsInStock.Length; j++)
 					{
-						this.tanks[l].weaponsInStock[j] = 0;
+						Game1.tanks[l].weaponsInStock[j] = 0;
 					}
 					// Slot 6 is always granted, plus one random slot from 0 to 5, so the two never
 					// coincide.
-					this.tanks[l].weaponsInStock[6] = -1;
+					Game1.tanks[l].weaponsInStock[6] = -1;
 					int ranWep = customRand.Next(0, 6);
-					this.tanks[l].weaponsInStock[ranWep] = -1;
+					Game1.tanks[l].weaponsInStock[ranWep] = -1;
 				}
 			}
 			else if (Game1.gamemode == Gamemode.Mirror_Lottery)
@@ -372,19 +372,19 @@ namespace RoboCritters
 					wep2 = customRand.Next(0, 7);
 				}
 				while (wep2 == wep1);
-				for (int m = 0; m < this.tanks.Length; m++)
+				for (int m = 0; m < Game1.tanks.Length; m++)
 				{
-					for (int j = 0; j < this.tanks[m].weaponsInStock.Length; j++)
+					for (int j = 0; j < Game1.tanks[m].weaponsInStock.Length; j++)
 					{
-						this.tanks[m].weaponsInStock[j] = 0;
+						Game1.tanks[m].weaponsInStock[j] = 0;
 					}
-					this.tanks[m].weaponsInStock[wep1] = -1;
-					this.tanks[m].weaponsInStock[wep2] = -1;
+					Game1.tanks[m].weaponsInStock[wep1] = -1;
+					Game1.tanks[m].weaponsInStock[wep2] = -1;
 				}
 			}
 			// Stores the concrete mode picked, so the next Shuffle can detect survival
 			// transitions.
-			this.lastShuffledGameMode = Game1.gamemode;
+			Game1.lastShuffledGameMode = Game1.gamemode;
 			if (actuallyPlayShuffle)
 			{
 				Game1.gamemode = Gamemode.Shuffle;
@@ -476,7 +476,7 @@ namespace RoboCritters
 		{
 			SoundMgr.stopCurrentMusic(false);
 			this.updateLoops = 0f;
-			this.replayFrameNo = 0;
+			Game1.replayFrameNo = 0;
 			this.playerFlashersSW.reset();
 			if (NetworkMgr.IsNetworkGame)
 			{
@@ -484,9 +484,9 @@ namespace RoboCritters
 			}
 			// Replays reuse the first GameTime and music history of the recorded round so playback
 			// matches. The live history is saved to be restored after the game.
-			if (this.replayMode)
+			if (Game1.replayMode)
 			{
-				gameTime = this.replayFirstGameTime;
+				gameTime = Game1.replayFirstGameTime;
 				this.replayPreviousTrackAfterGame = new Dictionary<LandscapeType, string>(this.previousTrack);
 				this.previousTrack = new Dictionary<LandscapeType, string>(this.replayPreviousTrack);
 			}
@@ -494,8 +494,8 @@ namespace RoboCritters
 			{
 				// Live rounds snapshot the state that a later replay will need.
 				this.replayPreviousTrack = new Dictionary<LandscapeType, string>(this.previousTrack);
-				this.replayFirstGameTime = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
-				this.replayParityInts.Clear();
+				Game1.replayFirstGameTime = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
+				Game1.replayParityInts.Clear();
 			}
 			this.prevDeadTanksCount = -1;
 			this.gameUpdateDone = true;
@@ -506,16 +506,16 @@ namespace RoboCritters
 			this.resetProjectiles();
 			for (int i = 0; i < this.numberOfPlayers; i++)
 			{
-				this.tanks[i].resetTank(this.tankStartingPositions[i], Game1.gamemode);
+				Game1.tanks[i].resetTank(this.tankStartingPositions[i], Game1.gamemode);
 			}
-			foreach (TankSprite tank in this.tanks)
+			foreach (TankSprite tank in Game1.tanks)
 			{
 				if (tank.ai != null)
 				{
 					tank.ai.landscape = this.landscape;
 				}
 			}
-			this.plane = new Plane(Landscape.getHighestPointFromLandscapeData(), Game1.random, this.planePIC);
+			Game1.plane = new Plane(Landscape.getHighestPointFromLandscapeData(), Game1.random, this.planePIC);
 			if (Game1.gamemode == Gamemode.Basic_Survival || Game1.gamemode == Gamemode.Survival)
 			{
 				this.survivalMoneyTimer.reset();
@@ -523,7 +523,7 @@ namespace RoboCritters
 			}
 			// Starting at nuke and stepping forwards selects the first weapon the tank actually
 			// has.
-			foreach (TankSprite tank3 in this.tanks)
+			foreach (TankSprite tank3 in Game1.tanks)
 			{
 				tank3.selectedWeapon = ProjectileType.nuke;
 				tank3.changeWeaponForwards();
@@ -533,7 +533,7 @@ namespace RoboCritters
 			// code does not say.
 			for (int j = 0; j < 120; j++)
 			{
-				foreach (TankSprite tank4 in this.tanks)
+				foreach (TankSprite tank4 in Game1.tanks)
 				{
 					tank4.update(gameTime, false);
 				}
@@ -568,7 +568,7 @@ namespace RoboCritters
 					this.snow[i].initialise();
 				}
 			}
-			Ai.Init(RENDER_AREA_X, RENDER_AREA_Y, this.tankCheckSpotsPIC, this.mines, this.tanks, this.bombs, this.landscape, this.largeBombs, this.missiles, this.nukes, this.mervs, this.plane);
+			Ai.Init(RENDER_AREA_X, RENDER_AREA_Y, Game1.tankCheckSpotsPIC, this.mines, Game1.tanks, this.bombs, this.landscape, this.largeBombs, this.missiles, this.nukes, this.mervs, Game1.plane);
 			// Bloom presets are indexed by the landscape type value, so the preset array order
 			// must match the enum.
 			this.bloom.ActiveSettings = BloomSettings.PresetSettings[(int)GameVariables.landscapeType];
@@ -591,15 +591,15 @@ namespace RoboCritters
 			weightings.Add(new KeyValuePair<int, int>(1, 40));
 			weightings.Add(new KeyValuePair<int, int>(2, 30));
 			weightings.Add(new KeyValuePair<int, int>(3, 20));
-			this.amountOfMoney = (AmountOfMoney)this.weightedRandom(weightings, null);
-			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_MONEY, this.amountOfMoney.ToString());
+			Game1.amountOfMoney = (AmountOfMoney)this.weightedRandom(weightings, null);
+			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_MONEY, Game1.amountOfMoney.ToString());
 			weightings = new List<KeyValuePair<int, int>>();
 			weightings.Add(new KeyValuePair<int, int>(0, 10));
 			weightings.Add(new KeyValuePair<int, int>(1, 40));
 			weightings.Add(new KeyValuePair<int, int>(2, 30));
 			weightings.Add(new KeyValuePair<int, int>(3, 20));
-			this.fireRate = (FireRate)this.weightedRandom(weightings, null);
-			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_FIRERATE, this.fireRate.ToString());
+			Game1.fireRate = (FireRate)this.weightedRandom(weightings, null);
+			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_FIRERATE, Game1.fireRate.ToString());
 			weightings = new List<KeyValuePair<int, int>>();
 			weightings.Add(new KeyValuePair<int, int>(0, 15));
 			weightings.Add(new KeyValuePair<int, int>(1, 20));
@@ -607,24 +607,24 @@ namespace RoboCritters
 			weightings.Add(new KeyValuePair<int, int>(3, 35));
 			weightings.Add(new KeyValuePair<int, int>(4, 30));
 			weightings.Add(new KeyValuePair<int, int>(5, 20));
-			this.collectables = (Collectables)this.weightedRandom(weightings, null);
-			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_COLLECTABLES, this.collectables.ToString());
+			Game1.collectables = (Collectables)this.weightedRandom(weightings, null);
+			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_COLLECTABLES, Game1.collectables.ToString());
 			weightings = new List<KeyValuePair<int, int>>();
 			weightings.Add(new KeyValuePair<int, int>(0, 5));
 			weightings.Add(new KeyValuePair<int, int>(1, 15));
 			weightings.Add(new KeyValuePair<int, int>(2, 35));
 			weightings.Add(new KeyValuePair<int, int>(3, 30));
 			weightings.Add(new KeyValuePair<int, int>(4, 25));
-			this.energyRate = (EnergyRate)this.weightedRandom(weightings, null);
-			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_ENERGY, this.energyRate.ToString());
+			Game1.energyRate = (EnergyRate)this.weightedRandom(weightings, null);
+			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_ENERGY, Game1.energyRate.ToString());
 			weightings = new List<KeyValuePair<int, int>>();
 			weightings.Add(new KeyValuePair<int, int>(0, 15));
 			weightings.Add(new KeyValuePair<int, int>(1, 10));
 			weightings.Add(new KeyValuePair<int, int>(2, 35));
 			weightings.Add(new KeyValuePair<int, int>(3, 25));
 			weightings.Add(new KeyValuePair<int, int>(4, 10));
-			this.tankHealth = (TankHealth)this.weightedRandom(weightings, null);
-			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_HEALTH, this.tankHealth.ToString());
+			Game1.tankHealth = (TankHealth)this.weightedRandom(weightings, null);
+			this.gameOptionMenu.setOptionValue(LangPhrase.OPTIONS_LABEL_HEALTH, Game1.tankHealth.ToString());
 			// Survival modes keep their plane setting. Otherwise, any plane type except
 			// SURVIVAL_MODE is drawn.
 			if (Game1.gamemode != Gamemode.Survival && Game1.gamemode != Gamemode.Basic_Survival)
@@ -643,75 +643,75 @@ namespace RoboCritters
 		{
 			// Each option maps to a multiplier. Values not listed leave the previous GameVariables
 			// value in place.
-			if (this.amountOfMoney == AmountOfMoney.Low)
+			if (Game1.amountOfMoney == AmountOfMoney.Low)
 			{
 				GameVariables.MoneyRate = 1f;
 			}
-			else if (this.amountOfMoney == AmountOfMoney.Normal)
+			else if (Game1.amountOfMoney == AmountOfMoney.Normal)
 			{
 				GameVariables.MoneyRate = 1.5f;
 			}
-			else if (this.amountOfMoney == AmountOfMoney.More)
+			else if (Game1.amountOfMoney == AmountOfMoney.More)
 			{
 				GameVariables.MoneyRate = 2f;
 			}
-			else if (this.amountOfMoney == AmountOfMoney.Flush)
+			else if (Game1.amountOfMoney == AmountOfMoney.Flush)
 			{
 				GameVariables.MoneyRate = 2.75f;
 			}
-			if (this.fireRate == FireRate.Slow)
+			if (Game1.fireRate == FireRate.Slow)
 			{
 				GameVariables.FireWaitWeight = 1.5f;
 			}
-			else if (this.fireRate == FireRate.Normal)
+			else if (Game1.fireRate == FireRate.Normal)
 			{
 				GameVariables.FireWaitWeight = 1f;
 			}
-			else if (this.fireRate == FireRate.Fast)
+			else if (Game1.fireRate == FireRate.Fast)
 			{
 				GameVariables.FireWaitWeight = 0.75f;
 			}
-			else if (this.fireRate == FireRate.Blitz)
+			else if (Game1.fireRate == FireRate.Blitz)
 			{
 				GameVariables.FireWaitWeight = 0.5f;
 			}
-			if (this.energyRate == EnergyRate.Off)
+			if (Game1.energyRate == EnergyRate.Off)
 			{
 				GameVariables.EnergyRate = 0f;
 			}
-			else if (this.energyRate == EnergyRate.Slow)
+			else if (Game1.energyRate == EnergyRate.Slow)
 			{
 				GameVariables.EnergyRate = 0.75f;
 			}
-			else if (this.energyRate == EnergyRate.Normal)
+			else if (Game1.energyRate == EnergyRate.Normal)
 			{
 				GameVariables.EnergyRate = 1f;
 			}
-			else if (this.energyRate == EnergyRate.Fast)
+			else if (Game1.energyRate == EnergyRate.Fast)
 			{
 				GameVariables.EnergyRate = 1.5f;
 			}
-			else if (this.energyRate == EnergyRate.Tesla)
+			else if (Game1.energyRate == EnergyRate.Tesla)
 			{
 				GameVariables.EnergyRate = 2f;
 			}
-			if (this.tankHealth == TankHealth.Instadeath)
+			if (Game1.tankHealth == TankHealth.Instadeath)
 			{
 				GameVariables.tankHealth = 4f;
 			}
-			else if (this.tankHealth == TankHealth.Low)
+			else if (Game1.tankHealth == TankHealth.Low)
 			{
 				GameVariables.tankHealth = 80f;
 			}
-			else if (this.tankHealth == TankHealth.Normal)
+			else if (Game1.tankHealth == TankHealth.Normal)
 			{
 				GameVariables.tankHealth = 160f;
 			}
-			else if (this.tankHealth == TankHealth.High)
+			else if (Game1.tankHealth == TankHealth.High)
 			{
 				GameVariables.tankHealth = 225f;
 			}
-			else if (this.tankHealth == TankHealth.Demigod)
+			else if (Game1.tankHealth == TankHealth.Demigod)
 			{
 				GameVariables.tankHealth = 380f;
 			}
@@ -812,7 +812,7 @@ namespace RoboCritters
 		// Token: 0x060007B8 RID: 1976 RVA: 0x00069cfc File Offset: 0x00067efc
 		private void pauseOnControllerDisconnect()
 		{
-			foreach (TankSprite ts in this.tanks)
+			foreach (TankSprite ts in Game1.tanks)
 			{
 				// Pauses only for live human players whose pad has disconnected. AI tanks and dead
 				// tanks are ignored.
@@ -836,9 +836,9 @@ namespace RoboCritters
 			{
 				return;
 			}
-			this.pausedBy = i;
+			Game1.pausedBy = i;
 			SoundMgr.slidingPlaySound(SoundEffectType.menuSelect2, 800f);
-			foreach (TankSprite tank in this.tanks)
+			foreach (TankSprite tank in Game1.tanks)
 			{
 				tank.resetVibrations();
 			}
@@ -849,7 +849,7 @@ namespace RoboCritters
 		// Token: 0x060007BA RID: 1978 RVA: 0x00069ddc File Offset: 0x00067fdc
 		private void unpauseGame(int i)
 		{
-			this.pausedBy = -1;
+			Game1.pausedBy = -1;
 			SoundMgr.slidingPlaySound(SoundEffectType.menuSelect2, 800f);
 			// Network games do not resume audio here. Locally, jetpack loops are paused again for
 			// any tank not flying.
@@ -857,7 +857,7 @@ namespace RoboCritters
 			{
 				SoundMgr.toggleGameMusicPause(false);
 				SoundMgr.WavExecMgr.ResumeAll();
-				foreach (TankSprite ts in this.tanks)
+				foreach (TankSprite ts in Game1.tanks)
 				{
 					if (ts.tankstate != TankState.flying)
 					{

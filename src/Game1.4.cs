@@ -197,7 +197,7 @@ namespace RoboCritters
 
                 titleOptionsTimer.start();
             }
-            this.removeItemsOnDeleteList();
+            Game1.removeItemsOnDeleteList();
         }
         void updateManualScreen(GameTime gameTime)
         {
@@ -422,7 +422,7 @@ namespace RoboCritters
                     SoundMgr.slidingPlaySound(SoundEffectType.menuSelect, 800f);
                     // The level is generated on another thread, then the game screen is built; the
                     // flag above stops A from triggering this again.
-                    this.RunAsynchronously(this.optScreen_generateLevel, this.optScreeen_moveToGamescreen);
+                    Game1.RunAsynchronously(this.optScreen_generateLevel, this.optScreeen_moveToGamescreen);
                 }
                 else if (Input.getGpadState(this.optScreenPIndex).Buttons.B == ButtonState.Pressed)
                 {
