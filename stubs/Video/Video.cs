@@ -70,12 +70,12 @@ namespace Microsoft.Xna.Framework.Media
     {
         protected override Video Read(ContentReader input, Video existingInstance)
         {
-            input.ReadObject<string>();
-            var video = new Video { Duration = TimeSpan.FromMilliseconds(input.ReadObject<int>()) };
-            video.Width = input.ReadObject<int>();
-            video.Height = input.ReadObject<int>();
-            input.ReadObject<float>();
-            input.ReadObject<int>();
+            input.ReadString();
+            var video = new Video { Duration = TimeSpan.FromMilliseconds(input.ReadInt32()) };
+            video.Width = input.ReadInt32();
+            video.Height = input.ReadInt32();
+            input.ReadSingle();
+            input.ReadInt32();
             video.Device = ((IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
             return video;
         }
