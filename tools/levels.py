@@ -1,5 +1,6 @@
 # Writes the preset levels Content/LandscapeTextures/Customs/custom<N>.dat.zip in the layout
-# MonoLevelData reads: gently rolling ground, a ceiling where GameConstants.PremadeIsCavern says so. Run from the repository root.
+# MonoLevelData reads: gently rolling ground, a ceiling where GameConstants.PremadeIsCavern says so.
+# Run from the repository root.
 import math, re, struct, zipfile
 src = open('src/GameConstants.cs').read()
 caverns = re.findall(r'true|false', re.search(r'PremadeIsCavern = \{(.*?)\}', src, re.S).group(1))
@@ -29,5 +30,5 @@ for n in range(1, len(caverns) + 1):
             'i[]=cheeseSetLens,P[]=cheeseHoles,i[]=cheeseRads,B=OverlayFormat,B[]=overlayA,B[]=groundTypes,B[]=GroundAlpha')
         + i32(W, H) + bytes([cav]) + pts(start) + pts(feats) + i32(NBINS, BIN, len(bins), *bins)
         + i32(1, 0) + i32(0) + i32(0) + bytes([0]) + arr(bytes(W * H)) + arr(g) + arr(bytes(255 if v else 0 for v in g)))
-    with zipfile.ZipFile('src/Content/LandscapeTextures/Customs/custom%d.dat.zip' % n, 'w', zipfile.ZIP_DEFLATED, compresslevel=9) as z:
-        z.writestr('custom%d.dat' % n, data)
+    with zipfile.ZipFile('src/Content/LandscapeTextures/Customs/custom%d.dat.zip' % n, 'w') as z:
+        z.writestr(zipfile.ZipInfo('custom%d.dat' % n), data, zipfile.ZIP_DEFLATED, 9)
