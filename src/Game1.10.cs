@@ -76,9 +76,6 @@ namespace RoboCritters
                     spriteBatch.Draw(texture, offs, null, Color.White, 0f, new Vector2(texture.Width / 2, 0f), Vector2.One, SpriteEffects.None, 0f);
             }
             spriteBatch.End();
-            // A second End follows the one just above it. The caller's batch must be open on
-            // entry, and any reorder here changes which Begin each End closes.
-            spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null);
             spriteBatch.Draw(mainMenuBgPIC2, vidpos, null, Color.White, 0, new Vector2(mainMenuBgPIC2.Width / 2, mainMenuBgPIC2.Height / 2), SCALE_VEC, SpriteEffects.None, 0f);
             spriteBatch.End();
