@@ -13,7 +13,7 @@ namespace RoboCritters.Menu
     }
 
     /// <summary>
-    /// Title above, value below, gap pixels apart. The selected value pulses between arrows
+    /// Title above, value below, each gap pixels from the centre. The selected value pulses between arrows
     /// placed outside the widest value, so they do not move as the value changes.
     /// </summary>
     class MenuOptionStratAboveBelow : MenuOptionDrawStrategy
@@ -28,7 +28,7 @@ namespace RoboCritters.Menu
 
         public override void draw(SpriteBatch spriteBatch, SpriteFont font, Vector2 pos, string title, string value, Vector2 largestValue, bool selected)
         {
-            Vector2 half = new Vector2(0, (gap + font.LineSpacing * TextScale) / 2);
+            Vector2 half = new Vector2(0, gap);
             float pulse = selected ? 1 + 0.1f * (float)Math.Sin(Game1.gameTime.TotalGameTime.TotalSeconds * 7.5) : 1;
             spriteBatch.DrawOutlinedString(font, title, pos - half, Color.White, 0, font.MeasureString(title) / 2, TextScale, SpriteEffects.None, 0, null, 1.5f);
             spriteBatch.DrawOutlinedString(font, value, pos + half, selected ? Color.Yellow : Color.Red, 0, font.MeasureString(value) / 2, TextScale * pulse, SpriteEffects.None, 0, null, 1.5f);
