@@ -14,7 +14,7 @@ for n in range(1, len(caverns) + 1):
     ph, k = n * 0.7, 1 + n % 3
     floor = [int(680 + (20 + n % 4 * 12) * math.sin(2 * math.pi * k * x / W + ph)) for x in range(W)]
     ceil = [int(200 + 30 * math.sin(2 * math.pi * (k + 1) * x / W - ph)) for x in range(W)] if cav else [0] * W
-    top = min(ceil) if cav else min(floor) - 1
+    top = min(ceil) - 1 if cav else min(floor) - 1
     H = 900 - top
     g = bytearray(W * H)
     for y in range(H):
