@@ -152,7 +152,7 @@ namespace RoboCritters {
                                                     nukeFlashTimer.reset();
                                                     nukeFlashTimer.start();
                                                 } else {
-                                                    nukeFlashTimer = new Timer((double)2.6f);
+                                                    nukeFlashTimer = new Timer((double)2.6f, true);
                                                     endingFlash = true;
                                                     SoundMgr.slidingPlaySound(SoundEffectType.nukeHit, 800f);
                                                 }

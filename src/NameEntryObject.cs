@@ -121,14 +121,15 @@ namespace RoboCritters
             if (!readyForActionStopped)
             {
                 Vector2 origin = new Vector2(arrow.Width, arrow.Height) / 2;
-                spriteBatch.Draw(arrow, pos + new Vector2(-120, 0), null, Color.White, 0, origin, 0.15f, SpriteEffects.FlipHorizontally, 0);
-                spriteBatch.Draw(arrow, pos + new Vector2(120, 0), null, Color.White, 0, origin, 0.15f, SpriteEffects.None, 0);
+                float scale = 48f / arrow.Height; // 48 pixels high, whatever the texture's size
+                spriteBatch.Draw(arrow, pos + new Vector2(-120, 0), null, Color.White, 0, origin, scale, SpriteEffects.FlipHorizontally, 0);
+                spriteBatch.Draw(arrow, pos + new Vector2(120, 0), null, Color.White, 0, origin, scale, SpriteEffects.None, 0);
                 drawIcon(spriteBatch, buttonA, pos + new Vector2(0, 125), 45);
             }
             else if (!isAi && canAddAi())
             {
-                drawIcon(spriteBatch, buttonX, pos + new Vector2(-30, 125), 45);
-                drawIcon(spriteBatch, computerIcon, pos + new Vector2(30, 125), 45);
+                drawIcon(spriteBatch, buttonX, pos + new Vector2(-30, 135), 45);
+                drawIcon(spriteBatch, computerIcon, pos + new Vector2(30, 135), 45);
             }
         }
 

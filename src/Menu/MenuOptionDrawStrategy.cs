@@ -37,8 +37,9 @@ namespace RoboCritters.Menu
                 Texture2D arrow = Game1.theGame.menuArrow;
                 Vector2 arrowOffset = new Vector2(largestValue.X * TextScale / 2 + 30, 0);
                 Vector2 origin = new Vector2(arrow.Width, arrow.Height) / 2;
-                spriteBatch.Draw(arrow, pos + half - arrowOffset, null, Color.White, 0, origin, 0.15f, SpriteEffects.FlipHorizontally, 0);
-                spriteBatch.Draw(arrow, pos + half + arrowOffset, null, Color.White, 0, origin, 0.15f, SpriteEffects.None, 0);
+                float scale = 32f / arrow.Height; // 32 pixels high, whatever the texture's size
+                spriteBatch.Draw(arrow, pos + half - arrowOffset, null, Color.White, 0, origin, scale, SpriteEffects.FlipHorizontally, 0);
+                spriteBatch.Draw(arrow, pos + half + arrowOffset, null, Color.White, 0, origin, scale, SpriteEffects.None, 0);
             }
         }
     }
