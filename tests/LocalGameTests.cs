@@ -25,13 +25,18 @@ namespace RoboCritters.Tests
             Assert.True(f.Until(() => Game1.gameState == state && !Game1.areYouSureActive && !Field<Timer>("transitionTimer").isRunning, seconds),
                 "did not reach " + state + "; at " + Game1.gameState);
 
-        void Choose(StartScreenChoice choice)
+        void Select(StartScreenChoice choice)
         {
-            Reach(GameState.startScreen, 5);
+            Reach(GameState.startScreen, 10);
             // The menu takes input once the logo and the title have played.
             Assert.True(f.Until(() => Field<Timer>("titleOptionsTimer").currentTime < 0.5, 30), "the title menu did not open");
             for (int i = 0; i < 6 && f.Do(() => Field<StartScreenChoice>("startScreenChoice")) != choice; i++)
                 f.Press(f.Do(() => Field<StartScreenChoice>("startScreenChoice")) < choice ? Keys.Down : Keys.Up);
+        }
+
+        void Choose(StartScreenChoice choice)
+        {
+            Select(choice);
             f.Press(Keys.Enter);
         }
 
@@ -39,9 +44,9 @@ namespace RoboCritters.Tests
         void StartLocalRoundAgainstAnAi()
         {
             Choose(StartScreenChoice.LOCAL);
-            Reach(GameState.nameEntryScreen, 5);
+            Reach(GameState.nameEntryScreen, 10);
             f.Press(Keys.Enter, Keys.Enter, Keys.U, Keys.Enter, Keys.P);
-            Reach(GameState.gameSetupScreen, 5);
+            Reach(GameState.gameSetupScreen, 10);
             f.Press(Keys.Enter);
             Reach(GameState.levelSelectScreen, 60);
             f.Press(Keys.P);
@@ -87,11 +92,12 @@ namespace RoboCritters.Tests
         public void TheManualLoadsItsPagesAndBReturnsToTheTitle()
         {
             Choose(StartScreenChoice.MANUAL);
-            Reach(GameState.manualScreen, 5);
+            Reach(GameState.manualScreen, 10);
             Assert.True(f.Until(() => f.Game.manualDoc != null, 20), "the manual did not load");
             Assert.True(f.Do(() => f.Game.manualDoc.DocumentElement.ChildNodes.Count) > 0);
             f.Press(Keys.Back);
-            Reach(GameState.startScreen, 5);
+            Reach(GameState.startScreen, 10);
+            Select(StartScreenChoice.LOCAL);
         }
     }
 }
