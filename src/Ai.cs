@@ -229,11 +229,12 @@ namespace RoboCritters
 
                 #region gets the tank to move in the right direction
                 // When the best cell is the current column, thrust is applied against the current
-                // horizontal velocity to brake. Otherwise the tank pushes toward the target until
+                // horizontal velocity to brake; on the ground, where walking sets the speed outright,
+                // the stick is let go instead. Otherwise the tank pushes toward the target until
                 // it is moving that way faster than 10, then coasts.
                 if (bestX == 0)
                 {
-                    newMovement = new Vector2(-Math.Sign(tank.velocity.X), 0);
+                    newMovement = new Vector2(tank.tankstate == TankState.normal ? 0 : -Math.Sign(tank.velocity.X), 0);
                 }
                 else if (Math.Sign(bestX) != Math.Sign(tank.velocity.X) || Math.Abs(tank.velocity.X) < 10)
                 {
@@ -498,7 +499,7 @@ namespace RoboCritters
                         // tried.
                         for (power = GameVariables.ShotPower * 3; !finished && power >= -GameVariables.ShotPower * 3; power -= (GameVariables.ShotPower * 3) * 2 / 40)
                         {
-                            wantedShot = new Vector2(0, power + tank.actualVelocity.Y);
+                            wantedShot = new Vector2(0, power - tank.actualVelocity.Y);
                             // This is the quadratic discriminant for reaching the target's height
                             // at that launch speed. If it is negative, this speed cannot reach the
                             // target's height.
@@ -507,10 +508,6 @@ namespace RoboCritters
                             {
                                 wantedShot.X = tv.X - GameVariables.Gravity * vel.X / (-wantedShot.Y + Sqrt(determinant));//This is counting on gravity being positive in the wrong direction, thus the - sign
 
-                                // The tank's own velocity is removed because the projectile
-                                // inherits it.
-                                wantedShot = wantedShot - tank.actualVelocity;
-                                shootPower = wantedShot.Length();
                                 // A solution pointing away from the target is reversed so the shot
                                 // always heads toward the target's side.
                                 if (Math.Sign(target.position.X - tank.turretOrigin.X) != Math.Sign(wantedShot.X))
@@ -518,6 +515,10 @@ namespace RoboCritters
                                     wantedShot.X *= -1;
                                     wantedShot.Y *= -1;
                                 }
+                                // The tank's own velocity (screen Y is down) is removed because the
+                                // projectile inherits it.
+                                wantedShot = wantedShot - new Vector2(tank.actualVelocity.X, -tank.actualVelocity.Y);
+                                shootPower = wantedShot.Length();
                                 // Only solutions with power between 1 and 3 times ShotPower are
                                 // kept. Among paths that reach the target, the one with the fewest
                                 // terrain steps wins, and on a tie the shorter flight wins.
@@ -526,7 +527,7 @@ namespace RoboCritters
                                     int p, c;
 
                                     bool v;
-                                    countCollisionsOnPath(tank.turretOrigin, wantedShot, target.position, 100f, out p, out c, out v);
+                                    countCollisionsOnPath(tank.turretOrigin, wantedShot + new Vector2(tank.actualVelocity.X, -tank.actualVelocity.Y), target.position, 100f, out p, out c, out v);
                                     if (v)
                                     {
                                         if (c < collisions || (c == collisions && p < steps))
