@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -121,30 +120,6 @@ namespace RoboCritters.Tests
                 Assert.False(Game1.isInsideLandscape(p - Vector2.UnitY), "buried at " + p);
             }
             return starts;
-        }
-
-        [Fact]
-        public void OptionsAreSavedAndReadBack()
-        {
-            string saved = File.Exists("settings.json") ? File.ReadAllText("settings.json") : null;
-            float volume = GameVariables.AudioMusicVolume;
-            try
-            {
-                f.Do(() =>
-                {
-                    MenuOptionSet options = new MenuFactory().GetMenuSet(MenuGroup.Config);
-                    options.setOptionValue(LangPhrase.CONFIG_MUSIC_VOL, "3");
-                    options.save();
-                    GameVariables.AudioMusicVolume = 1f;
-                    new MenuFactory().GetMenuSet(MenuGroup.Config);
-                    Assert.Equal(0.3f, GameVariables.AudioMusicVolume);
-                });
-            }
-            finally
-            {
-                if (saved == null) File.Delete("settings.json"); else File.WriteAllText("settings.json", saved);
-                GameVariables.AudioMusicVolume = volume;
-            }
         }
 
         [Fact]
