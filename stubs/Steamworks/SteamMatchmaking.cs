@@ -1,6 +1,8 @@
 // Stand-in for Steamworks.NET's SteamMatchmaking (Steam lobbies). A lobby is a folder
 // "lobby-<id>" in the shared folder: "data.json" (owner, joinable flag, size, key/value data),
-// written only by the owner, and an empty "member-<user id>" file written by each member.
+// written only by the owner, and a "member-<user id>" file written by each member: empty while it
+// is in, the time it left once it has left. Like Steam's servers, which pass a member's leaving on
+// to the others a moment later, the others still see it in the lobby for LeaveRelayMs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +32,7 @@ namespace Steamworks
         private static readonly Dictionary<ulong, List<ulong>> joined = new Dictionary<ulong, List<ulong>>();
         private static List<ulong> found = new List<ulong>();
         private static readonly Random random = new Random();
+        private const long LeaveRelayMs = 1500;
 
         private static string DirOf(ulong lobby)
         {
@@ -45,7 +48,15 @@ namespace Steamworks
             l = new Lobby { Read = Environment.TickCount64 };
             try
             {
-                l.Members = Directory.GetFiles(DirOf(id), "member-*").Select(f => ulong.Parse(Path.GetFileName(f).Substring(7))).OrderBy(m => m).ToList();
+                long now = DateTime.UtcNow.Ticks / 10000;
+                foreach (string f in Directory.GetFiles(DirOf(id), "member-*"))
+                {
+                    ulong member = ulong.Parse(Path.GetFileName(f).Substring(7));
+                    string left = File.ReadAllText(f);
+                    if (left == "" || member != Client.Me.m_SteamID && now - long.Parse(left) < LeaveRelayMs)
+                        l.Members.Add(member);
+                }
+                l.Members.Sort();
                 l.File = JsonConvert.DeserializeObject<LobbyFile>(File.ReadAllText(Path.Combine(DirOf(id), "data.json")));
             }
             catch (IOException)
@@ -133,10 +144,14 @@ namespace Steamworks
             lock (Client.Sync)
             {
                 ulong id = steamIDLobby.m_SteamID;
-                File.Delete(Path.Combine(DirOf(id), "member-" + Client.Me.m_SteamID));
+                string file = Path.Combine(DirOf(id), "member-" + Client.Me.m_SteamID);
                 joined.Remove(id);
                 cache.Remove(id);
-                if (Directory.Exists(DirOf(id)) && Get(id).Members.Count == 0)
+                if (!File.Exists(file))
+                    return;
+                File.WriteAllText(DirOf(id) + "/left-" + Client.Me.m_SteamID, (DateTime.UtcNow.Ticks / 10000).ToString());
+                File.Move(DirOf(id) + "/left-" + Client.Me.m_SteamID, file, true);
+                if (Directory.GetFiles(DirOf(id), "member-*").All(f => File.ReadAllText(f) != ""))
                     Directory.Delete(DirOf(id), true);
             }
         }
@@ -152,7 +167,8 @@ namespace Steamworks
         {
             foreach (string dir in Directory.GetDirectories(Client.Dir, "lobby-*"))
             {
-                if (File.Exists(Path.Combine(dir, "member-" + Client.Me.m_SteamID)))
+                string file = Path.Combine(dir, "member-" + Client.Me.m_SteamID);
+                if (File.Exists(file) && File.ReadAllText(file) == "")
                     LeaveLobby(new CSteamID(ulong.Parse(Path.GetFileName(dir).Substring(6))));
             }
         }

@@ -99,11 +99,13 @@ namespace Steamworks
         }
     }
 
-    /// <summary>A handler for the result of one asynchronous call, delivered by SteamAPI.RunCallbacks.</summary>
+    /// <summary>A handler for the result of one asynchronous call, delivered by SteamAPI.RunCallbacks
+    /// (a result that comes before its handler is Set waits for it, as Steam keeps it).</summary>
     public sealed class CallResult<T> where T : struct
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
         private static readonly List<CallResult<T>> all = new List<CallResult<T>>();
+        private static readonly Dictionary<ulong, T> waiting = new Dictionary<ulong, T>();
         private static ulong lastCall;
         private APIDispatchDelegate func;
         private ulong call;
@@ -118,25 +120,38 @@ namespace Steamworks
 
         public void Set(SteamAPICall_t hAPICall)
         {
+            T data;
             lock (Client.Sync)
+            {
                 call = hAPICall.m_SteamAPICall;
+                if (waiting.Remove(call, out data))
+                    Deliver(call, data);
+            }
         }
 
         internal static SteamAPICall_t Post(T data)
         {
             ulong id = ++lastCall;
+            Deliver(id, data);
+            return new SteamAPICall_t { m_SteamAPICall = id };
+        }
+
+        private static void Deliver(ulong id, T data)
+        {
             Client.Queue.Enqueue(() =>
             {
-                foreach (CallResult<T> c in all.ToArray())
+                CallResult<T> c;
+                lock (Client.Sync)
                 {
-                    if (c.call == id)
-                    {
+                    c = all.Find(r => r.call == id);
+                    if (c == null)
+                        waiting[id] = data;
+                    else
                         c.call = 0;
-                        c.func(data, false);
-                    }
                 }
+                if (c != null)
+                    c.func(data, false);
             });
-            return new SteamAPICall_t { m_SteamAPICall = id };
         }
     }
 }
