@@ -370,8 +370,8 @@ namespace RoboCritters
             /*capture render target*/
             Color[] data = new Color[defaultRenderTarget.Width * defaultRenderTarget.Height];
             // The last rendered frame is copied into transitionOld before any state change, so the
-            // old screen can fade out. The lock shares the target with other users of it.
-            lock (defaultRenderTarget)
+            // old screen can fade out. Called from the network thread, GetData waits for the game
+            // thread, so it takes no lock that Draw holds.
             {
                 defaultRenderTarget.GetData(data);
             }

@@ -36,24 +36,25 @@ namespace RoboCritters.Tests
 
         public static int Main(string[] args)
         {
+            log4net.Config.XmlConfigurator.Configure(new FileInfo("Content/log4net.config"));
             GameFixture g = new GameFixture();
             OpenOnline(g);
             if (args[0] == "host")
             {
-                Assert.True(PressUntil(g, Keys.O, () => Game1.gameState == GameState.hostScreen, 60));
+                Assert.True(PressUntil(g, Keys.O, () => Game1.gameState == GameState.hostScreen, 60, 5));
                 Console.WriteLine("hosting");
                 Assert.True(g.Until(() => NetworkMgr.numPlayers() == 2, 300));
-                Assert.True(PressUntil(g, Keys.P, () => NetworkMgr.slots[0].ready, 30));
+                Assert.True(PressUntil(g, Keys.P, () => NetworkMgr.slots[0].ready, 30, 3));
                 Assert.True(g.Until(() => Game1.gameState == GameState.levelSelectScreen, 120));
                 Console.WriteLine("begun " + g.Do(() => Landscape(g.Game)));
             }
             else
             {
                 Console.WriteLine("joining");
-                // Joins the first listed game, and again after being kicked (A also closes the notice).
+                // Joins the first listed game, and again after being kicked (A first closes the notice).
                 while (true)
                 {
-                    g.Until(() => Game1.gameState == GameState.lobbyScreen && NetworkMgr.availableGames.Count > 0, 3600);
+                    g.Until(() => Game1.gameState == GameState.lobbyScreen && (NetworkMgr.availableGames.Count > 0 || Private<bool>(g.Game, "showOverlayMessage")), 3600);
                     g.Press(Keys.Enter);
                     g.Frames(30);
                 }
@@ -78,10 +79,11 @@ namespace RoboCritters.Tests
         static void OpenOnline(GameFixture g)
         {
             Assert.True(PressUntil(g, Keys.Down, () => Private<StartScreenChoice>(g.Game, "startScreenChoice") == StartScreenChoice.NETWORK, 60));
-            Assert.True(PressUntil(g, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30));
+            Assert.True(PressUntil(g, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30, 5));
         }
 
-        static bool PressUntil(GameFixture g, Keys key, Func<bool> condition, double seconds)
+        /// <summary>Presses the key, and again each time the condition has not come within settle seconds.</summary>
+        static bool PressUntil(GameFixture g, Keys key, Func<bool> condition, double seconds, double settle = 0.3)
         {
             Stopwatch clock = Stopwatch.StartNew();
             while (!g.Do(condition))
@@ -89,7 +91,7 @@ namespace RoboCritters.Tests
                 if (clock.Elapsed.TotalSeconds > seconds)
                     return false;
                 g.Press(key);
-                g.Frames(20);
+                g.Until(condition, settle);
             }
             return true;
         }
@@ -134,7 +136,7 @@ namespace RoboCritters.Tests
 
             public void Kill()
             {
-                process.Kill();
+                process.Kill(true);
                 process.WaitForExit();
             }
 
@@ -150,10 +152,10 @@ namespace RoboCritters.Tests
         {
             if (Game1.gameState == GameState.hostScreen)
             {
-                Assert.True(PressUntil(f, Keys.Back, () => Game1.areYouSureActive, 30));
-                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30));
+                Assert.True(PressUntil(f, Keys.Back, () => Game1.areYouSureActive, 30, 2));
+                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30, 5));
             }
-            Assert.True(PressUntil(f, Keys.Back, () => Game1.gameState == GameState.startScreen, 30));
+            Assert.True(PressUntil(f, Keys.Back, () => Game1.gameState == GameState.startScreen, 30, 5));
         }
 
         [Fact]
@@ -166,16 +168,16 @@ namespace RoboCritters.Tests
                 Assert.True(f.Until(() => NetworkMgr.availableGames.Count > 0, 30));
                 LobbyGameInfo listed = NetworkMgr.availableGames[0];
                 Assert.Equal(new[] { "Peer", "1", "6" }, new[] { listed.HostName, listed.CurrentNumPlayers, listed.MaxAllowedPlayers });
-                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.hostScreen && NetworkMgr.numPlayers() == 2, 60));
+                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.hostScreen && NetworkMgr.numPlayers() == 2, 60, 10));
                 Assert.Equal("Peer", NetworkMgr.slots[0].Gamer.GamerName);
-                Assert.True(PressUntil(f, Keys.P, () => NetworkMgr.slots[1].ready, 30));
+                Assert.True(PressUntil(f, Keys.P, () => NetworkMgr.slots[1].ready, 30, 3));
                 string begun = host.Expect("begun", 120);
                 Assert.True(f.Until(() => Game1.gameState == GameState.levelSelectScreen, 60));
                 Assert.Equal(begun, f.Do(() => "begun " + Landscape(f.Game)));
                 // The host gone, this copy says so and goes back to the lobby screen.
                 host.Kill();
                 Assert.True(f.Until(() => Private<bool>(f.Game, "showOverlayMessage"), 60));
-                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30));
+                Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.lobbyScreen, 30, 5));
                 BackToTitle();
             }
         }
@@ -183,7 +185,7 @@ namespace RoboCritters.Tests
         void Host()
         {
             OpenOnline(f);
-            Assert.True(PressUntil(f, Keys.O, () => Game1.gameState == GameState.hostScreen, 60));
+            Assert.True(PressUntil(f, Keys.O, () => Game1.gameState == GameState.hostScreen, 60, 5));
         }
 
         /// <summary>Moves the host's cursor to a slot row and presses A there.</summary>
@@ -218,6 +220,7 @@ namespace RoboCritters.Tests
             Host();
             using (Peer peer = new Peer("join"))
             {
+                peer.Expect("joining", 600);
                 Func<bool> peerIn = () => NetworkMgr.slots[1].LobbyRoomSlotState == LobbyRoomSlotState.OCCUPIED && NetworkMgr.slots[1].Gamer.GamerName == "Peer";
                 Assert.True(f.Until(peerIn, 600));
                 PressASlot(1);

@@ -39,7 +39,8 @@ namespace Steamworks
             s.Held.Clear();
         }
 
-        // Packets from a user whose session is not accepted yet are held and P2PSessionRequest_t is posted.
+        // Packets from a user whose session is not accepted yet are held and P2PSessionRequest_t is
+        // posted; those still not accepted once the handlers have run are dropped, as Steam drops them.
         internal static void Receive()
         {
             EndPoint from = new IPEndPoint(IPAddress.Loopback, 0);
@@ -66,10 +67,9 @@ namespace Steamworks
                 }
                 else
                 {
-                    if (s.Held.Count > 64)
-                        s.Held.RemoveAt(0);
                     SteamMatchmaking.Reload();
                     Callback<P2PSessionRequest_t>.Post(new P2PSessionRequest_t { m_steamIDRemote = new CSteamID(sender) });
+                    Client.Queue.Enqueue(() => { lock (Client.Sync) if (!s.Accepted) s.Held.Clear(); });
                 }
             }
         }
