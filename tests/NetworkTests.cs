@@ -171,9 +171,8 @@ namespace RoboCritters.Tests
                 Assert.True(PressUntil(f, Keys.Enter, () => Game1.gameState == GameState.hostScreen && NetworkMgr.numPlayers() == 2, 60, 10));
                 Assert.Equal("Peer", NetworkMgr.slots[0].Gamer.GamerName);
                 Assert.True(PressUntil(f, Keys.P, () => NetworkMgr.slots[1].ready, 30, 3));
-                string begun = host.Expect("begun", 120);
-                Assert.True(f.Until(() => Game1.gameState == GameState.levelSelectScreen, 60));
-                Assert.Equal(begun, f.Do(() => "begun " + Landscape(f.Game)));
+                Assert.True(f.Until(() => Game1.gameState == GameState.levelSelectScreen, 120));
+                Assert.Equal(host.Expect("begun", 60), f.Do(() => "begun " + Landscape(f.Game)));
                 // The host gone, this copy says so and goes back to the lobby screen.
                 host.Kill();
                 Assert.True(f.Until(() => Private<bool>(f.Game, "showOverlayMessage"), 60));
@@ -223,8 +222,9 @@ namespace RoboCritters.Tests
                 peer.Expect("joining", 600);
                 Func<bool> peerIn = () => NetworkMgr.slots[1].LobbyRoomSlotState == LobbyRoomSlotState.OCCUPIED && NetworkMgr.slots[1].Gamer.GamerName == "Peer";
                 Assert.True(f.Until(peerIn, 600));
+                // Kicked, it leaves without a notice; the host drops it when its pings go unanswered.
                 PressASlot(1);
-                Assert.True(f.Until(() => NetworkMgr.numPlayers() == 1, 10));
+                Assert.True(f.Until(() => NetworkMgr.numPlayers() == 1, 30));
                 // It comes back (its script joins again), stays past five answered pings, then dies.
                 Assert.True(f.Until(peerIn, 120));
                 f.Until(() => false, 8);
