@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using RoboCritters.Menu;
 using Xunit;
@@ -15,17 +16,16 @@ namespace RoboCritters.Tests
             f = fixture;
         }
 
-        /// <summary>From the title, picks the choice that many rows below Local (the title takes
-        /// input once the logo and the title have played).</summary>
-        void OpenFromTitle(int row, GameState screen)
+        /// <summary>From the title, picks the choice (the title takes input once the logo and the
+        /// title have played).</summary>
+        void OpenFromTitle(StartScreenChoice choice, GameState screen)
         {
-            for (int i = 0; i < 60 && Game1.gameState != screen; i++)
+            FieldInfo current = typeof(Game1).GetField("startScreenChoice", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < 300 && Game1.gameState != screen; i++)
             {
-                f.Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up);
-                for (int j = 0; j < row; j++)
-                    f.Press(Keys.Down);
-                f.Press(Keys.Enter);
-                f.Frames(30);
+                StartScreenChoice at = f.Do(() => (StartScreenChoice)current.GetValue(f.Game));
+                f.Press(at == choice ? Keys.Enter : at < choice ? Keys.Down : Keys.Up);
+                f.Frames(10);
             }
             Assert.Equal(screen, Game1.gameState);
             f.Frames(60);
@@ -43,7 +43,7 @@ namespace RoboCritters.Tests
         public void OptionsKeepTheirLanguageAndVolumeAfterARestart()
         {
             ResetOptions();
-            OpenFromTitle(4, GameState.configScreen);
+            OpenFromTitle(StartScreenChoice.OPTIONS, GameState.configScreen);
             f.Press(Keys.Right, Keys.Down, Keys.Down, Keys.Down, Keys.Left);
             Assert.Equal("Suomalainen", Translator.theTranslator.getCurLang().NameInOwnLanguage);
             Assert.Equal(0.9f, GameVariables.AudioEffectsVolume);
@@ -65,7 +65,7 @@ namespace RoboCritters.Tests
         [Fact]
         public void APlayerAddsAnAiAndTheCustomiseScreenSetsTheRounds()
         {
-            OpenFromTitle(0, GameState.nameEntryScreen);
+            OpenFromTitle(StartScreenChoice.LOCAL, GameState.nameEntryScreen);
             f.Press(Keys.Enter, Keys.Enter); // joins, then confirms the critter
             f.Press(Keys.U);                 // X: a computer player, set up with the same pad
             f.Press(Keys.Right, Keys.Enter);
