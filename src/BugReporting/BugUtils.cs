@@ -77,7 +77,7 @@ namespace RoboCritters.BugReporting
                 var directory = new System.IO.DirectoryInfo( DebugLogFolder );
                 latestLogFilename = (from f in directory.GetFiles()
                                      orderby f.LastWriteTime descending
-                                     select f).First().ToString();
+                                     select f).First().Name;
             }
 
             // Delete Bug Temp Folder 
