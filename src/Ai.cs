@@ -160,7 +160,7 @@ namespace RoboCritters
                 float bestValue = float.MaxValue;
 
                 //Jetpacks make paths up much more accessible for influence mapping, so if the tank has a jetpack and fuel, search for there instead
-            if (tank.jetPackFuel + 1 + 9.9999f * tank.weaponsInStock[6] != 0)
+            if (tank.jetPackFuel > 0 || tank.weaponsInStock[6] > 0 || tank.weaponsInStock[6] == -1)
                 {
                     for (int rx = -3; rx <= 3; rx++)
                     {
