@@ -56,7 +56,7 @@ namespace RoboCritters
 
         }
 
-        public AnimatedSprite(int pHeight, int pWidth, float pScale, Texture2D pTexture, int pNumberOfFrames, List<AnimatedSprite> ownerList) : base(pHeight, pWidth, 1, pTexture)
+        public AnimatedSprite(int pHeight, int pWidth, float pScale, Texture2D pTexture, int pNumberOfFrames, List<AnimatedSprite> ownerList) : base(pHeight, pWidth, pScale, pTexture)
         {
             loop = true;
             currentFrame = 0;
