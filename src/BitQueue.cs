@@ -33,7 +33,7 @@ namespace RoboCritters
         private BitQueue(byte[] bits)
         {
             queue = new Queue<byte>(bits);
-            curPos = 7;
+            curPos = 8;
             if (bits.Length > 0)
             {
                 curByte = queue.Dequeue();
@@ -86,41 +86,43 @@ namespace RoboCritters
         }
 
         /// <summary>
-        /// For signed reads, one of the bitCount bits is a sign flag. When that flag is 1, the top
-        /// bit of the result is set.
+        /// For signed reads, one of the bitCount bits is a sign flag. When that flag is 1, the bits
+        /// above the value bits are set.
         /// </summary>
         protected long readBits(int bitCount, bool isSigned)
         {
             long value = 0;
+            bool negative = false;
 
             if (isSigned)
             {
                 bitCount--;
+                negative = (readBits(1, false) == 1);
             }
+            int valueBits = bitCount;
 
             while (bitCount > 0)
             {
                 int takeBits = (bitCount > curPos) ? curPos : bitCount;
+                // The writer puts earlier bits higher in a byte and the low bits of value first,
+                // so the next bits are the top ones left in curByte, and they go above those read.
+                value |= (long)((curByte >> (curPos - takeBits)) & ((long)Math.Pow(2, takeBits) - 1)) << (valueBits - bitCount);
                 bitCount -= takeBits;
-                value <<= takeBits;
-                value |= (byte)(curByte & (byte)((long)Math.Pow(2, takeBits) - 1));
-                curByte >>= takeBits;
 
                 curPos -= (byte)takeBits;
-                curPos += (byte)takeBits;
 
-                if (curPos < 0)
+                if (curPos == 0)
                 {
-                    curPos = 7;
-                    curByte = queue.Dequeue();
+                    curPos = 8;
+                    curByte = (queue.Count > 0) ? queue.Dequeue() : (byte)0;
                 }
             }
 
             if (isSigned)
             {
-                if (readBits(1, false) == 1)
+                if (negative)
                 {
-                    value |= Int64.MinValue;
+                    value |= (-1L << valueBits);
                 }
             }
 
