@@ -1275,9 +1275,9 @@ namespace RoboCritters
                     //if crate is less than 90 away (30 radius hitbox + 60 for nuke) do crate destroy effect
                     if (distSqrd < Math.Pow(90.00000357627869, 2))
                     {
-                        // In this loop newProjs is reassigned on every hit crate and never added
-                        // to the game, so the contents built by doCrateDestroyStuff are dropped.
-                        newProjs = doCrateDestroyStuff(crate);//run crate contents effect
+                        // The contents built by doCrateDestroyStuff are collected here and queued
+                        // for adding once every crate has been checked.
+                        newProjs.AddRange(doCrateDestroyStuff(crate));//run crate contents effect
                         Game1.theGame.crateDestroyEffect(crate, false, false, Vector2.Zero);//run crate destroy animation
                         crate.setInactive();
                         if (!crate.isPortalling)
@@ -1297,7 +1297,7 @@ namespace RoboCritters
                     //else if crate is less than 140 away (do crate destroy effect with force)
                     else if (distSqrd < Math.Pow(140.99999964237213, 2))
                     {
-                        newProjs = doCrateDestroyStuff(crate);//run crate contents effect
+                        newProjs.AddRange(doCrateDestroyStuff(crate));//run crate contents effect
                         if (crate.isInThisDimention)
                         {
                             if (posDiff != Vector2.Zero)
@@ -1321,6 +1321,15 @@ namespace RoboCritters
                             Game1.removeStuffOnDeleteListFLAG = true;
                         }
                     }
+                }
+            }
+            // Only the host or a local game spawns crate contents, and they are queued on addList
+            // because the projectile lists may be mid-iteration.
+            if (!NetworkMgr.IsNetworkGame || NetworkMgr.NetMap.NodeType == NodeType.HOST)
+            {
+                foreach (ProjectileSprite proje in newProjs)
+                {
+                    Game1.addList.Add(proje);
                 }
             }
         }
