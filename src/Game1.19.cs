@@ -359,6 +359,8 @@ namespace RoboCritters
                     // was bound before the call.
                     Game1.theGame.GraphicsDevice.SetRenderTarget(Game1.defaultRenderTarget);
                     batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null);
+                    if (cacheEntry != null)
+                        cacheEntry.texture.Dispose();
                     cacheEntry = new StringCacheEntry()
                     {
                         scale = scale,
