@@ -58,11 +58,11 @@ namespace RoboCritters {
                 theGame.graphics.IsFullScreen = !theGame.graphics.IsFullScreen;
                 graphics.ApplyChanges();
                 changeFullScreenReleased = false;
-                if (theGame.graphics.IsFullScreen) {
+                if (configMenu != null && theGame.graphics.IsFullScreen) {
                     // The config menu's video-mode text is kept in step with the real fullscreen
                     // state after each toggle.
                     configMenu.setOptionValue(LangPhrase.CONFIG_VIDEO_MODE, Translator.theTranslator.get(LangPhrase.CONFIG_VID_FULLSCR));
-                } else {
+                } else if (configMenu != null) {
                     configMenu.setOptionValue(LangPhrase.CONFIG_VIDEO_MODE, Translator.theTranslator.get(LangPhrase.CONFIG_VID_WINDOW));
                 }
             }
