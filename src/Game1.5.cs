@@ -789,6 +789,7 @@ namespace RoboCritters
                                         for(; !pIndex[j]; j++)
                                         {
                                         }
+                                        pIndex[j] = false;
                                         
                                         nameEntryObjects[i].playerIndex = (PlayerIndex) j;                                        
                                     }
