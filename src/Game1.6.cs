@@ -607,9 +607,10 @@ namespace RoboCritters
                             // read on the next line. Its result is not used.
                             Crate.isClear(new Point(randHoriz, (energHeight / 2)));//checks from point opposite to which the crate will be dropped, so its position needs to be compensated
 
-                            // This overwrites the player picked above: the distance weighting that
-                            // follows always measures from tanks[0].
-                            disadvantagedPlayer = tanks[0];
+                            // When no disadvantaged player was picked above, the distance
+                            // weighting that follows measures from tanks[0].
+                            if (disadvantagedPlayer == null)
+                                disadvantagedPlayer = tanks[0];
                             bool doIgnoreProbability = true;
 
                             List<Vector2> viableTelepLocs = Crate.getViableTelepLocs();
@@ -1047,7 +1048,7 @@ namespace RoboCritters
                                                 // -1 (unlimited) and -2 (not allowed in this mode)
                                                 // slots count as full. The crate only does something
                                                 // if some slot is under its cap.
-                                                if (tank.weaponsInStock[i] != -1 && tank.weaponsInStock[i] != -2 && tank.weaponsInStock[i] < GameConstants.MaxAllowedWeapons[i])
+                                                if (i >= 2 && tank.weaponsInStock[i] != -1 && tank.weaponsInStock[i] != -2 && tank.weaponsInStock[i] < GameConstants.MaxAllowedWeapons[i])
                                                 {
                                                     buffAlreadyMax = false;
                                                     break;
@@ -1072,9 +1073,8 @@ namespace RoboCritters
                                                 for (int i = 0; i < weightProb.Length; i++) if (weightProb[i] != 0) chancePairs.Add(new KeyValuePair<int, int>(i, weightProb[i]));
                                                 int randWeapIndx;
                                                 // The loop redraws until the pick is below its cap.
-                                                // The check above makes sure such a slot exists only
-                                                // among all slots. If the only open slots have
-                                                // weight 0, the loop never ends.
+                                                // The check above makes sure such a slot exists
+                                                // among the slots that can be handed out.
                                                 do
                                                 {
                                                     randWeapIndx = theGame.weightedRandom(chancePairs);
