@@ -69,9 +69,9 @@ namespace RoboCritters
 						continue;
 					}
 
-					// The loop stops at the first local human who is not holding Start, so no
-					// later player is checked on this frame.
-					if (Input.getGpadState(scoreList[i].playerIndex).Buttons.Start != ButtonState.Pressed) { break; }
+					// A local human who is not holding Start is skipped, so later players are
+					// still checked on this frame.
+					if (Input.getGpadState(scoreList[i].playerIndex).Buttons.Start != ButtonState.Pressed) { continue; }
 					
 				    resetEverything();
 
