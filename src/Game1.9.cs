@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Audio;
 using System.Linq;
 using Steamworks;
 using System.Xml;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -139,42 +140,42 @@ namespace RoboCritters
             float fVal;
             // Attributes that are missing or cannot be parsed leave the default in place, because
             // TryParse fails when given null.
-            if (float.TryParse(node.Attributes?["paddingX"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["paddingX"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 paddingX = fVal;
             }
-            if (float.TryParse(node.Attributes?["paddingY"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["paddingY"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 paddingY = fVal;
             }
 
-            if (float.TryParse(node.Attributes?["marginTop"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["marginTop"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 marginTop = fVal;
             }
-            if (float.TryParse(node.Attributes?["marginBottom"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["marginBottom"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 marginBottom = fVal;
             }
-            if (float.TryParse(node.Attributes?["marginLeft"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["marginLeft"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 marginLeft = fVal;
             }
-            if (float.TryParse(node.Attributes?["marginRight"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["marginRight"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 marginRight = fVal;
             }
 
-            if (float.TryParse(node.Attributes?["scale"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["scale"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 scale = fVal;
             }
 
-            if (float.TryParse(node.Attributes?["width"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["width"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 widthOverride = fVal;
             }
-            if (float.TryParse(node.Attributes?["height"]?.Value, out fVal))
+            if (float.TryParse(node.Attributes?["height"]?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal))
             {
                 heightOverride = fVal;
             }
