@@ -184,12 +184,11 @@ namespace RoboCritters
                     {
                         foreach (Sprite sprite3 in list2)
                         {
-                            // The loop starts at a cell index but steps 8 cells at a time, and
-                            // rows step 12, so a sprite narrower than 128 pixels or shorter than
-                            // 288 marks at most its top-left cell.
-                            for (int num20 = ((int)sprite3.position.X) / 0x10; num20 < ((int)(sprite3.position.X + sprite3.width)) / 0x10; num20 += 8)
+                            // The loops walk the sprite's footprint one cell at a time in both
+                            // columns and rows.
+                            for (int num20 = ((int)sprite3.position.X) / 0x10; num20 <= ((int)(sprite3.position.X + sprite3.width)) / 0x10; num20++)
                             {
-                                for (int num21 = ((int)sprite3.position.Y) / 0x18; num21 < ((int)(sprite3.position.Y + sprite3.height)) / 0x18; num21 += 12)
+                                for (int num21 = ((int)sprite3.position.Y) / 0x18; num21 <= ((int)(sprite3.position.Y + sprite3.height)) / 0x18; num21++)
                                 {
                                     if ((((num20 >= 0) && (num20 < base.mapValues.GetLength(0))) && (num21 >= 0)) && (num21 < base.mapValues.GetLength(1)))
                                     {
