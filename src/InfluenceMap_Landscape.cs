@@ -39,8 +39,8 @@ namespace RoboCritters
 
         public bool collisionAtPoint(Vector2 point)
         {
-            // Compares with exactly 1, while update writes only 0 or 100.
-            return (base.mapValues[(int)(point.X / 16f), (int)(point.Y / 24f)] == 1f);
+            // Compares with exactly 100, the value update writes for solid cells.
+            return (base.mapValues[(int)(point.X / 16f), (int)(point.Y / 24f)] == 100f);
         }
 
         public override bool update()
