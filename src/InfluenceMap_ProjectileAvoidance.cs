@@ -1,5 +1,6 @@
 namespace RoboCritters
 {
+    using System;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System.Threading;
@@ -75,10 +76,10 @@ namespace RoboCritters
                             // gives 1000 / 100 + 3 = 13. A size below 1 truncates to 0 and throws
                             // DivideByZeroException.
                             int num = (1000 / (int)((ProjectileSprite)sprite).craterSize) + 3;
-                            int num5 = (int)(position.X + num);
-                            for (int i = (int)(position.X - num); i < num5; i++)
+                            int num5 = Math.Min(((int)position.X + num) / 0x10, base.mapValues.GetLength(0) - 1);
+                            for (int i = Math.Max(((int)position.X - num) / 0x10, 0); i <= num5; i++)
                             {
-                                for (int j = (int)(position.Y - (num - i)); j < num5; j++)
+                                for (int j = Math.Max(((int)position.Y - num) / 0x18, 0); j <= Math.Min(((int)position.Y + num) / 0x18, base.mapValues.GetLength(1) - 1); j++)
                                 {
                                     base.mapValues[i, j] += 1f;
                                 }
