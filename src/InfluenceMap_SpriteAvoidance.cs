@@ -5,7 +5,7 @@ namespace RoboCritters
     using System.Threading;
 
     /// <summary>
-    /// Adds 1 to the cells covered by each sprite's box, stepping 8 columns and 12 rows at a time.
+    /// Adds 1 to the cells covered by each sprite's box, one column and one row at a time.
     /// </summary>
     internal class InfluenceMap_SpriteAvoidance : InfluenceMap
     {
@@ -37,11 +37,10 @@ namespace RoboCritters
                 {
                     foreach (Sprite sprite in this.sprites)
                     {
-                        // The loop bounds are cell indices but the steps are large, so small
-                        // sprites mark only their top-left cell.
-                        for (int i = ((int)sprite.position.X) / 0x10; i < ((int)(sprite.position.X + sprite.width)) / 0x10; i += 8)
+                        // The loop bounds are cell indices, so every cell the box touches is marked.
+                        for (int i = ((int)sprite.position.X) / 0x10; i <= ((int)(sprite.position.X + sprite.width)) / 0x10; i++)
                         {
-                            for (int j = ((int)sprite.position.Y) / 0x18; j < ((int)(sprite.position.Y + sprite.height)) / 0x18; j += 12)
+                            for (int j = ((int)sprite.position.Y) / 0x18; j <= ((int)(sprite.position.Y + sprite.height)) / 0x18; j++)
                             {
                                 // Checking bounds lets sprites that are partly off screen still be
                                 // stamped safely.
