@@ -1050,7 +1050,7 @@ namespace RoboCritters
 			{
 				for (int i = 0; i < positions.Count; i++)
 				{
-					textureData = addCraterHole(textureData, positions[i], (int)radii[i]);
+					textureData = addCraterHole(textureData, positions[i], (int)radii[i], false);
 				}
 			}
 
@@ -1637,10 +1637,10 @@ namespace RoboCritters
 			}
 			else
 			{
-				// These are used as absolute loop ends, not offsets from the start. For rectangles
-				// away from the top-left, the loops end before the rectangle and clear nothing.
-				int normalX = rect.Width / 2 + excessToClear * 2;
-				int normalY = rect.Height / 2 + excessToClear * 2;
+				// These are absolute loop ends: the rectangle's far edge in cache cells plus the
+				// excess margin.
+				int normalX = rect.X / 2 + rect.Width / 2 + excessToClear;
+				int normalY = rect.Y / 2 + rect.Height / 2 + excessToClear;
 				for (int x = rect.X / 2 - excessToClear; x < normalX; x++)
 				{
 					for (int y = rect.Y / 2 - excessToClear; y < normalY; y++)
