@@ -140,8 +140,8 @@ namespace RoboCritters
 							{
 								for (int y = startY; y < endY; y++)
 								{
-									bool* incrCol = colData + y * LEVEL_WIDTH;
-									float* incr = data + y * 2000;
+									bool* incrCol = colData + y * LEVEL_WIDTH + startX;
+									float* incr = data + (y - startY) * 2000;
 									for (int x = startX; x < endX; x++)
 									{
 										*incr = *incrCol ? empty : full;
@@ -177,7 +177,7 @@ namespace RoboCritters
 
 		public void decrementNeighbouringTransNeighbourCounts(float posX, float posY, bool[,] pixelsToTransNext, bool[,] done)
 		{
-			if (posX >= 0 && posY >= 0 && posX < 1600 && posY < 900)
+			if (posX >= 0 && posY >= 0 && posX < LEVEL_WIDTH && posY < LEVEL_HEIGHT)
 			{
 				int x = (int)posX;
 				int y = (int)posY;
