@@ -131,7 +131,7 @@ namespace RoboCritters.Menu {
         public override bool setItemBySerialisedId(string itemId) {
             int oldCurrentIndex = currentIndex;
 			LangPhrase phrase;
-			if (translateItems != null && System.Enum.TryParse<LangPhrase>(itemId, out phrase)) {
+			if (translateItems != null && System.Enum.TryParse<LangPhrase>(itemId, out phrase) && System.Array.IndexOf(translateItems, phrase) != -1) {
 				currentIndex = System.Array.IndexOf(translateItems, phrase);
 			}
 			else if (listItems.Contains(itemId)) {
