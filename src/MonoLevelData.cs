@@ -54,7 +54,7 @@ namespace RoboCritters
                     Stream stream;
                     if (File.Exists(filePath))
                     {
-                        stream = File.Open(filePath, FileMode.Open);
+                        stream = File.Open(filePath, FileMode.Open, FileAccess.Read);
                     }
                     else if (File.Exists(filePath + ".zip"))
                     {
