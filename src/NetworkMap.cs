@@ -89,6 +89,7 @@ namespace RoboCritters
                     }
                 }
             }
+            deleteList.Clear();
         }
 
         /// <summary>
@@ -195,7 +196,11 @@ namespace RoboCritters
                 List<NetGamer> cells = new List<NetGamer>();
                 foreach (String rawCell in rawCells)
                 {
-                    cells.Add(NetworkMgr.getNetGamer(rawCell));
+                    NetGamer cell = NetworkMgr.getNetGamer(rawCell);
+                    if (cell != null)
+                    {
+                        cells.Add(cell);
+                    }
                 }
                 Add(key, cells);
             }
