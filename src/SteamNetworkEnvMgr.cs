@@ -629,6 +629,7 @@ namespace RoboCritters
         {
             // While isResetting is set, IsInActiveNetworkGame returns false for every caller. The
             // loop then waits until NetworkMgr is outside its update before taking the lock.
+            bool wasInActiveNetworkGame = this.IsInActiveNetworkGame();
             this.isResetting = true;
             // The loop sleeps at least once, so every Reset takes at least 10 ms even when no
             // update is running.
@@ -662,10 +663,9 @@ namespace RoboCritters
                         p2pDisconnectTimer.start();
 
                         // Only non-host machines in an active game tell their peers they are
-                        // leaving. This runs before isResetting is cleared, so
-                        // IsInActiveNetworkGame still returns false here. As written, the notice
-                        // is never sent from this path.
-                        if (this.IsInActiveNetworkGame() && !Host.IsLocal)
+                        // leaving. The game state is read before isResetting is set, since
+                        // IsInActiveNetworkGame returns false while it is set.
+                        if (wasInActiveNetworkGame && (Host == null || !Host.IsLocal))
                         {
                             notifyAllOnLeftNetworkGame();
                         }
@@ -842,9 +842,8 @@ namespace RoboCritters
         {
             if (friendId != null)
             {
-                // Steam ids here are parsed as 32-bit values, unlike the 64-bit parsing used
-                // everywhere else. Values too large for that overflow in Convert.
-                CSteamID inviteFriendSteamId = new CSteamID((UInt32)Convert.ToUInt32(friendId));
+                // Steam ids here are parsed as unsigned 64-bit values.
+                CSteamID inviteFriendSteamId = new CSteamID(Convert.ToUInt64(friendId));
                 if (!inviteFriendSteamId.IsValid())
                 {
                     throw new System.Exception("Error: Friend ID not valid");
@@ -1092,9 +1091,8 @@ namespace RoboCritters
 
                 //IMPORTANT: Set client join steam lobby condition now so that when the lobby comes back with a 'LobbyDataOBject'; Game1 checks that and sees its not null and immediately asks to join (rather than wait for inputs..)
                 this.isJoiningGame = true;
-                this.initLocalGamers(pi, false);
-                NetworkMgr.initClientOnBeginJoinLobby();
                 this.client_joinLobby(pi, pCallback.m_steamIDLobby.ToString()); //More compatible join lobby code
+                NetworkMgr.initClientOnBeginJoinLobby();
             }
             else
             {
@@ -1274,6 +1272,7 @@ namespace RoboCritters
             CSteamID steamid = SteamUser.GetSteamID();
             Texture2D avatarNew = getAvatarTex(steamid);
             LocalNetGamer entry = new LocalNetGamer(controllerNum, steamid.ToString(), steamUserName, isHost, avatarNew);
+            localGamers.Clear();
             localGamers.Add(entry);
         }
         private Texture2D getAvatarTex(CSteamID userSteamId)
