@@ -1472,7 +1472,7 @@ namespace RoboCritters {
                     if (velocity != Vector2.Zero) {
                         velocity = Vector2.Normalize(velocity);
                     }
-                    velocity *= 600;
+                    velocity *= (float)Math.Sqrt(600);
                 }
 
                 // The tank does not move while charging a dash or while dead. Velocity is still
