@@ -66,6 +66,7 @@ namespace RoboCritters
         {
             position.X = Game1.random.Next(0, 1600);
             position.Y = Game1.random.Next(-150, -10);
+            landHitCount = 0;
         }
 
         /// <summary>
