@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -79,6 +80,17 @@ namespace RoboCritters.Tests
         public void StartPausesTheRoundAndBackThenAQuitsToTheTitle()
         {
             StartLocalRoundAgainstAnAi();
+            // A hurled critter is slowed to at most sqrt(600) pixels a frame.
+            float moved = f.Do(() =>
+            {
+                TankSprite t = Game1.tanks[0];
+                t.tankstate = TankState.hurling;
+                t.position = new Vector2(800, 100);
+                t.velocity = new Vector2(40, 0);
+                t.update(new GameTime(), false, true);
+                return t.position.X - 800;
+            });
+            Assert.InRange(moved, 20f, 25f);
             f.Press(Keys.P);
             Assert.Equal(0, Game1.pausedBy);
             f.Press(Keys.Escape);

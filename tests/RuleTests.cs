@@ -47,6 +47,11 @@ namespace RoboCritters.Tests
                 G.landscape.makeCrater(new Vector2(2, Landscape.LEVEL_HEIGHT - 2), CraterSize.large, null);
                 Assert.False(map[Landscape.ColorPos(2, Landscape.LEVEL_HEIGHT - 2, Landscape.LEVEL_WIDTH)]);
                 G.landscape.cratersToFinalise.Clear();
+
+                // A crater drops the ground normals cached around it (one per 2x2 pixels).
+                G.landscape.normalCache[400, 400] = Vector2.UnitX;
+                G.landscape.clearCache(o, CraterSize.medium);
+                Assert.Null(G.landscape.normalCache[400, 400]);
             });
         }
 
@@ -144,6 +149,11 @@ namespace RoboCritters.Tests
                 Assert.True(f.Until(() => Game1.gameState == GameState.winnerScreen, 10));
                 f.Frames(3);
                 Assert.True(f.Do(() => G.Get<bool>("draw")));
+
+                // Player two's Start leaves the winner screen while player one, listed first, is idle.
+                Assert.True(f.Until(() => !G.Get<Timer>("transitionTimer").isRunning, 10));
+                f.Press(Keys.Tab);
+                Assert.True(f.Until(() => Game1.gameState == GameState.startScreen, 10));
             }
             finally
             {
