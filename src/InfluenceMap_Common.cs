@@ -66,13 +66,13 @@ namespace RoboCritters
                             // Steered missiles get a constant thrust of length 0.3 along their
                             // rotation; sin(5π/2 − r) equals cos r, so this is (0.3·cos r, 0.3·sin
                             // r).
-                            Vector2 vector3 = new Vector2((float)(Math.Sin(7.853981633974483 - sprite.rotation) * 0.3f), ((float)Math.Cos(7.853981633974483 - sprite.rotation)) * 0.3f);
+                            Vector2 thrust = new Vector2((float)(Math.Sin(7.853981633974483 - sprite.rotation) * 0.3f), ((float)Math.Cos(7.853981633974483 - sprite.rotation)) * 0.3f);
                             while (true)
                             {
                                 // Gravity and thrust are added before the move, so the first
                                 // sampled point is one step ahead of the sprite.
                                 velocity.Y += GameVariables.Gravity;
-                                velocity += vector3;
+                                velocity += thrust;
                                 position += velocity;
                                 // The play field is taken as 1600 by 900 pixels; leaving by the
                                 // sides or bottom ends the trace.
@@ -86,7 +86,7 @@ namespace RoboCritters
                                 {
                                     // Cells are 16 by 24 pixels, so (800, 450) lands in cell (50,
                                     // 18). Missile paths add 0.5, half the weight of shells.
-                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 0.5f;
                                     if (Game1.isInsideLandscape(position))
                                     {
                                         break;
@@ -106,7 +106,7 @@ namespace RoboCritters
                                 }
                                 if (position.Y >= 0f)
                                 {
-                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 0.5f;
                                     if (Game1.isInsideLandscape(position))
                                     {
                                         break;
@@ -118,58 +118,58 @@ namespace RoboCritters
                 }
                 // Each inner list is locked on its own, so one list's contents cannot change while
                 // it is being traced.
-                foreach (List<Sprite> list in this.projList)
+                foreach (List<Sprite> projectileList in this.projList)
                 {
-                    lock (list)
+                    lock (projectileList)
                     {
-                        foreach (Sprite sprite2 in list)
+                        foreach (Sprite projectile in projectileList)
                         {
-                            if (sprite2 != null)
+                            if (projectile != null)
                             {
-                                Vector2 vector4 = sprite2.velocity;
-                                Vector2 vector5 = sprite2.position;
+                                Vector2 velocity = projectile.velocity;
+                                Vector2 position = projectile.position;
                                 bool impact = false;
                                 while (true)
                                 {
-                                    vector4.Y += GameVariables.Gravity;
-                                    vector5 += vector4;
-                                    if ((vector5.X < 0f) || (vector5.X >= 1600f))
+                                    velocity.Y += GameVariables.Gravity;
+                                    position += velocity;
+                                    if ((position.X < 0f) || (position.X >= 1600f))
                                     {
                                         break;
                                     }
                                     // Unlike the side edges, leaving through the bottom counts as
                                     // an impact, so a crater is still stamped there.
-                                    if (vector5.Y >= 900f)
+                                    if (position.Y >= 900f)
                                     {
                                         impact = true;
                                         break;
                                     }
-                                    if (vector5.Y >= 0f)
+                                    if (position.Y >= 0f)
                                     {
-                                        base.mapValues[((int)vector5.X) / 0x10, ((int)vector5.Y) / 0x18] += 1f;
-                                        if (Game1.isInsideLandscape(vector5))
+                                        base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 1f;
+                                        if (Game1.isInsideLandscape(position))
                                         {
                                             impact = true;
                                             break;
                                         }
                                     }
                                 }
-                                if (impact && (sprite2 is ProjectileSprite))
+                                if (impact && (projectile is ProjectileSprite))
                                 {
                                     // The crater zone reaches (craterSize + 3) / 3 pixels each
                                     // way; a crater size of 30 gives 11, a 22 by 22 pixel square.
-                                    int num16 = (((int)((ProjectileSprite)sprite2).craterSize) + 3) / 3;
-                                    int num17 = (int)(vector5.X + num16);
-                                    for (int n = (int)(vector5.X - num16); n < num17; n++)
+                                    int zoneHalfSize = (((int)((ProjectileSprite)projectile).craterSize) + 3) / 3;
+                                    int xEnd = (int)(position.X + zoneHalfSize);
+                                    for (int px = (int)(position.X - zoneHalfSize); px < xEnd; px++)
                                     {
-                                        int num18 = (int)(vector5.Y + num16);
-                                        for (int num19 = (int)(vector5.Y - num16); num19 < num18; num19++)
+                                        int yEnd = (int)(position.Y + zoneHalfSize);
+                                        for (int py = (int)(position.Y - zoneHalfSize); py < yEnd; py++)
                                         {
                                             // Out-of-screen pixels are skipped so the cell index
                                             // stays inside the map.
-                                            if (((n >= 0) && (n < SCREEN_X)) && ((num19 >= 0) && (num19 < SCREEN_Y)))
+                                            if (((px >= 0) && (px < SCREEN_X)) && ((py >= 0) && (py < SCREEN_Y)))
                                             {
-                                                base.mapValues[n / 0x10, num19 / 0x18] += 0.2f;
+                                                base.mapValues[px / Ai.MAP_CHUNK_SIZE_X, py / Ai.MAP_CHUNK_SIZE_Y] += 0.2f;
                                             }
                                         }
                                     }
@@ -178,21 +178,21 @@ namespace RoboCritters
                         }
                     }
                 }
-                foreach (List<Sprite> list2 in this.sprList)
+                foreach (List<Sprite> spriteList in this.sprList)
                 {
-                    lock (list2)
+                    lock (spriteList)
                     {
-                        foreach (Sprite sprite3 in list2)
+                        foreach (Sprite sprite in spriteList)
                         {
                             // The loops walk the sprite's footprint one cell at a time in both
                             // columns and rows.
-                            for (int num20 = ((int)sprite3.position.X) / 0x10; num20 <= ((int)(sprite3.position.X + sprite3.width)) / 0x10; num20++)
+                            for (int cellX = ((int)sprite.position.X) / Ai.MAP_CHUNK_SIZE_X; cellX <= ((int)(sprite.position.X + sprite.width)) / Ai.MAP_CHUNK_SIZE_X; cellX++)
                             {
-                                for (int num21 = ((int)sprite3.position.Y) / 0x18; num21 <= ((int)(sprite3.position.Y + sprite3.height)) / 0x18; num21++)
+                                for (int cellY = ((int)sprite.position.Y) / Ai.MAP_CHUNK_SIZE_Y; cellY <= ((int)(sprite.position.Y + sprite.height)) / Ai.MAP_CHUNK_SIZE_Y; cellY++)
                                 {
-                                    if ((((num20 >= 0) && (num20 < base.mapValues.GetLength(0))) && (num21 >= 0)) && (num21 < base.mapValues.GetLength(1)))
+                                    if ((((cellX >= 0) && (cellX < base.mapValues.GetLength(0))) && (cellY >= 0)) && (cellY < base.mapValues.GetLength(1)))
                                     {
-                                        base.mapValues[num20, num21] += 1f;
+                                        base.mapValues[cellX, cellY] += 1f;
                                     }
                                 }
                             }
@@ -201,22 +201,22 @@ namespace RoboCritters
                 }
                 lock (this.tanks)
                 {
-                    foreach (TankSprite sprite4 in this.tanks)
+                    foreach (TankSprite tank in this.tanks)
                     {
                         // Tanks in the hurling state are not given an aim line.
-                        if ((sprite4 != null) && (sprite4.tankstate != TankState.hurling))
+                        if ((tank != null) && (tank.tankstate != TankState.hurling))
                         {
                             // The turret angle is shifted by π before the same sin/cos direction
                             // formula, and the tank's own velocity is added to the launch speed.
-                            float turretAngle = (float)(sprite4.turretAngle - 3.1415926535897931);
+                            float turretAngle = (float)(tank.turretAngle - 3.1415926535897931);
                             // Launch speed scales with shotPower.X times the global ShotPower
                             // factor.
-                            Vector2 vector6 = new Vector2((float)Math.Sin(7.853981633974483 - turretAngle), (float)Math.Cos(7.853981633974483 - turretAngle)) * sprite4.shotPower.X * GameVariables.ShotPower + sprite4.velocity;
-                            Vector2 position = sprite4.turretOrigin;
+                            Vector2 shotVelocity = new Vector2((float)Math.Sin(7.853981633974483 - turretAngle), (float)Math.Cos(7.853981633974483 - turretAngle)) * tank.shotPower.X * GameVariables.ShotPower + tank.velocity;
+                            Vector2 position = tank.turretOrigin;
                             while (true)
                             {
-                                vector6.Y += GameVariables.Gravity;
-                                position += vector6;
+                                shotVelocity.Y += GameVariables.Gravity;
+                                position += shotVelocity;
                                 if ((position.X < 0f) || (position.X >= 1600f))
                                 {
                                     break;
@@ -227,7 +227,7 @@ namespace RoboCritters
                                 }
                                 if (position.Y >= 0f)
                                 {
-                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 1f;
+                                    base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 1f;
                                     if (Game1.isInsideLandscape(position))
                                     {
                                         break;

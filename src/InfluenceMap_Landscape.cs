@@ -40,7 +40,7 @@ namespace RoboCritters
         public bool collisionAtPoint(Vector2 point)
         {
             // Compares with exactly 100, the value update writes for solid cells.
-            return (base.mapValues[(int)(point.X / 16f), (int)(point.Y / 24f)] == 100f);
+            return (base.mapValues[(int)(point.X / Ai.MAP_CHUNK_SIZE_X), (int)(point.Y / Ai.MAP_CHUNK_SIZE_Y)] == 100f);
         }
 
         public override bool update()
@@ -59,17 +59,17 @@ namespace RoboCritters
                 {
                     for (int j = 0; j < base.mapValues.GetLength(1); j++)
                     {
-                        bool flag = false;
+                        bool foundOpenPixel = false;
                         // Cells start as solid and drop to 0 at the first open pixel found; the
                         // flag stops the scan of that cell early.
                         this.mapValuesBuffer[this.currentMapBuffer][i, j] = 100f;
-                        for (int k = i * 0x10; (k < ((i + 1) * 0x10)) && !flag; k++)
+                        for (int k = i * Ai.MAP_CHUNK_SIZE_X; (k < ((i + 1) * Ai.MAP_CHUNK_SIZE_X)) && !foundOpenPixel; k++)
                         {
-                            for (int m = j * 0x18; (m < ((j + 1) * 0x18)) && !flag; m++)
+                            for (int m = j * Ai.MAP_CHUNK_SIZE_Y; (m < ((j + 1) * Ai.MAP_CHUNK_SIZE_Y)) && !foundOpenPixel; m++)
                             {
                                 if (!Game1.isInsideLandscape(new Vector2((float)k, (float)m)))
                                 {
-                                    flag = true;
+                                    foundOpenPixel = true;
                                     this.mapValuesBuffer[this.currentMapBuffer][i, j] = 0f;
                                 }
                             }

@@ -49,11 +49,11 @@ namespace RoboCritters
                         {
                             // Constant thrust of 0.3 along the missile rotation, the same as
                             // (0.3·cos r, 0.3·sin r).
-                            Vector2 vector3 = new Vector2((float)(Math.Sin(7.853981633974483 - sprite.rotation) * 0.3f), ((float)Math.Cos(7.853981633974483 - sprite.rotation)) * 0.3f);
+                            Vector2 thrust = new Vector2((float)(Math.Sin(7.853981633974483 - sprite.rotation) * 0.3f), ((float)Math.Cos(7.853981633974483 - sprite.rotation)) * 0.3f);
                             while (true)
                             {
                                 velocity.Y += GameVariables.Gravity;
-                                velocity += vector3;
+                                velocity += thrust;
                                 position += velocity;
                                 // Traces end on leaving the 1600 by 900 field at the sides or
                                 // bottom, or on reaching landscape.
@@ -64,7 +64,7 @@ namespace RoboCritters
                                 if (position.Y >= 0f)
                                 {
                                     // Cells are 16 by 24 pixels; each sampled point adds 0.5.
-                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 0.5f;
                                     if (Game1.isInsideLandscape(position))
                                     {
                                         break;
@@ -84,7 +84,7 @@ namespace RoboCritters
                                 }
                                 if (position.Y >= 0f)
                                 {
-                                    base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 0.5f;
+                                    base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 0.5f;
                                     if (Game1.isInsideLandscape(position))
                                     {
                                         break;

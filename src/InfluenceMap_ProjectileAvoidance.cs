@@ -60,7 +60,7 @@ namespace RoboCritters
                             }
                             if (position.Y >= 0f)
                             {
-                                base.mapValues[((int)position.X) / 0x10, ((int)position.Y) / 0x18] += 1f;
+                                base.mapValues[((int)position.X) / Ai.MAP_CHUNK_SIZE_X, ((int)position.Y) / Ai.MAP_CHUNK_SIZE_Y] += 1f;
                                 // Sprites that are not projectiles pass through terrain and are
                                 // traced until they leave the field.
                                 if (Game1.isInsideLandscape(position) && (sprite is ProjectileSprite))
@@ -75,11 +75,11 @@ namespace RoboCritters
                             // This zone size goes up as craterSize gets smaller: a size of 100
                             // gives 1000 / 100 + 3 = 13. A size below 1 truncates to 0 and throws
                             // DivideByZeroException.
-                            int num = (1000 / (int)((ProjectileSprite)sprite).craterSize) + 3;
-                            int num5 = Math.Min(((int)position.X + num) / 0x10, base.mapValues.GetLength(0) - 1);
-                            for (int i = Math.Max(((int)position.X - num) / 0x10, 0); i <= num5; i++)
+                            int zoneRadius = (1000 / (int)((ProjectileSprite)sprite).craterSize) + 3;
+                            int xEnd = Math.Min(((int)position.X + zoneRadius) / Ai.MAP_CHUNK_SIZE_X, base.mapValues.GetLength(0) - 1);
+                            for (int i = Math.Max(((int)position.X - zoneRadius) / Ai.MAP_CHUNK_SIZE_X, 0); i <= xEnd; i++)
                             {
-                                for (int j = Math.Max(((int)position.Y - num) / 0x18, 0); j <= Math.Min(((int)position.Y + num) / 0x18, base.mapValues.GetLength(1) - 1); j++)
+                                for (int j = Math.Max(((int)position.Y - zoneRadius) / Ai.MAP_CHUNK_SIZE_Y, 0); j <= Math.Min(((int)position.Y + zoneRadius) / Ai.MAP_CHUNK_SIZE_Y, base.mapValues.GetLength(1) - 1); j++)
                                 {
                                     base.mapValues[i, j] += 1f;
                                 }

@@ -38,9 +38,9 @@ namespace RoboCritters
                     foreach (Sprite sprite in this.sprites)
                     {
                         // The loop bounds are cell indices, so every cell the box touches is marked.
-                        for (int i = ((int)sprite.position.X) / 0x10; i <= ((int)(sprite.position.X + sprite.width)) / 0x10; i++)
+                        for (int i = ((int)sprite.position.X) / Ai.MAP_CHUNK_SIZE_X; i <= ((int)(sprite.position.X + sprite.width)) / Ai.MAP_CHUNK_SIZE_X; i++)
                         {
-                            for (int j = ((int)sprite.position.Y) / 0x18; j <= ((int)(sprite.position.Y + sprite.height)) / 0x18; j++)
+                            for (int j = ((int)sprite.position.Y) / Ai.MAP_CHUNK_SIZE_Y; j <= ((int)(sprite.position.Y + sprite.height)) / Ai.MAP_CHUNK_SIZE_Y; j++)
                             {
                                 // Checking bounds lets sprites that are partly off screen still be
                                 // stamped safely.
