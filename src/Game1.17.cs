@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 
 namespace RoboCritters
 {
-	// Token: 0x02000008 RID: 8
 	public partial class Game1 : Game
 	{
 		/// <summary>
@@ -17,12 +16,12 @@ namespace RoboCritters
 		/// </summary>
 		private static Side getSideToFindClosest(Vector2 vel)
 		{
-			bool flag = false;
+			bool mostlyHorizontal = false;
 			if (Math.Abs(vel.X) > Math.Abs(vel.Y))
 			{
-				flag = true;
+				mostlyHorizontal = true;
 			}
-			if (flag)
+			if (mostlyHorizontal)
 			{
 				if (vel.X >= 0f)
 				{
@@ -40,7 +39,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007A9 RID: 1961 RVA: 0x0006820C File Offset: 0x0006640C
 		public static Vector2 findClosestNonLandSpot(Point startPoint)
 		{
 			// Spiral search outward from startPoint for the first point outside the landscape. The
@@ -48,7 +46,7 @@ namespace RoboCritters
 			// turns: 1,1,2,2,3,3,... cells.
 			int firstFoundWidth = -1;
 			Side findSide = Side.Right;
-			int nooMoves = 1;
+			int runLength = 1;
 			int changeDirAt = 0;
 			int currX = startPoint.X;
 			int currY = startPoint.Y;
@@ -63,10 +61,10 @@ namespace RoboCritters
 				switch (findSide)
 				{
 				case Side.Right:
-					moveEnd = currX + nooMoves;
+					moveEnd = currX + runLength;
 					while (currX < moveEnd)
 					{
-						checkIsResult(1, ref firstFoundWidth, nooMoves, currX, currY, ref result);
+						checkIsResult(1, ref firstFoundWidth, runLength, currX, currY, ref result);
 						if (result.X != -999f || result.Y != -999f)
 						{
 							break;
@@ -76,10 +74,10 @@ namespace RoboCritters
 					findSide = Side.Bottom;
 					break;
 				case Side.Bottom:
-					moveEnd = currY + nooMoves;
+					moveEnd = currY + runLength;
 					while (currY < moveEnd)
 					{
-						checkIsResult(1, ref firstFoundWidth, nooMoves, currX, currY, ref result);
+						checkIsResult(1, ref firstFoundWidth, runLength, currX, currY, ref result);
 						if (result.X != -999f || result.Y != -999f)
 						{
 							break;
@@ -89,10 +87,10 @@ namespace RoboCritters
 					findSide = Side.Left;
 					break;
 				case Side.Left:
-					moveEnd = currX - nooMoves;
+					moveEnd = currX - runLength;
 					while (currX > moveEnd)
 					{
-						checkIsResult(1, ref firstFoundWidth, nooMoves, currX, currY, ref result);
+						checkIsResult(1, ref firstFoundWidth, runLength, currX, currY, ref result);
 						if (result.X != -999f || result.Y != -999f)
 						{
 							break;
@@ -102,10 +100,10 @@ namespace RoboCritters
 					findSide = Side.Top;
 					break;
 				case Side.Top:
-					moveEnd = currY - nooMoves;
+					moveEnd = currY - runLength;
 					while (currY > moveEnd)
 					{
-						checkIsResult(1, ref firstFoundWidth, nooMoves, currX, currY, ref result);
+						checkIsResult(1, ref firstFoundWidth, runLength, currX, currY, ref result);
 						if (result.X != -999f || result.Y != -999f)
 						{
 							break;
@@ -119,21 +117,20 @@ namespace RoboCritters
 				// 2, up 2, right 3, and so on.
 				if (changeDirAt == 2)
 				{
-					nooMoves++;
+					runLength++;
 					changeDirAt = 0;
 				}
 			}
-			while (result.X == -999f && result.Y == -999f && nooMoves < 30);
+			while (result.X == -999f && result.Y == -999f && runLength < 30);
 			// When the cap is hit with no free spot, the caller gets the unchanged start point
 			// rather than the sentinel.
-			if (nooMoves >= 30)
+			if (runLength >= 30)
 			{
 				return new Vector2((float)startPoint.X, (float)startPoint.Y);
 			}
 			return result;
 		}
 
-		// Token: 0x060007AA RID: 1962 RVA: 0x00068356 File Offset: 0x00066556
 		private static void checkIsResult(int PADDING, ref int firstFoundWidth, int numOfMoves, int x, int y, ref Vector2 result)
 		{
 			// Only non-landscape points count. The first one found records the ring it was on, and
@@ -153,7 +150,6 @@ namespace RoboCritters
 			}
 		}
 
-			// Token: 0x060007A7 RID: 1959 RVA: 0x00068004 File Offset: 0x00066204
 		public void randomiseLandscape(bool isLevelGenScreen, int? customSeed = null)
 		{
 			// A fixed customSeed reproduces the same landscape choices; otherwise the seed comes
@@ -230,7 +226,6 @@ namespace RoboCritters
 			this.requestRandomise = false;
 		}
 
-		// Token: 0x060007AD RID: 1965 RVA: 0x0006852C File Offset: 0x0006672C
 		private void setupGamemode(Gamemode gamemode, int? customSeed = null)
 		{
 			// Seeded like randomiseLandscape, so a given seed reproduces the mode and lottery
@@ -241,9 +236,9 @@ namespace RoboCritters
 			if (this.numberOfRoundsPlayed == 0)
 			{
 				Game1.lotteryWeapWeightTots = new Dictionary<TankSprite, float>();
-				for (int t2 = 0; t2 < Game1.tanks.Length; t2++)
+				for (int i = 0; i < Game1.tanks.Length; i++)
 				{
-					Game1.lotteryWeapWeightTots[Game1.tanks[t2]] = 0f;
+					Game1.lotteryWeapWeightTots[Game1.tanks[i]] = 0f;
 				}
 			}
 			for (int i = 0; i < Game1.tanks.Length; i++)
@@ -343,7 +338,7 @@ namespace RoboCritters
 						int ptype = nextTwoWeaps[k];
 						// -1 marks a weapon as granted in this mode, in place of a finite count.
 						Game1.tanks[i].weaponsInStock[ptype] = -1;
-						Game1.lotteryWeapWeightTots[Game1.tanks[i]] += (float)GameConstants.weaponAdvantageWeights[ptype];
+						Game1.lotteryWeapWeightTots[Game1.tanks[i]] += GameConstants.weaponAdvantageWeights[ptype];
 					}
 				}
 			}
@@ -391,7 +386,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007AF RID: 1967 RVA: 0x00068A24 File Offset: 0x00066C24
 		private int[] chooseLotteryWeaps(int position, bool doReduct, Random customRand)
 		{
 			double[] rateReductions = new double[]
@@ -471,7 +465,6 @@ namespace RoboCritters
 			return weightings[foundIndex].Key;
 		}
 
-		// Token: 0x060007B0 RID: 1968 RVA: 0x00068B8C File Offset: 0x00066D8C
 		public void startPlayingOnChosenLandscape(GameTime gameTime)
 		{
 			SoundMgr.stopCurrentMusic(false);
@@ -523,19 +516,19 @@ namespace RoboCritters
 			}
 			// Starting at nuke and stepping forwards selects the first weapon the tank actually
 			// has.
-			foreach (TankSprite tank3 in Game1.tanks)
+			foreach (TankSprite tank in Game1.tanks)
 			{
-				tank3.selectedWeapon = ProjectileType.nuke;
-				tank3.changeWeaponForwards();
-				tank3.setWaitTimer(tank3.selectedWeapon);
+				tank.selectedWeapon = ProjectileType.nuke;
+				tank.changeWeaponForwards();
+				tank.setWaitTimer(tank.selectedWeapon);
 			}
 			// Runs 120 updates before play, presumably so tanks settle onto the terrain; the shown
 			// code does not say.
 			for (int j = 0; j < 120; j++)
 			{
-				foreach (TankSprite tank4 in Game1.tanks)
+				foreach (TankSprite tank in Game1.tanks)
 				{
-					tank4.update(gameTime, false);
+					tank.update(gameTime, false);
 				}
 			}
 			if (GameVariables.landscapeType == LandscapeType.Woodland)
@@ -556,7 +549,7 @@ namespace RoboCritters
 				}
 				for (int i = 0; i < this.mist.Length; i++)
 				{
-					this.mist[i] = new Mist(Game1.random, (float)(i * 0.95f / (float)this.mist.Length) + 0.05f, fac);
+					this.mist[i] = new Mist(Game1.random, (i * 0.95f / (float)this.mist.Length) + 0.05f, fac);
 				}
 			}
 			else if (GameVariables.landscapeType == LandscapeType.Winter)
@@ -583,7 +576,6 @@ namespace RoboCritters
 			this.prevLandscapeType = GameVariables.landscapeType;
 		}
 
-		// Token: 0x060007B1 RID: 1969 RVA: 0x00068FC4 File Offset: 0x000671C4
 		private void randomiseOptionScreenChoices()
 		{
 			List<KeyValuePair<int, int>> weightings = new List<KeyValuePair<int, int>>();
@@ -638,7 +630,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007B2 RID: 1970 RVA: 0x00069280 File Offset: 0x00067480
 		private void finaliseOptionScreenVariables()
 		{
 			// Each option maps to a multiplier. Values not listed leave the previous GameVariables
@@ -718,7 +709,6 @@ namespace RoboCritters
 			GameVariables.NumberOfRoundsPerGame = (int)GameVariables.NumberOfRoundsPerGame;
 		}
 
-		// Token: 0x060007B4 RID: 1972 RVA: 0x00069468 File Offset: 0x00067668
 		public void setupPlaneType(PlaneType planeType)
 		{
 			float superRareSec = 65f;
@@ -774,7 +764,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007B5 RID: 1973 RVA: 0x0006959E File Offset: 0x0006779E
 		private void setupCollectablesRate(Collectables collType)
 		{
 			switch (collType)
@@ -809,7 +798,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007B8 RID: 1976 RVA: 0x00069cfc File Offset: 0x00067efc
 		private void pauseOnControllerDisconnect()
 		{
 			foreach (TankSprite ts in Game1.tanks)
@@ -823,7 +811,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x060007B9 RID: 1977 RVA: 0x00069d58 File Offset: 0x00067f58
 		private void pauseGame(int i)
 		{
 			// Pausing is refused while a shop screen is open; the first shop timer blocks only
@@ -846,7 +833,6 @@ namespace RoboCritters
 			SoundMgr.WavExecMgr.PauseAll();
 		}
 
-		// Token: 0x060007BA RID: 1978 RVA: 0x00069ddc File Offset: 0x00067fdc
 		private void unpauseGame(int i)
 		{
 			Game1.pausedBy = -1;
@@ -867,7 +853,6 @@ namespace RoboCritters
 			}
 		}
 
-		// Token: 0x0600096F RID: 2415 RVA: 0x0007F845 File Offset: 0x0007DA45
 		public static bool isOnScreen(Vector2 position)
 		{
 			return position.X >= 0f && position.X < 1600f && position.Y <= 920f;
@@ -879,7 +864,6 @@ namespace RoboCritters
 			return position.X >= -extraWidth && position.X <= Game1.RENDER_AREA_X + extraWidth && position.Y <= 920f;
 		}
 
-		// Token: 0x06000970 RID: 2416 RVA: 0x0007F880 File Offset: 0x0007DA80
 		public static void removeItemsOnDeleteList()
 		{
 			// All removals happen here in one batch, outside the update iteration, so lists are
