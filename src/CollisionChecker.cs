@@ -186,15 +186,15 @@ namespace RoboCritters
                             
                             Vector2 posDiff = other.position - tank.position;
                             float distSqrd = posDiff.LengthSquared();
-                            // The proximity factor t falls from 1 at zero distance to 0 at a
-                            // distance of 20 (20² = 400). t2 then maps it into 0.6..1.0, so a tank
+                            // The proximity factor falls from 1 at zero distance to 0 at a
+                            // distance of 20 (20² = 400). pushScale then maps it into 0.6..1.0, so a tank
                             // touching the shield gets 0.8 * 1.0 of sideways push and one at the
                             // edge gets 0.8 * 0.6.
-                            float t = 1 - (float)distSqrd / 400.0f;
+                            float proximity = 1 - distSqrd / 400.0f;
 
 
-                            t = MathHelper.Clamp(t, 0 , 1);
-                            float t2 = 0.6f + t * 0.4f;
+                            proximity = MathHelper.Clamp(proximity, 0 , 1);
+                            float pushScale = 0.6f + proximity * 0.4f;
 
                             Vector2 reflectPosDiff;
                             // This picks the land tangent that points away from the shield owner,
@@ -217,7 +217,7 @@ namespace RoboCritters
                             }
 
 
-                            other.velocity += reflectPosDiff * t2 * mag;
+                            other.velocity += reflectPosDiff * pushScale * mag;
                             other.moveDisableTimer.reset();
                             other.moveDisableTimer.start();
 
@@ -395,8 +395,8 @@ namespace RoboCritters
                                                 // Non-missiles lose a random 6–35% of their speed
                                                 // (factor 0.65..0.94). Missiles keep their full
                                                 // reflected speed.
-                                                float t = ((float)Game1.random.NextDouble() * 0.29f + 0.65f);
-                                                ball.velocity *= t;
+                                                float speedFactor = ((float)Game1.random.NextDouble() * 0.29f + 0.65f);
+                                                ball.velocity *= speedFactor;
                                             }
 
 
@@ -512,23 +512,23 @@ namespace RoboCritters
                                     if (tank.isRolling && ball.craterSize != CraterSize.large)
                                     {
                                         Vector2 velocityRoll = ball.velocity;
-                                        float t = 0.5f;
+                                        float rollInheritFactor = 0.5f;
                                         switch (ball.craterSize)
                                         {
                                             case CraterSize.tiny:
-                                                t = 0.3f;
+                                                rollInheritFactor = 0.3f;
                                                 break;
                                             case CraterSize.small:
-                                                t = 0.4f;
+                                                rollInheritFactor = 0.4f;
                                                 break;
                                             case CraterSize.smallish:
-                                                t = 0.48f;
+                                                rollInheritFactor = 0.48f;
                                                 break;
                                             case CraterSize.medium:
-                                                t = 0.56f;
+                                                rollInheritFactor = 0.56f;
                                                 break;
                                         }
-                                        tank.velocity += velocityRoll * t;
+                                        tank.velocity += velocityRoll * rollInheritFactor;
                                     }
 
                                     if (!NetworkMgr.IsNetworkGame || (!NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || (NetworkMgr.NetMap.NodeType == NodeType.HOST)))
@@ -1072,7 +1072,7 @@ namespace RoboCritters
                                     // Force falls off with the square of the wave radius and
                                     // reaches 0 at a radius of 1000. For example, radius 300 gives
                                     // 7 * (1 - 0.09) = 6.37.
-                                    float force = 7 * (float)MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
+                                    float force = 7 * MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
 
                                     // Registering the tank stops the wave from hitting it again
                                     // while it passes.
@@ -1130,7 +1130,7 @@ namespace RoboCritters
                                 float dist = posDiff.LengthSquared();
                                 float falloffStartSqrd = (float)Math.Pow(wave.radius, 2);
                                 float falloffEndSqrd = (wave.radius > 200) ? (float)Math.Pow(wave.radius - 45, 2) : 0;
-                                float force = 10 * (float)MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
+                                float force = 10 * MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
 
                                 Game1.theGame.crateDestroyEffect(crate, false, true, direction * force);
                                 newProjs.AddRange(doCrateDestroyStuff(crate));
@@ -1163,7 +1163,7 @@ namespace RoboCritters
                                             float dist = posDiff.LengthSquared();
                                             float falloffStartSqrd = (float)Math.Pow(wave.radius, 2);
                                             float falloffEndSqrd = (wave.radius > 200) ? (float)Math.Pow(wave.radius - 45, 2) : 0;
-                                            float force = 9 * (float)MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
+                                            float force = 9 * MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
 
                                             wave.registerAsInvulnerable(mine);
 
@@ -1472,7 +1472,7 @@ namespace RoboCritters
                 float dist = posDiff.LengthSquared();
                 float falloffStartSqrd = (float)Math.Pow(wave.radius, 2);
                 float falloffEndSqrd = (wave.radius > 200) ? (float)Math.Pow(wave.radius - 45, 2) : 0;
-                float force = 2 * (float)MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
+                float force = 2 * MathHelper.Clamp(1 - (falloffStartSqrd / 1000000), 0, 1);
                         
 
 
@@ -1512,11 +1512,11 @@ namespace RoboCritters
                 // The caps are 1.4 per frame for projectiles and 1.8 for tanks.
                 if (spr is ProjectileSprite)
                 {
-                    force = (float)Math.Min(force, 1.4f);
+                    force = Math.Min(force, 1.4f);
                 }
                 else
                 {
-                    force = (float)Math.Min(force, 1.8f);
+                    force = Math.Min(force, 1.8f);
                 }
                 spr.velocity += direction * force;
 
