@@ -24,7 +24,7 @@ namespace RoboCritters
         public static bool ONLY_CHECK_TANK_ON_EXPLOSION_HOST = true;
         public static int SHOP_LEVEL_SCREEN_MAX_TIME = 30;
         public static int tempDebugNum = 1;
-        static int uc = 0;//update counter, for write packets
+        static int updateCounter = 0;//update counter, for write packets
 
         //Net conf vals
         public static int MAX_PLAYER_CONNECTION_ATTEMPTS = 3;
@@ -290,11 +290,11 @@ namespace RoboCritters
                 }
 
                 updateSubFunc(gameTime, TrafficType.READ);
-                if (uc % WRITE_PACKET_SKIP_COUNT == 0)
+                if (updateCounter % WRITE_PACKET_SKIP_COUNT == 0)
                 {
                     updateSubFunc(gameTime, TrafficType.WRITE);
                 }
-                uc++;
+                updateCounter++;
 
                 lagPosProcessor.Update(Game1.gameTime);
                 if (NetMap != null)
@@ -861,7 +861,7 @@ namespace RoboCritters
                 {
                     NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                     NetGamer remoteGamer = newMessage.sentFrom;
-                    bool isLocal00 = isLocalPlayer(remoteGamer.GamerName);
+                    bool isLocal = isLocalPlayer(remoteGamer.GamerName);
                     if (!remoteGamer.IsLocal)
                     {
                         if (NetMap.NodeType == NodeType.HOST)
@@ -987,7 +987,7 @@ namespace RoboCritters
                 {
                     NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                     NetGamer remoteGamer = newMessage.sentFrom;
-                    bool isLocal00 = isLocalPlayer(remoteGamer.GamerName);
+                    bool isLocal = isLocalPlayer(remoteGamer.GamerName);
                     if (!remoteGamer.IsLocal)
                     {
                         resetAutokick(remoteGamer);
@@ -1179,7 +1179,7 @@ namespace RoboCritters
                     {
                         NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                         NetGamer remoteGamer = newMessage.sentFrom;
-                        bool isLocal00 = isLocalPlayer(remoteGamer.GamerName);
+                        bool isLocal = isLocalPlayer(remoteGamer.GamerName);
                         if (!remoteGamer.IsLocal)
                         {
                             resetAutokick(remoteGamer);
@@ -1786,9 +1786,9 @@ namespace RoboCritters
             {
                 //Update crate stuff.. buffs for player, explode crate, remove it
                 {
-                    bool recentlyDeletedCrate00 = recentlyDeletedCrates.Contains(crateId) || NetworkMgr.DeletedCrateIdsArchive.Contains(crateId);
+                    bool crateAlreadyDeleted = recentlyDeletedCrates.Contains(crateId) || NetworkMgr.DeletedCrateIdsArchive.Contains(crateId);
 
-                    if (recentlyDeletedCrate00)
+                    if (crateAlreadyDeleted)
                     {
                         explode = false;
                         crateChunks = false;
@@ -1958,7 +1958,7 @@ namespace RoboCritters
                 NetOutgoingMessage messageToSend = packetMgr.initNewNetMsg(NetMap.PrimaryClient, hostGamer, Lidgren.Network.NetDeliveryMethod.ReliableUnordered);
                 messageToSend.Write((byte)NetMessageType.LOBBYUDP);
                 messageToSend.Write((byte)LOBBYUPDTYPE.CL_HEARTBEAT);
-                messageToSend.Write((int)1);//Just to keep number of bytes consistent
+                messageToSend.Write(1);//Just to keep number of bytes consistent
                 packetMgr.SendMessage(messageToSend);
 
                 //P2P stuff
@@ -1979,7 +1979,7 @@ namespace RoboCritters
                         NetGamer remoteGamer = newMessage.sentFrom;
 
                         //Ignore packets sent from local gamers after host receives these packets
-                        bool isLocal00 = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
+                        bool isLocal = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
                         if (!remoteGamer.IsLocal)
                         {
                             byte mtype = rawmessage.ReadByte();
@@ -1997,13 +1997,13 @@ namespace RoboCritters
                                             if (slots[s].LobbyRoomSlotState != LobbyRoomSlotState.OCCUPIED && currentSlotState == LobbyRoomSlotState.OCCUPIED)
                                             {
                                                 //New player to our view of things, need ready confirmation..
-                                                foreach (LobbyRoomSlot slot00 in slots)
+                                                foreach (LobbyRoomSlot slot in slots)
                                                 {
-                                                    if (slot00.Gamer != null)
+                                                    if (slot.Gamer != null)
                                                     {
-                                                        if (slot00.Gamer.IsLocal)
+                                                        if (slot.Gamer.IsLocal)
                                                         {
-                                                            slot00.ready = false;
+                                                            slot.ready = false;
                                                         }
                                                     }
                                                 }
@@ -2086,7 +2086,7 @@ namespace RoboCritters
                                         NetOutgoingMessage response = packetMgr.initNewNetMsg(localPlayerToCheck, networkingEnvMgr.Host, Lidgren.Network.NetDeliveryMethod.ReliableUnordered);
                                         response.Write((byte)NetMessageType.LOBBYUDP);
                                         response.Write((byte)LOBBYUPDTYPE.CL_PRIMGAMER_RESP);
-                                        response.Write((int)1);//Just to keep number of bytes consistent
+                                        response.Write(1);//Just to keep number of bytes consistent
 
                                         response.Write(NetMap.PrimaryClient.GamerName);//Identify primary gamer
                                         string localGamers = "";
@@ -2113,11 +2113,11 @@ namespace RoboCritters
                                         Game1.Logger.Info("Received final NetMap from host. Responding with confirmation msg..");
 
                                         //Respond to host to keep alive, and confirm we got the message
-                                        NetOutgoingMessage response00 = packetMgr.initNewNetMsg(localPlayerToCheck, networkingEnvMgr.Host, Lidgren.Network.NetDeliveryMethod.ReliableUnordered);
-                                        response00.Write((byte)NetMessageType.LOBBYUDP);
-                                        response00.Write((byte)LOBBYUPDTYPE.CL_RECEIVED_PRIMS);
-                                        response00.Write((int)1);//Just to keep number of bytes consistent
-                                        packetMgr.SendMessage(response00);
+                                        NetOutgoingMessage confirmation = packetMgr.initNewNetMsg(localPlayerToCheck, networkingEnvMgr.Host, Lidgren.Network.NetDeliveryMethod.ReliableUnordered);
+                                        confirmation.Write((byte)NetMessageType.LOBBYUDP);
+                                        confirmation.Write((byte)LOBBYUPDTYPE.CL_RECEIVED_PRIMS);
+                                        confirmation.Write(1);//Just to keep number of bytes consistent
+                                        packetMgr.SendMessage(confirmation);
                                         break;
 
                                     case LOBBYUPDTYPE.HO_BEGIN_GAME:
@@ -2169,7 +2169,7 @@ namespace RoboCritters
                     {
                         NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                         NetGamer remoteGamer = newMessage.sentFrom;
-                        bool isLocal00 = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
+                        bool isLocal = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
                         if (!remoteGamer.IsLocal)
                         {
                             if (NetMap.NodeType == NodeType.HOST)
@@ -2311,7 +2311,7 @@ namespace RoboCritters
                     {
                         NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                         NetGamer remoteGamer = newMessage.sentFrom;
-                        bool isLocal00 = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
+                        bool isLocal = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
                         if (!remoteGamer.IsLocal)
                         {
                             byte mtype = rawmessage.ReadByte();
@@ -2580,7 +2580,7 @@ namespace RoboCritters
                     {
                         NetIncomingMessage rawmessage = newMessage.netIncomingMsg;
                         NetGamer remoteGamer = newMessage.sentFrom;
-                        bool isLocal00 = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
+                        bool isLocal = NetworkMgr.isLocalPlayer(remoteGamer.GamerName);
                         if (!remoteGamer.IsLocal)
                         {
                             byte mtype = rawmessage.ReadByte();
@@ -3462,7 +3462,7 @@ namespace RoboCritters
                 messageToSend.Write((byte)NetMessageType.GAME);
                 messageToSend.Write((byte)GAMEUPDTYPE.P2P_JUMPEFF);
                 messageToSend.Write((byte)tank.tankPos);
-                messageToSend.Write((bool)false);//This is non-passthrough..so the event is caused locally by a jump
+                messageToSend.Write(false);//This is non-passthrough..so the event is caused locally by a jump
                 packetMgr.SendMessage(messageToSend);
             }
         }
@@ -3478,7 +3478,7 @@ namespace RoboCritters
                 messageToSend.Write((byte)NetMessageType.GAME);
                 messageToSend.Write((byte)GAMEUPDTYPE.P2P_JUMPEFF);
                 messageToSend.Write((byte)tank.tankPos);
-                messageToSend.Write((bool)true);//Passthrough
+                messageToSend.Write(true);//Passthrough
                 messageToSend.Write((byte)DIRT_PARTICLES_NUM);
                 messageToSend.Write((byte)NUM_SMOKE_PUFFS);
                 messageToSend.Write(CraterSize);
@@ -3781,7 +3781,7 @@ namespace RoboCritters
             int tankPosFromPlaneKill = -1;
             bool fromPlane = false;
             bool real_mine_settled = true;
-            bool control_allowed00 = true;
+            bool control_allowed = true;
             bool isActive = false;
             float missileRot = 0;
             int missileTank = -1;
@@ -3796,7 +3796,7 @@ namespace RoboCritters
             }
             else if (projType == ProjectileType.missile)
             {
-                control_allowed00 = packetReader.ReadBoolean();
+                control_allowed = packetReader.ReadBoolean();
                 isActive = packetReader.ReadBoolean();
                 missileRot = packetReader.ReadFloatShort(3);
                 missileTank = (int)packetReader.ReadByte();
@@ -3813,42 +3813,42 @@ namespace RoboCritters
                 //Check to see if wasn't recently deleted..
                 if (!recentlyDeletedProjIds.Contains(projNetID) && Game1.theGame.gameBegun)
                 {
-                    ProjectileSprite x = null;
+                    ProjectileSprite newProj = null;
                     switch (projType)
                     {
                         case ProjectileType.bomb:
-                            x = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
-                            x.clusterMervNetId = clusterMervNetId;
+                            newProj = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
+                            newProj.clusterMervNetId = clusterMervNetId;
                             break;
                         case ProjectileType.largeBomb:
-                            x = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
-                            x.clusterMervNetId = clusterMervNetId;
+                            newProj = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
+                            newProj.clusterMervNetId = clusterMervNetId;
                             break;
                         case ProjectileType.merv:
-                            x = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
+                            newProj = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
                             break;
                         case ProjectileType.nuke:
-                            x = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
+                            newProj = new ProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
                             break;
                         case ProjectileType.mine:
-                            x = new MineProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, mineDetonationTimerCurTime, null, tankPosFromPlaneKill, fromPlane, projNetID, packetSender);
-                            ((MineProjectileSprite)x).Settled = real_mine_settled;
+                            newProj = new MineProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, mineDetonationTimerCurTime, null, tankPosFromPlaneKill, fromPlane, projNetID, packetSender);
+                            ((MineProjectileSprite)newProj).Settled = real_mine_settled;
                             break;
                         case ProjectileType.missile:
-                            MissileProjectileSprite a = new MissileProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
-                            a.controlAllowed = control_allowed00;
+                            MissileProjectileSprite missile = new MissileProjectileSprite(projType, position, velocity, Facing.LEFT, playerPos, projNetID, packetSender);
+                            missile.controlAllowed = control_allowed;
                             if (isActive)
                             {
-                                Game1.tanks[playerPos].activeMissile = a;
+                                Game1.tanks[playerPos].activeMissile = missile;
                             }
-                            x = a;
-                            a.hostRot = missileRot;
-                            a.tankPos = missileTank;
+                            newProj = missile;
+                            missile.hostRot = missileRot;
+                            missile.tankPos = missileTank;
                             break;
                         default:
                             throw new Exception("Arrrrg, an error");
                     }
-                    return x;
+                    return newProj;
                 }
             }
             //Projectile already exists..
@@ -3873,10 +3873,10 @@ namespace RoboCritters
                     }
                     else if (existProj.projectileType == ProjectileType.missile)
                     {
-                        MissileProjectileSprite m = ((MissileProjectileSprite)existProj);
-                        m.hostRot = missileRot;
-                        m.tankPos = missileTank;
-                        ((MissileProjectileSprite)existProj).controlAllowed = control_allowed00;
+                        MissileProjectileSprite existingMissile = ((MissileProjectileSprite)existProj);
+                        existingMissile.hostRot = missileRot;
+                        existingMissile.tankPos = missileTank;
+                        ((MissileProjectileSprite)existProj).controlAllowed = control_allowed;
 
                         if (isActive)
                         {
@@ -3919,7 +3919,7 @@ namespace RoboCritters
             packetWriter.Write(tank.commandJetpackLift);
             packetWriter.Write(tank.isPrecisionAiming);
             packetWriter.Write(tank.turretAngle);
-            packetWriter.Write((bool)tank.isDashCharging);
+            packetWriter.Write(tank.isDashCharging);
             if (tank.isDashCharging)
             {
                 packetWriter.Write((float)tank.dashTimer.currentTime);
@@ -3943,7 +3943,7 @@ namespace RoboCritters
             packetWriter.Write((float)tank.shieldTimer.currentTime);
             packetWriter.Write(tank.commandMoveDirection);
             packetWriter.Write((int)tank.selectedWeapon);
-            packetWriter.Write((bool)tank.hitWhenFlying);
+            packetWriter.Write(tank.hitWhenFlying);
             for (int i = 0; i < tank.weaponsInStock.Length; i++)
             {
                 packetWriter.Write(tank.weaponsInStock[i]);
@@ -3959,12 +3959,12 @@ namespace RoboCritters
         private static void readTankData(ref NetIncomingMessage packetReader)
         {
             int tankPos = packetReader.ReadInt32();
-            TankState tankstate00 = (TankState)packetReader.ReadByte();
-            Vector2 pos00 = packetReader.ReadVector2();
-            Vector2 velocity00 = packetReader.ReadVector2();
+            TankState tankstate = (TankState)packetReader.ReadByte();
+            Vector2 pos = packetReader.ReadVector2();
+            Vector2 velocity = packetReader.ReadVector2();
             float rotation = packetReader.ReadSingle();
-            float energy00 = packetReader.ReadSingle();
-            bool KnockedDown00 = packetReader.ReadBoolean();
+            float energy = packetReader.ReadSingle();
+            bool knockedDown = packetReader.ReadBoolean();
             Vector2 commandWantedAim = packetReader.ReadVector2();
             float lastShotPow = packetReader.ReadSingle();
             float commandJetpackLift = packetReader.ReadSingle();
@@ -4018,21 +4018,21 @@ namespace RoboCritters
                 {
                     TankSprite t = Game1.tanks[tankPos];
                     string textBlah = t.netGamer.GamerName;
-                    t.hostPos = pos00;
-                    t.hostVel = velocity00;
+                    t.hostPos = pos;
+                    t.hostVel = velocity;
                     if (t.tankstate != TankState.hurling)
                     {
                         if (!isLocalPlayer(t.netGamer.GamerName))//Updating local player is just a bad idea..
                         {
-                            t.tankstate = tankstate00;
+                            t.tankstate = tankstate;
                         }
                     }
                     NetGamer remotePrimaryGamer = NetMap.getPrimaryGamer(t.netGamer);
-                    t.position = pos00;
-                    t.velocity = velocity00;
+                    t.position = pos;
+                    t.velocity = velocity;
 
                     lagPosProcessor.AddItem(remotePrimaryGamer, t);
-                    if (Vector2.DistanceSquared(t.position, pos00) > 1000)
+                    if (Vector2.DistanceSquared(t.position, pos) > 1000)
                     {
                         t.netDistTooFarCounter++;
                     }
@@ -4042,18 +4042,18 @@ namespace RoboCritters
                     }
                     if (!t.networkPosFirstPosUpdate || t.netDistTooFarCounter >= 10)
                     {
-                        t.position = pos00;
-                        t.velocity = velocity00;
-                        t.prevVelocity = velocity00;
-                        t.hostVel = velocity00;
-                        t.hostPos = pos00;
+                        t.position = pos;
+                        t.velocity = velocity;
+                        t.prevVelocity = velocity;
+                        t.hostVel = velocity;
+                        t.hostPos = pos;
                         t.networkPosFirstPosUpdate = true;
                         t.netDistTooFarCounter = 0;
                     }
 
                     t.networkRotation = rotation;
-                    t.energy = energy00;
-                    t.KnockedDown = KnockedDown00;
+                    t.energy = energy;
+                    t.KnockedDown = knockedDown;
                     t.networkWantedAim = commandWantedAim;
                     t.networkWantedShotPower = lastShotPow;
                     t.networkJetpackLift = commandJetpackLift;
@@ -4095,7 +4095,7 @@ namespace RoboCritters
                     t.changedWeaponIconTranspar = changedWeaponIconTranspar;
                     t.fireWaitTimer = fireWaitTimer;
 
-                    if (t.networkCommandJump && t.curJumpType == TankSprite.JumpType.JUMP && !commandJump && tankstate00 == TankState.falling)
+                    if (t.networkCommandJump && t.curJumpType == TankSprite.JumpType.JUMP && !commandJump && tankstate == TankState.falling)
                     {
                         //Wow, this is a bit unexpected..
                         t.curJumpType = TankSprite.JumpType.JUMP;//Force normal jump
@@ -4163,7 +4163,7 @@ namespace RoboCritters
 
         private static void writeTankStatusData(TankSprite tank, ref NetOutgoingMessage packetWriter)
         {
-            packetWriter.Write((bool)tank.Dead);
+            packetWriter.Write(tank.Dead);
             packetWriter.Write((byte)tank.tankstate);
             if (tank.tankstate == TankState.hurling)
             {
@@ -4183,10 +4183,10 @@ namespace RoboCritters
         private static void readTankStatusData(ref NetIncomingMessage packetReader, int tankPos)
         {
             bool isDead = packetReader.ReadBoolean();
-            TankState tankstate00 = (TankState)packetReader.ReadByte();
+            TankState tankstate = (TankState)packetReader.ReadByte();
             Vector2 pos = Vector2.Zero;
             Vector2 vel = Vector2.Zero;
-            if (tankstate00 == TankState.hurling)
+            if (tankstate == TankState.hurling)
             {
                 pos = packetReader.ReadVector2();
                 vel = packetReader.ReadVector2();
@@ -4213,11 +4213,11 @@ namespace RoboCritters
                     {
                         Game1.tanks[tankPos].netSetDead(isDead);
                     }
-                    if (tankstate00 == TankState.hurling)
+                    if (tankstate == TankState.hurling)
                     {
-                        Game1.tanks[tankPos].tankstate = tankstate00;//Left to state machine..
+                        Game1.tanks[tankPos].tankstate = tankstate;//Left to state machine..
                     }
-                    if (tankstate00 == TankState.hurling)
+                    if (tankstate == TankState.hurling)
                     {
                         Game1.tanks[tankPos].hostPos = pos;
                         Game1.tanks[tankPos].hostVel = vel;
@@ -4233,7 +4233,7 @@ namespace RoboCritters
         {
             //Only changes when active, and can only go from active to not..not the other way..
 
-            packetWriter.Write((bool)Game1.plane.isActive);
+            packetWriter.Write(Game1.plane.isActive);
             bool isFlipped = (Game1.plane.flyingDirection == Facing.LEFT);
             packetWriter.Write(isFlipped);
 
@@ -4275,8 +4275,8 @@ namespace RoboCritters
             Game1.plane.flyingDirection = facing; Game1.plane.hostVel = vel;
             Game1.plane.position = pos;
             Game1.plane.velocity = vel;
-            PlaneState planeState00 = (PlaneState)packetReader.ReadByte();
-            if (Game1.plane.planeState == PlaneState.Normal && planeState00 == PlaneState.Crashing)
+            PlaneState planeState = (PlaneState)packetReader.ReadByte();
+            if (Game1.plane.planeState == PlaneState.Normal && planeState == PlaneState.Crashing)
             {
                 SoundMgr.stopSpriteSounds(Game1.plane, false);
                 SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.planeCrashing, Game1.plane.position.X, Game1.plane, true);
@@ -4284,7 +4284,7 @@ namespace RoboCritters
             }
             else
             {
-                Game1.plane.planeState = planeState00;
+                Game1.plane.planeState = planeState;
             }
             lagPosProcessor.AddItem(networkingEnvMgr.Host, Game1.plane);
         }
@@ -4363,8 +4363,8 @@ namespace RoboCritters
                 CrateType crateType = (CrateType)packetReader.ReadByte();
                 Vector2 pos = packetReader.ReadVector2();
                 Vector2 vel = packetReader.ReadVector2();
-                float portalTimerVal = (float)packetReader.ReadSingle();
-                bool settled00 = packetReader.ReadBoolean();
+                float portalTimerVal = packetReader.ReadSingle();
+                bool settled = packetReader.ReadBoolean();
 
                 Crate match = getCrateById(cratenetId);
                 if (match != null)
@@ -4387,8 +4387,8 @@ namespace RoboCritters
                         match.portal = null;
                     }
 
-                    match.settled = settled00;
-                    if (settled00)//Only interfere too much when settled
+                    match.settled = settled;
+                    if (settled)//Only interfere too much when settled
                     {
                         match.position = pos;
                         match.velocity = vel;
