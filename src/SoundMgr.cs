@@ -26,7 +26,7 @@ namespace RoboCritters
         /// Index of the window's front column. update() plays this column, clears it, then advances
         /// it modulo 3, so a request waits at most two extra updates.
         /// </summary>
-        private static int x = 0;
+        private static int frontColumn = 0;
 
         //all possible sound cues are stored here
         private static List<Cue>[] cues = new List<Cue>[4];
@@ -165,7 +165,7 @@ namespace RoboCritters
         {
             //go through the element in the front column of the window, and play all of them
             for (int y = 0; y < slidingWindow.GetLength(1); y++)
-                if (slidingWindow[x, y] != null)
+                if (slidingWindow[frontColumn, y] != null)
                 {
                     // The column index y doubles as a SoundEffectType value. This only works while
                     // the enum values run from 0 and stay below the second dimension of 93.
@@ -177,17 +177,17 @@ namespace RoboCritters
                     // fails at startup instead.
                     SoundData data = loadedSoundData[typeStr];
 
-                    SoundWavRequest request = slidingWindow[x, y];
+                    SoundWavRequest request = slidingWindow[frontColumn, y];
 
                     wavExecMgr.Play_fromSliding(data, request.ScreenXpos, request.Sprite, request.DoTrack, false);
                 }
 
             //clean up the column
             for (int y = 0; y < slidingWindow.GetLength(1); y++)
-                slidingWindow[x, y] = null;
+                slidingWindow[frontColumn, y] = null;
 
             //move the front of our window around to the next column so it can receive new elements
-            x = (x + 1) % slidingWindow.GetLength(0);
+            frontColumn = (frontColumn + 1) % slidingWindow.GetLength(0);
 
             //update our track list
             wavExecMgr.Update();
@@ -227,21 +227,21 @@ namespace RoboCritters
                 return;
 
             // The scan starts at the front column, so the earliest free frame for this sound type
-            // is used. Example: with x = 2, the columns are tried in the order 2, 0, 1.
-            int p = x;
+            // is used. Example: with frontColumn = 2, the columns are tried in the order 2, 0, 1.
+            int column = frontColumn;
             //start at the front of our window
-            for (int i = x; i < x + slidingWindow.GetLength(0); i++)
+            for (int i = frontColumn; i < frontColumn + slidingWindow.GetLength(0); i++)
             {
                 //wrap around if necessary
-                p = i % slidingWindow.GetLength(0);
+                column = i % slidingWindow.GetLength(0);
 
                 //if there's nothing yet in this space of the window, add our element to it!
-                if (slidingWindow[p, (int)sound] == null)
+                if (slidingWindow[column, (int)sound] == null)
                 {
                     // Each sound type has one slot per column. A type requested four times before
                     // update() runs fills all three columns, and the fourth request is dropped
                     // silently.
-                    slidingWindow[p, (int)sound] = new SoundWavRequest((int)Xcoord, sprite, doTrack);
+                    slidingWindow[column, (int)sound] = new SoundWavRequest((int)Xcoord, sprite, doTrack);
 
                     return;
                 }
