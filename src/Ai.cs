@@ -524,16 +524,16 @@ namespace RoboCritters
                                 // terrain steps wins, and on a tie the shorter flight wins.
                                 if (shootPower > 1 * GameVariables.ShotPower && shootPower <= GameVariables.ShotPower * 3 && wantedShot != Vector2.Zero)
                                 {
-                                    int p, c;
+                                    int pathSteps, pathCollisions;
 
-                                    bool v;
-                                    countCollisionsOnPath(tank.turretOrigin, wantedShot + new Vector2(tank.actualVelocity.X, -tank.actualVelocity.Y), target.position, 100f, out p, out c, out v);
-                                    if (v)
+                                    bool pathValid;
+                                    countCollisionsOnPath(tank.turretOrigin, wantedShot + new Vector2(tank.actualVelocity.X, -tank.actualVelocity.Y), target.position, 100f, out pathSteps, out pathCollisions, out pathValid);
+                                    if (pathValid)
                                     {
-                                        if (c < collisions || (c == collisions && p < steps))
+                                        if (pathCollisions < collisions || (pathCollisions == collisions && pathSteps < steps))
                                         {
-                                            collisions = c;
-                                            steps = p;
+                                            collisions = pathCollisions;
+                                            steps = pathSteps;
                                             bestShot = wantedShot;
                                             bestPower = shootPower;
                                             valid = true;
