@@ -855,7 +855,7 @@ namespace RoboCritters
 
 		public static bool isOnScreen(Vector2 position)
 		{
-			return position.X >= 0f && position.X < 1600f && position.Y <= 920f;
+			return position.X >= 0f && position.X < RENDER_AREA_X && position.Y <= 920f;
 		}
 
 		public static bool isOnScreenWithExtraWidth(Vector2 position)

@@ -76,7 +76,7 @@ namespace RoboCritters
                                 position += velocity;
                                 // The play field is taken as 1600 by 900 pixels; leaving by the
                                 // sides or bottom ends the trace.
-                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                if ((position.X < 0f) || (position.X >= SCREEN_X) || (position.Y >= SCREEN_Y))
                                 {
                                     break;
                                 }
@@ -100,7 +100,7 @@ namespace RoboCritters
                             {
                                 velocity.Y += GameVariables.Gravity;
                                 position += velocity;
-                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                if ((position.X < 0f) || (position.X >= SCREEN_X) || (position.Y >= SCREEN_Y))
                                 {
                                     break;
                                 }
@@ -133,13 +133,13 @@ namespace RoboCritters
                                 {
                                     velocity.Y += GameVariables.Gravity;
                                     position += velocity;
-                                    if ((position.X < 0f) || (position.X >= 1600f))
+                                    if ((position.X < 0f) || (position.X >= SCREEN_X))
                                     {
                                         break;
                                     }
                                     // Unlike the side edges, leaving through the bottom counts as
                                     // an impact, so a crater is still stamped there.
-                                    if (position.Y >= 900f)
+                                    if (position.Y >= SCREEN_Y)
                                     {
                                         impact = true;
                                         break;
@@ -217,11 +217,11 @@ namespace RoboCritters
                             {
                                 shotVelocity.Y += GameVariables.Gravity;
                                 position += shotVelocity;
-                                if ((position.X < 0f) || (position.X >= 1600f))
+                                if ((position.X < 0f) || (position.X >= SCREEN_X))
                                 {
                                     break;
                                 }
-                                if (position.Y >= 900f)
+                                if (position.Y >= SCREEN_Y)
                                 {
                                     break;
                                 }

@@ -57,7 +57,7 @@ namespace RoboCritters
                                 position += velocity;
                                 // Traces end on leaving the 1600 by 900 field at the sides or
                                 // bottom, or on reaching landscape.
-                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                if ((position.X < 0f) || (position.X >= SCREEN_X) || (position.Y >= SCREEN_Y))
                                 {
                                     break;
                                 }
@@ -78,7 +78,7 @@ namespace RoboCritters
                             {
                                 velocity.Y += GameVariables.Gravity;
                                 position += velocity;
-                                if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                                if ((position.X < 0f) || (position.X >= SCREEN_X) || (position.Y >= SCREEN_Y))
                                 {
                                     break;
                                 }

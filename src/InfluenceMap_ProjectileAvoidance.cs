@@ -48,11 +48,11 @@ namespace RoboCritters
                         {
                             velocity.Y += GameVariables.Gravity;
                             position += velocity;
-                            if ((position.X < 0f) || (position.X >= 1600f) || (position.Y >= 900f))
+                            if ((position.X < 0f) || (position.X >= SCREEN_X) || (position.Y >= SCREEN_Y))
                             {
                                 // Leaving through the bottom counts as an impact for projectiles,
                                 // but not leaving through the sides.
-                                if ((sprite is ProjectileSprite) && (position.Y >= 900f))
+                                if ((sprite is ProjectileSprite) && (position.Y >= SCREEN_Y))
                                 {
                                     impact = true;
                                 }
