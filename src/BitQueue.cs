@@ -106,7 +106,7 @@ namespace RoboCritters
                 int takeBits = (bitCount > curPos) ? curPos : bitCount;
                 // The writer puts earlier bits higher in a byte and the low bits of value first,
                 // so the next bits are the top ones left in curByte, and they go above those read.
-                value |= (long)((curByte >> (curPos - takeBits)) & ((long)Math.Pow(2, takeBits) - 1)) << (valueBits - bitCount);
+                value |= ((curByte >> (curPos - takeBits)) & ((long)Math.Pow(2, takeBits) - 1)) << (valueBits - bitCount);
                 bitCount -= takeBits;
 
                 curPos -= (byte)takeBits;
@@ -130,19 +130,19 @@ namespace RoboCritters
         }
 
         //Write Functions
-        public void writeBits(bool value) { writeBits((long)((value) ? (sbyte)1 : (sbyte)0), 1, false);/* *******no dealing with signed booleans!********* */ }
+        public void writeBits(bool value) { writeBits((value) ? (sbyte)1 : (sbyte)0, 1, false);/* *******no dealing with signed booleans!********* */ }
 
-        public void writeBits(Int32 value, int bitCount) { writeBits((long)value, bitCount, true); }
-        public void writeBits(UInt32 value, int bitCount) { writeBits((long)value, bitCount, false); }
+        public void writeBits(Int32 value, int bitCount) { writeBits(value, bitCount, true); }
+        public void writeBits(UInt32 value, int bitCount) { writeBits(value, bitCount, false); }
 
-        public void writeBits(Int16 value, int bitCount) { writeBits((long)value, bitCount, true); }
-        public void writeBits(UInt16 value, int bitCount) { writeBits((long)value, bitCount, false); }
+        public void writeBits(Int16 value, int bitCount) { writeBits(value, bitCount, true); }
+        public void writeBits(UInt16 value, int bitCount) { writeBits(value, bitCount, false); }
 
         public void writeBits(Int64 value, int bitCount) { writeBits(value, bitCount, true); }
 
-        public void writeBits(Byte value, int bitCount) { writeBits((long)value, bitCount, false); }
+        public void writeBits(Byte value, int bitCount) { writeBits(value, bitCount, false); }
 
-        public void writeBits(SByte value, int bitCount) { writeBits((long)value, bitCount, true); }
+        public void writeBits(SByte value, int bitCount) { writeBits(value, bitCount, true); }
 
         /// <summary>
         /// Fixed point: value × 10^dp, truncated toward zero. For example, 1.237 with dp 2 is sent
@@ -194,7 +194,7 @@ namespace RoboCritters
         public Int16 readShort(int bitCount) { return (Int16)readBits(bitCount, true); }
         public UInt16 readUShort(int bitCount) { return (UInt16)readBits(bitCount, false); }
 
-        public Int64 readLong(int bitCount) { return (Int64)readBits(bitCount, true); }
+        public Int64 readLong(int bitCount) { return readBits(bitCount, true); }
 
         public Byte readByte(int bitCount) { return (Byte)readBits(bitCount, false); }
 

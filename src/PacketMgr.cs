@@ -71,7 +71,7 @@ namespace RoboCritters
 
                     var decompressedPacketData = GzipHelper.Decompress(item.packetData);
                     msgIn.lidgrenMsgIn.Data = decompressedPacketData;
-                    msgIn.lidgrenMsgIn.LengthBytes = (int)decompressedPacketData.Length;
+                    msgIn.lidgrenMsgIn.LengthBytes = decompressedPacketData.Length;
 
                     // The header order written by initNewNetMsg is delivery method byte, sender
                     // name, recipient name; reads must follow it exactly.
