@@ -16,7 +16,7 @@ namespace RoboCritters
         /// </summary>
         private static Color[] topColors = new Color[3]
     {
-      new Color((int) byte.MaxValue, 35, 0),
+      new Color(byte.MaxValue, 35, 0),
       Color.Orange,
       Color.Yellow
     };
@@ -72,9 +72,9 @@ namespace RoboCritters
             this.prevPos = pPosition;
             // mineExplosionTimer is a short 0.15 s fuse and never runs from this class. Once
             // something starts it, the mine blows up almost at once.
-            this.mineExplosionTimer = new Timer(0.15, false, (string)null);
-            this.jumpTimer = new Timer(2.0, false, (string)null);
-            this.mineDetonationTimer = new Timer((double)timeTillExplode, false, (string)null);
+            this.mineExplosionTimer = new Timer(0.15, false, null);
+            this.jumpTimer = new Timer(2.0, false, null);
+            this.mineDetonationTimer = new Timer((double)timeTillExplode, false, null);
             this.sonicWaveInvulnerability = clusterWaveInvunerability;
             this.tankPosFromPlaneKill = pTankPosFromPlaneKill;
             this.settled = false;
@@ -107,7 +107,7 @@ namespace RoboCritters
             foreach (Color color in MineProjectileSprite.topColors)
             {
                 float distance = (baseColor.ToVector3() - color.ToVector3()).Length();
-                if ((double)distance > (double)maxDistance)
+                if (distance > maxDistance)
                 {
                     topColor = color;
                     maxDistance = distance;
@@ -128,7 +128,7 @@ namespace RoboCritters
             // lightRate is set in draw, so the blink speed follows the value chosen on the
             // previous draw.
             this.lightCounter += this.lightRate;
-            if ((double)this.lightCounter > 1.0)
+            if (this.lightCounter > 1f)
             {
                 this.lightCounter -= 1f;
                 this.isLightOn = !this.isLightOn;
@@ -153,14 +153,14 @@ namespace RoboCritters
             if (!this.Settled)
                 this.velocity.Y += GameVariables.Gravity;
             // Past the screen edges (0 to 1600 px), horizontal speed is damped by 3.5% per frame.
-            if ((double)this.position.X < 0.0 && (double)this.velocity.X < -0.5)
+            if (this.position.X < 0.0f && this.velocity.X < -0.5f)
                 this.velocity.X *= 0.965f;
-            else if ((double)this.position.X > 1600.0 && (double)this.velocity.X > -0.5)
+            else if (this.position.X > 1600f && this.velocity.X > -0.5f)
                 this.velocity.X *= 0.965f;
             if (!this.Settled)
             {
-                if ((double)this.velocity.X < 0.0)
-                    this.rotation -= (float)((double)this.velocity.X / 12.0 * -1.0);
+                if (this.velocity.X < 0.0f)
+                    this.rotation -= (float)(this.velocity.X / 12.0 * -1.0);
                 else
                     this.rotation += this.velocity.X / 12f;
             }
@@ -184,19 +184,19 @@ namespace RoboCritters
                 this.velocity.Y = (float)Math.Cos(6.28318548202515 - (double)angleY);
                 // Launch speed is in the range [6, 9).
                 this.velocity *= 6f + (float)(Game1.random.NextDouble() * 3.0);
-                if ((double)this.position.X < 0.0 || (double)this.position.X > 1600.0)
+                if (this.position.X < 0.0f || this.position.X > 1600f)
                     this.velocity.X *= (float)(1.10000002384186 + Game1.random.NextDouble() * 0.5);
                 // The side is chosen randomly, weighted by position: a mine near the right edge is
                 // more likely to hop left, and one near the left edge to hop right.
-                if ((double)this.position.X > (double)Game1.random.Next(0, 1600))
+                if (this.position.X > Game1.random.Next(0, 1600))
                     this.velocity.X = Math.Abs(this.velocity.X) * -1f;
                 else
                     this.velocity.X = Math.Abs(this.velocity.X);
-                SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.boing, this.position.X, (Sprite)this, true);
+                SoundMgr.slidingPlaySoundFromSprite(SoundEffectType.boing, this.position.X, this, true);
             }
             // When almost no vertical motion remains, 7% friction per frame rolls the mine to a
             // stop.
-            if ((double)Math.Abs(this.velocity.Y) < 0.100000001490116)
+            if (Math.Abs(this.velocity.Y) < 0.1f)
                 this.velocity.X *= 0.93f;
             ++this.colorCounter;
             if (this.colorCounter > 10)
@@ -242,13 +242,13 @@ namespace RoboCritters
                 // set to false instead of true.
                 if (Game1.minesExploded > 3)
                     spec = false;
-                Game1.theGame.makeCrater(CraterSize.medium, this.position, spec, (Sprite)this, false, true, -1);
+                Game1.theGame.makeCrater(CraterSize.medium, this.position, spec, this, false, true, -1);
                 if (!NetworkMgr.IsNetworkGame || !NetworkMgr.ONLY_CHECK_TANK_ON_EXPLOSION_HOST || NetworkMgr.NetMap.NodeType == NodeType.HOST)
                 {
                     foreach (TankSprite tank in Game1.tanks)
-                        tank.checkTankOnExpolosion((Sprite)this, CraterSize.medium, false, playerPos);
+                        tank.checkTankOnExpolosion(this, CraterSize.medium, false, playerPos);
                 }
-                CollisionChecker.checkMinesOnExplosion(true, (Sprite)this, CraterSize.medium);
+                CollisionChecker.checkMinesOnExplosion(true, this, CraterSize.medium);
                 // Neighbouring mines are checked before this one deactivates, which lets
                 // explosions chain.
                 this.setInactive(false);
@@ -275,12 +275,12 @@ namespace RoboCritters
             }
             else
             {
-                if ((double)speedX >= 0.200000002980232 || (double)speedY >= 0.280000001192093 || !this.isLandBelow())
+                if (speedX >= 0.2f || speedY >= 0.280000001192093 || !this.isLandBelow())
                     return;
                 Vector2 landNormal = Game1.getLandNormal(this.position);
                 // Settling is refused when the normal points down, or on steep slopes where |Y| is
                 // at most 2X. Because the test uses X without Abs, slopes facing left always pass.
-                if ((double)landNormal.Y > 0.0 || Math.Abs(landNormal.Y) <= landNormal.X * 2.0)
+                if (landNormal.Y > 0.0f || Math.Abs(landNormal.Y) <= landNormal.X * 2.0)
                     return;
                 this.velocity = Vector2.Zero;
                 this.Settled = true;
@@ -318,22 +318,22 @@ namespace RoboCritters
                 // Blinking speeds up quadratically as the fuse runs out: 0.02 at 6 s and 0.90 at 0
                 // s.
                 this.lightRate = (float)(0.0199999995529652 + (double)(0.88f * (float)Math.Pow(1.0 - this.mineDetonationTimer.currentTime / 6.0, 2.0)));
-                spriteBatch.DrawOutlinedString(font, string.Concat((object)(int)this.mineDetonationTimer.currentTime), new Vector2(this.drawPosition.X, this.drawPosition.Y - 19f), this.theTextColor, 0.0f, font.MeasureString(string.Concat((object)(int)this.mineDetonationTimer.currentTime)) / 2f, 0.33f, SpriteEffects.None, 0.0f, new Color?(), 1.5f, false, true);
+                spriteBatch.DrawOutlinedString(font, string.Concat((int)this.mineDetonationTimer.currentTime), new Vector2(this.drawPosition.X, this.drawPosition.Y - 19f), this.theTextColor, 0.0f, font.MeasureString(string.Concat((int)this.mineDetonationTimer.currentTime)) / 2f, 0.33f, SpriteEffects.None, 0.0f, new Color?(), 1.5f, false, true);
             }
             else if (this.Settled && this.jumpTimer.currentTime <= 1.5)
                 this.lightRate = 0.12f;
             else
                 this.lightRate = 0.04f;
-            spriteBatch.Draw(this.texture, this.drawPosition, new Rectangle?(), this.baseColor, this.rotation, new Vector2((float)(this.texture.Width / 2), (float)(this.texture.Height / 2)), 0.8f, SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(this.texture, this.drawPosition, new Rectangle?(), this.baseColor, this.rotation, new Vector2(this.texture.Width / 2, this.texture.Height / 2), 0.8f, SpriteEffects.None, 0.0f);
             this.drawnTopColor = !this.isLightOn ? new Color(this.topColor.ToVector3() * 0.33f) : this.topColor;
-            spriteBatch.Draw(Game1.mineTopPIC, this.drawPosition, new Rectangle?(), this.drawnTopColor, this.rotation, new Vector2((float)(this.texture.Width / 2), (float)(this.texture.Height / 2)), 0.8f, SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(Game1.mineTopPIC, this.drawPosition, new Rectangle?(), this.drawnTopColor, this.rotation, new Vector2(this.texture.Width / 2, this.texture.Height / 2), 0.8f, SpriteEffects.None, 0.0f);
         }
 
         public void drawAdditive(SpriteBatch spriteBatch)
         {
             if (!this.isLightOn)
                 return;
-            spriteBatch.Draw(Game1.mineTopGlowPIC, this.drawPosition, new Rectangle?(), this.drawnTopColor, this.rotation, new Vector2((float)(Game1.mineTopGlowPIC.Width / 2), (float)(Game1.mineTopGlowPIC.Height / 2)), 0.8f, SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(Game1.mineTopGlowPIC, this.drawPosition, new Rectangle?(), this.drawnTopColor, this.rotation, new Vector2(Game1.mineTopGlowPIC.Width / 2, Game1.mineTopGlowPIC.Height / 2), 0.8f, SpriteEffects.None, 0.0f);
         }
 
         /// <summary>
