@@ -166,14 +166,14 @@ namespace RoboCritters
                                 currentBolt.tex = bolt2;
                             for (int i = 0; i < newBoltCount; ++i)
                             {
-                                lastBolt = new Bolt(currentBolt.endPos, end, Vector2.Normalize(end - currentBolt.endPos), Game1.random, out endNotReached, currentBolt.scale / (float)(newBoltCount), lineTexture);
+                                lastBolt = new Bolt(currentBolt.endPos, end, Vector2.Normalize(end - currentBolt.endPos), Game1.random, out endNotReached, currentBolt.scale / newBoltCount, lineTexture);
                                 bolts.Add(lastBolt);
                                 newBoltsAdded.Add(lastBolt);
                                 if (endNotReached)
                                 {
                                     // A bolt that reports it did not reach its target gets a final
                                     // connecting segment to the end point.
-                                    bolts.Add(new Bolt(lastBolt.endPos, end, currentBolt.scale / (float)(newBoltCount), bolt2));
+                                    bolts.Add(new Bolt(lastBolt.endPos, end, currentBolt.scale / newBoltCount, bolt2));
                                 }
                             }
                         }

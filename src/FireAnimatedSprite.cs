@@ -19,7 +19,7 @@ namespace RoboCritters
             // Picks the current frame from a horizontal strip of equal-width frames. Texture width
             // should be divisible by numberOfFrames, or the rightmost pixels are dropped.
             Rectangle value = new Rectangle((int) this.currentFrame * (this.texture.Width / this.numberOfFrames), 0, this.texture.Width / this.numberOfFrames, this.texture.Height);
-            spriteBatch.Draw(this.texture, destinationRectangle, new Microsoft.Xna.Framework.Rectangle?(value), Color.White, this.rotation, new Vector2((float) (this.texture.Width / this.numberOfFrames / 2), (float) (this.texture.Height / 2)), SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(this.texture, destinationRectangle, new Microsoft.Xna.Framework.Rectangle?(value), Color.White, this.rotation, new Vector2(this.texture.Width / this.numberOfFrames / 2, this.texture.Height / 2), SpriteEffects.None, 0.0f);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace RoboCritters
             // This assumes lifetime counts down from at most 1.5. At 0.75 remaining the alpha is
             // 127. A value above 1.5 would overflow the byte cast.
             this.transparency = (byte)(this.lifetime / 1.5f * 255f);
-            spriteBatch.Draw(texture, position, null, new Color(255, 255, 255, (int)transparency), rotation, new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2)), scale, SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(texture, position, null, new Color(255, 255, 255, (int)transparency), rotation, new Vector2(texture.Width / 2, texture.Height / 2), scale, SpriteEffects.None, 0.0f);
         }
     }
 }

@@ -129,9 +129,9 @@ namespace RoboCritters
                     // Once control is lost, the nose tumbles in the direction of travel, turning
                     // faster as it falls faster.
                     if (velocity.X >= 0)
-                        rotation += (float)Math.Abs(velocity.Y * MathHelper.Pi * 0.01f);
+                        rotation += Math.Abs(velocity.Y * MathHelper.Pi * 0.01f);
                     else if (velocity.X < 0)
-                        rotation -= (float)Math.Abs(velocity.Y * MathHelper.Pi * 0.01f);
+                        rotation -= Math.Abs(velocity.Y * MathHelper.Pi * 0.01f);
                 }
             }
             rotation = MathHelper.WrapAngle(rotation);
