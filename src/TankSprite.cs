@@ -479,7 +479,7 @@ namespace RoboCritters {
                     }
                     else {
                         rollRotation +=
-                            (int)Math.Sign(velocity.X) * velocity.Length() * 0.13f;
+                            Math.Sign(velocity.X) * velocity.Length() * 0.13f;
                         this.rollRotation = MathHelper.WrapAngle(this.rollRotation);
                     }
 
@@ -696,7 +696,7 @@ namespace RoboCritters {
                     // each. Adding PI moves the atan2 range from -PI..PI to 0..2PI. The final %
                     // itmCount folds a rounded angle of a full turn back onto slot 0.
                     float angle = (float)Math.PI + (float)Math.Atan2(-commandWantedAim.Y, commandWantedAim.X) % MathHelper.TwoPi;
-                    float angleStep = (float)MathHelper.TwoPi / itmCount;
+                    float angleStep = MathHelper.TwoPi / itmCount;
                     int part = (int)Math.Round(angle / angleStep) % itmCount;
                     if (this.weaponWheelCurSelection != part) {
                         this.weaponWheelCurSelection = part;
@@ -1665,7 +1665,7 @@ namespace RoboCritters {
             Vector2 tempPos = position;
             Vector2 tempVelocity = velocity;
             position += resultVec * 2f;
-            velocity += resultVec * (float)jumpPower;
+            velocity += resultVec * jumpPower;
             if (curJumpType == JumpType.JUMP) {
                 rotation = (float)Math.Atan2(velocity.Y, velocity.X) + (float)(Math.PI / 2);
                 turretAngle = rotation + (float)(Math.PI / 2);
@@ -1678,7 +1678,7 @@ namespace RoboCritters {
             else {
 
                 if (this.storedTurretAngle.HasValue) {
-                    this.turretAngle = (float)this.storedTurretAngle.Value;
+                    this.turretAngle = this.storedTurretAngle.Value;
                 }
                 if ((int)craterSize != -1) {
                     // A client carves its own crater without sending it the usual way, then
@@ -1741,7 +1741,7 @@ namespace RoboCritters {
 
                 // Puff size grows with k. The cast to int picks a Size value from 1 to 3 for k
                 // from 0 to 14.
-                Size smokeSize = (Size)(int)(1.0f + ((float)k / 14f) * 2.0f);
+                Size smokeSize = (Size)(int)(1.0f + (k / 14f) * 2.0f);
 
                 new SmokeParticle(liftoffPoint, tmpV, 0, 2.3f, new Color((tank.color.ToVector3() + Vector3.One) / 2), smokeSize);
             }
@@ -2096,7 +2096,7 @@ namespace RoboCritters {
             }
             if (this.commandHop) {
                 if (this.storedTurretAngle.HasValue) {
-                    this.turretAngle = (float)this.storedTurretAngle.Value;
+                    this.turretAngle = this.storedTurretAngle.Value;
                 }
                 this.storedTurretAngle = null;
             }
@@ -2274,7 +2274,7 @@ namespace RoboCritters {
                                 // right stick steered the wheel, not the aim, and
                                 // storedTurretAngle was captured when the wheel became active.
                                 if (this.storedTurretAngle.HasValue) {
-                                    this.turretAngle = (float)this.storedTurretAngle.Value;
+                                    this.turretAngle = this.storedTurretAngle.Value;
                                 }
                                 this.storedTurretAngle = null;
                             }
@@ -4105,23 +4105,23 @@ namespace RoboCritters {
             float yPosOffset = -6;
             switch (checkPoint) {
                 case TankCheckPoint.BOTTOM:
-                    return tankPos + offset + new Vector2(0, (float)(height / 2 - 4));
+                    return tankPos + offset + new Vector2(0, height / 2 - 4);
                 case TankCheckPoint.BELOW_BOTTOM:
-                    return tankPos + offset + new Vector2(0, (float)(height / 2 - 3));
+                    return tankPos + offset + new Vector2(0, height / 2 - 3);
                 case TankCheckPoint.REAL_BOTTOM:
-                    return tankPos + offset + new Vector2(0, (float)(height / 2));
+                    return tankPos + offset + new Vector2(0, height / 2);
                 case TankCheckPoint.UGROUND_CHCK_LOWER:
-                    return tankPos + offset + new Vector2(0, (float)(height / 2 - 6));
+                    return tankPos + offset + new Vector2(0, height / 2 - 6);
                 case TankCheckPoint.UGROUND_CHCK_UPPER:
-                    return tankPos + offset + new Vector2(0, (float)(height / 2 - 4));
+                    return tankPos + offset + new Vector2(0, height / 2 - 4);
                 case TankCheckPoint.FALL_LEFT:
-                    return tankPos + offset + new Vector2((float)(-width / 8), 0 + yPosOffset);
+                    return tankPos + offset + new Vector2(-width / 8, 0 + yPosOffset);
                 case TankCheckPoint.FALL_RIGHT:
-                    return tankPos + offset + new Vector2((float)(width / 8), 0 + yPosOffset);
+                    return tankPos + offset + new Vector2(width / 8, 0 + yPosOffset);
                 case TankCheckPoint.FLY_LEFT:
-                    return tankPos + offset + new Vector2((float)(-width / 3), 0 + yPosOffset);
+                    return tankPos + offset + new Vector2(-width / 3, 0 + yPosOffset);
                 case TankCheckPoint.FLY_RIGHT:
-                    return tankPos + offset + new Vector2((float)(width / 3), 0 + yPosOffset);
+                    return tankPos + offset + new Vector2(width / 3, 0 + yPosOffset);
                 case TankCheckPoint.FLY_TOP:
                     return tankPos + offset + new Vector2(0, -height / 3 + yPosOffset);
                 case TankCheckPoint.FLY_CHECK_LEFT:
