@@ -29,7 +29,7 @@ namespace RoboCritters
         {
             // The scale is worked out so the background fills a 768-pixel height before BG_SCALE
             // is applied.
-            float bgScale = BG_SCALE * 768f / (float)mainMenuBgPIC.Height;
+            float bgScale = BG_SCALE * 768f / mainMenuBgPIC.Height;
             Vector2 SCALE_VEC = new Vector2(bgScale);
             Vector2 vidpos = new Vector2(800, 450);
             spriteBatch.Draw(mainMenuBgPIC, vidpos, null, Color.White, 0, new Vector2(mainMenuBgPIC.Width / 2, mainMenuBgPIC.Height / 2), SCALE_VEC, SpriteEffects.None, 0f);
@@ -37,9 +37,7 @@ namespace RoboCritters
             // The video is drawn in a batch of its own so that NukeVideoEffect applies only to it.
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, NukeVideoEffect);
-            // The cast to object compares the reference to null directly, without any operator
-            // overloads on Video.
-            if (VidPlayer.State == MediaState.Playing && (object)VidPlayer.Video != null)
+            if (VidPlayer.State == MediaState.Playing && VidPlayer.Video != null)
             {
                 // GetTexture can throw while a video is being swapped on the loader thread. In
                 // that case the frame is skipped and texture stays null.

@@ -95,9 +95,9 @@ namespace RoboCritters
                 // static effect that changes every frame. The bounds 1024*scale/2 ≈ 600 and
                 // 768*scale/2 = 450 give 10 columns by 8 rows, starting at the preview's corner.
                 // noiseAlpha sets how strong the static is.
-                for (int i = 0; (float)i < 1024.0f * scale / 2.0f; i += 64)
+                for (int i = 0; i < 1024.0f * scale / 2.0f; i += 64)
                 {
-                    for (int j = 0; (float)j < 768.0f * scale / 2.0f; j += 64)
+                    for (int j = 0; j < 768.0f * scale / 2.0f; j += 64)
                     {
                         spriteBatch.Draw(noise,
                             new Vector2((float)minimapPICx + i, (float)minimapPICy + j), new Rectangle(draw_random.Next(64), draw_random.Next(64), 64, 64), new Color(255, 255, 255, (int)(255f * noiseAlpha)));
@@ -389,10 +389,10 @@ namespace RoboCritters
                     // Arrows align with the value row: (option*75 + 227)*scale, 2 design units
                     // below the value text at 225 + 75k. For option 0 that gives 227*1.172 ≈ 266.
                     spriteBatch.Draw(menuArrow,
-                        new Vector2(800 - optionarrowDist - 282f * scale, ((int)(currentlySelectedOption * 75) + 227) * scale), null, Color.White, 0,
+                        new Vector2(800 - optionarrowDist - 282f * scale, (currentlySelectedOption * 75 + 227) * scale), null, Color.White, 0,
                         new Vector2((float)menuArrow.Width / 2, (float)menuArrow.Height / 2), 0.15f, SpriteEffects.FlipHorizontally, 0.0f);
                     spriteBatch.Draw(menuArrow,
-                        new Vector2(800 + optionarrowDist - 282f * scale, ((int)(currentlySelectedOption * 75) + 227) * scale), null, Color.White, 0,
+                        new Vector2(800 + optionarrowDist - 282f * scale, (currentlySelectedOption * 75 + 227) * scale), null, Color.White, 0,
                         new Vector2((float)menuArrow.Width / 2, (float)menuArrow.Height / 2), 0.15f, SpriteEffects.None, 0.0f);
 
                 }
@@ -435,7 +435,7 @@ namespace RoboCritters
 
 
                     float alpha2 = MathHelper.Clamp(alpha, 0f, 1f);
-                    spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0f, 0f, 0f, alpha2));
+                    spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0f, 0f, 0f, alpha2));
                     // Alpha above 1.9 means less than 5% of the timer has elapsed. Only during
                     // that window is "loading" shown and the nuke flash kept switched off.
                     if (alpha > 1.9f)
@@ -475,7 +475,7 @@ namespace RoboCritters
                 }
                 // Both overlays are always drawn, even at zero alpha. The loading overlay comes
                 // last, so it covers the waiting overlay.
-                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)waitOnPlayersAlpha));
+                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)waitOnPlayersAlpha));
                 spriteBatch.DrawOutlinedString(
                     cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_WAITINGPLAYERS),
                     new Vector2(800f, 450f - 20f * scale),
@@ -483,7 +483,7 @@ namespace RoboCritters
                     1.0f, SpriteEffects.None, 0.0f, null, 1.5f);
 
                 // LevGenLoadAlpha is cast straight to a byte, so it has to stay within 0..255.
-                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, (int)RENDER_AREA_X, (int)RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)LevGenLoadAlpha));
+                spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, (int)(byte)LevGenLoadAlpha));
                 spriteBatch.DrawOutlinedString(
                     cartoonFONT, Translator.theTranslator.get(LangPhrase.GENERAL_LOADING),
                     new Vector2(800f, 450f - 20f * scale),

@@ -198,7 +198,7 @@ namespace RoboCritters
                 currentLevelType = (LevelType)(random.Next(5));
                 // Hillyness is truncated to a multiple of 5, then scaled by 670/50. For example,
                 // 37 becomes 35, and 35 * 670 / 50 = 469 in integer maths.
-                int delta = (((int)GameVariables.LvlCnfg_Hillyness / 5) * 5 * 670 / 50);
+                int delta = ((GameVariables.LvlCnfg_Hillyness / 5) * 5 * 670 / 50);
                 // Random.Next needs RENDER_AREA_Y - delta to be at least 230, or it throws. MaxY
                 // is then exactly delta below MinY's bound.
                 GameVariables.MinYofLandscape = random.Next(230, RENDER_AREA_Y - delta);
@@ -423,7 +423,7 @@ namespace RoboCritters
                 if (levelSelected == i)
                 {
                     // Only the selected entry pulses, using optionScale.
-                    maxScale = (float)(optionScale) * 0.5f;
+                    maxScale = optionScale * 0.5f;
                 }
 
                 spriteBatch.DrawOutlinedString(cartoonFONT, subText, position + new Vector2(0, 50 + 25 * (i - start)), textcolour, 0, cartoonFONT.MeasureString(subText) / 2, maxScale, SpriteEffects.None, 0, null, 1.5f);

@@ -175,58 +175,58 @@ namespace RoboCritters
 				// Menu alpha is the elapsed fraction of titleOptionsTimer, so the options fade in
 				// as the timer counts down. The selected option is red and drawn at optionScale;
 				// the others are white at scale 1.
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, top * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (float)top * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, top * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_ONLINE);
 			if (this.startScreenChoice == StartScreenChoice.NETWORK) {
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 1) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			} else {
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 1) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 1) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_INSTRUCTIONS);
 			if (this.startScreenChoice == StartScreenChoice.MANUAL)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 2) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 2) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 2) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_CONTROLS);
 			if (this.startScreenChoice == StartScreenChoice.HELP)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 3) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 3) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 3) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_OPTIONS);
 			if (this.startScreenChoice == StartScreenChoice.OPTIONS)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 4) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 4) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 4) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			str = Translator.theTranslator.get(LangPhrase.MAIN_MENU_EXIT);
 			if (this.startScreenChoice == StartScreenChoice.EXIT)
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 5) * yOffset), new Color(255, 0, 0, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, optionScale, SpriteEffects.None, 0f);
 			}
 			else
 			{
-				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2((float)center, (top + ySpacing * 5) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
+				spriteBatch.DrawOutlinedString(cartoonFONT, str, new Vector2(center, (top + ySpacing * 5) * yOffset), new Color(255, 255, 255, (int)(byte)(((titleOptionsTimer.totalTime - titleOptionsTimer.currentTime) / titleOptionsTimer.totalTime) * 255)), 0, cartoonFONT.MeasureString(str) / 2, 1f, SpriteEffects.None, 0f);
 			}
 
 			if (nukeFlashActive)
