@@ -176,7 +176,7 @@ namespace RoboCritters
                 // amount.
                 if (t.jetPackFuel > 0) advantageWeighting += GameConstants.weaponAdvantageWeights[6];
 
-                float healthMod = (float)t.health / GameVariables.tankHealth;
+                float healthMod = t.health / GameVariables.tankHealth;
 
                 // Half the weighting is kept as is and half is scaled by remaining health. For
                 // example, a weighting of 20 at half health becomes 10 + 5 = 15.

@@ -72,7 +72,7 @@ namespace RoboCritters
 
                 // Random.Next excludes the upper bound, so MaxTimeBetweenCrates itself is never
                 // picked. MinTimeBetweenCrates must not exceed it, or Next throws.
-                double time = (double)random.Next(GameVariables.MinTimeBetweenCrates, GameVariables.MaxTimeBetweenCrates);
+                double time = random.Next(GameVariables.MinTimeBetweenCrates, GameVariables.MaxTimeBetweenCrates);
                 timeBetweenCrates = new Timer(time, false);
 
                 networkSetupScreensTmr = new Timer(NetworkMgr.SHOP_LEVEL_SCREEN_MAX_TIME, false);
@@ -109,7 +109,7 @@ namespace RoboCritters
                     // The offset runs from 0.05 up to just under 1.0, so no mist item gets 0. With
                     // 90 items, i = 0 gives 0.05 and i = 89 gives 0.05 + 89 * 0.95 / 90, about
                     // 0.99.
-                    mist[i] = new Mist(random, ((float)(i * 0.95f / (float)mist.Length) + 0.05f), dir);
+                    mist[i] = new Mist(random, ((float)(i * 0.95f / mist.Length) + 0.05f), dir);
                 }
 
                 snow = new Snow[600];

@@ -486,7 +486,7 @@ namespace RoboCritters {
                     // Each message line beyond two adds 40 pixels of height. For example, 4 lines
                     // make the box 80 pixels taller.
                     int LONGMESSAGEOFFSET = overlayMesssage.Count <= 2 ? 0 : (overlayMesssage.Count - 2) * 40;
-                    int overlayTextboxHeight = (int)roundDiagBox.Height + LONGMESSAGEOFFSET;
+                    int overlayTextboxHeight = roundDiagBox.Height + LONGMESSAGEOFFSET;
                     spriteBatch.Draw(nukeFlashPIC, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), new Color(0, 0, 0, 200));
                     spriteBatch.Draw(roundDiagBox, new Rectangle(RENDER_AREA_X / 2 - overlayTextboxWidthLocal / 2, overlayTextboxWidth - overlayTextboxHeight / 2 - (int)(35f * scaler), overlayTextboxWidthLocal, overlayTextboxHeight), new Color(255, 255, 255, 210));
                     // Moving the contents up by half the extra height keeps the taller box's text

@@ -1185,7 +1185,7 @@ namespace RoboCritters
                             SoundMgr.slidingPlaySound(SoundEffectType.lightning, (float)(1600 * draw_random.NextDouble()));
                         }
                         backgroundColor = new Color(backgroundColor.ToVector3() * 0.98f);
-                        float backgroundRedFraction = (float)backgroundColor.R / 255f;
+                        float backgroundRedFraction = backgroundColor.R / 255f;
                         bloom.Settings.BloomIntensity = bloom.ActiveSettings.BloomIntensity + backgroundRedFraction * 0.04f;
                         bloom.Settings.BloomThreshold = bloom.ActiveSettings.BloomThreshold - backgroundRedFraction * 0.04f;
                         bloom.Settings.BlurAmount = bloom.ActiveSettings.BlurAmount + backgroundRedFraction * 0.5f;
@@ -1398,7 +1398,7 @@ namespace RoboCritters
                         replayRequestEnd = false;
 
                         // Start making crates
-                        double timeBeforeFirstCrate = (random.Next((int)GameVariables.MinTimeBetweenCrates, (int)GameVariables.MaxTimeBetweenCrates));
+                        double timeBeforeFirstCrate = (random.Next(GameVariables.MinTimeBetweenCrates, GameVariables.MaxTimeBetweenCrates));
                         timeBetweenCrates.completeResetTo(timeBeforeFirstCrate);
                         timeBetweenCrates.start();
 
