@@ -916,7 +916,7 @@ namespace RoboCritters
 								// depthCount counts down from 21, so r falls from 441 to 0. The
 								// first rows use a weight above 1 on black and a negative weight
 								// on the texture.
-								textureData[Landscape.ColorPos(x, y, LEVEL_WIDTH)] = new Color(((Color.Black.ToVector3() * (float)r) + (textureData[Landscape.ColorPos(x, y, LEVEL_WIDTH)].ToVector3() * (400 - (float)r))) / 400);
+								textureData[Landscape.ColorPos(x, y, LEVEL_WIDTH)] = new Color(((Color.Black.ToVector3() * r) + (textureData[Landscape.ColorPos(x, y, LEVEL_WIDTH)].ToVector3() * (400 - (float)r))) / 400);
 							}
 							stack = 1;
 						}
@@ -1879,13 +1879,13 @@ namespace RoboCritters
 				{
 					// Noise is centred on 0, so this moves it to the middle of the allowed surface
 					// band.
-					finishedCoords[i] += (int)((GameVariables.MaxYofLandscape + GameVariables.MinYofLandscape) / 2);
+					finishedCoords[i] += (GameVariables.MaxYofLandscape + GameVariables.MinYofLandscape) / 2;
 				}
 				coords = finishedCoords;
 
 				moveTowardsFlatness(90);
 				flattenSides(40);
-				applyPlateudness(0, LEVEL_WIDTH, (int)GameVariables.LvlCnfg_Flatness);
+				applyPlateudness(0, LEVEL_WIDTH, GameVariables.LvlCnfg_Flatness);
 
 				// A 10-wide box filter, asymmetric from -5 to +4, smooths the final surface.
 				// Off-map samples reuse the centre value.
@@ -1977,7 +1977,7 @@ namespace RoboCritters
 			/// </summary>
 			private void getCoords()
 			{
-                int range = (int)(GameVariables.MaxYofLandscape - GameVariables.MinYofLandscape);
+                int range = GameVariables.MaxYofLandscape - GameVariables.MinYofLandscape;
 				for (int i = 0; i < points + 1; i++)
 				{
 					// Control heights are drawn from the shared levelGenRandom, not this map's own
@@ -2044,11 +2044,11 @@ namespace RoboCritters
 			/// </summary>
 			private void getNextCoords()
 			{
-                int range = (int)(GameVariables.MaxYofLandscape - GameVariables.MinYofLandscape);
+                int range = GameVariables.MaxYofLandscape - GameVariables.MinYofLandscape;
 				for (int i = 0; i < points + 1; i++)
 				{
 					int coordY = (Landscape.levelGenRandom.Next(range) - (range/2));
-					nextCoords[(levelDim.X / points) * i] = (int)(((float)coordY) / divisor);
+					nextCoords[(levelDim.X / points) * i] = (int)(coordY / divisor);
 				}
 			}
 

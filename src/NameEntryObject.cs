@@ -84,7 +84,7 @@ namespace RoboCritters
 
             EmoteCharacterType emote = (EmoteCharacterType)colorPosInColorArray(tankColor);
             if (critter == null || critter.emote != emote)
-                critter = new Game1.LobbySprite(makeCritterSprite(emote), emote, isAi ? (PlayerIndex?)null : playerIndex, tankColor);
+                critter = new Game1.LobbySprite(makeCritterSprite(emote), emote, isAi ? null : playerIndex, tankColor);
             critter.Update(gameTime);
         }
 

@@ -123,7 +123,7 @@ namespace RoboCritters.Menu
         /// </summary>
         public int? getSpecialOptionsIndex()
         {
-            return selected < specialOptions ? selected : (int?)null;
+            return selected < specialOptions ? selected : null;
         }
 
         public string getSerialised()
