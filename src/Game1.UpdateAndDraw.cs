@@ -31,7 +31,7 @@ namespace RoboCritters {
             bool AreYouSureDown;
 
             Input.getStates();
-            // A new array every frame is what lets line 299 hand the old one over as the previous
+            // A new array every frame is what lets the end of Update hand the old one over as the previous
             // state without copying. Its size of 4 matches the PlayerIndex values iterated below,
             // which are cast straight to indexes.
             aysGpadStates = new GamePadState[4];
@@ -134,7 +134,7 @@ namespace RoboCritters {
                                                 // Confirming anywhere except the start screen
                                                 // returns to the start screen with a nuke flash.
                                                 // Confirming on the start screen instead starts the
-                                                // ending flash, which quits the program at line 172
+                                                // ending flash, which quits the program in Update
                                                 // once the 2.6 second timer runs out.
                                                 if (transitionPrevState != GameState.startScreen) {
                                                     resetEverything();
@@ -341,8 +341,8 @@ namespace RoboCritters {
 
             // Each frame allocates a fresh aysGpadStates array at the top of Update, so this
             // assignment makes the previous-frame array a separate snapshot rather than an alias
-            // of the array that will be refilled. The are-you-sure press edges at lines 111 and
-            // 120 depend on that.
+            // of the array that will be refilled. The are-you-sure press edges above depend on
+            // that.
             aysPrevGpadStates = aysGpadStates;
             Input.setPrevStates();
             NetworkMgr.Update(gameTime);
@@ -362,8 +362,8 @@ namespace RoboCritters {
                 // The translation by overscanOffset shifts everything drawn in this batch.
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, Matrix.CreateTranslation(new Vector3(overscanOffset, 0)));
 
-                // A frame is drawn only after an Update has set updated. The flag is cleared at
-                // line 405, so a second Draw without an Update draws no screen.
+                // A frame is drawn only after an Update has set updated. The flag is cleared
+                // after the screen is drawn, so a second Draw without an Update draws no screen.
                 if (updated && !replayRequestEnd) {
                     switch (gameState) {
                         case GameState.startScreen:

@@ -125,7 +125,7 @@ namespace RoboCritters
 			}
 
 			// Without the title, the video is drawn under the plane with a gray overlay. With the
-			// title, it is drawn over the plane at line 134.
+			// title, it is drawn over the plane further down.
 			if (!startScreenTitlePresent && videoTexture != null)
 			{
 				spriteBatch.Draw(videoTexture, new Rectangle(0, 0, RENDER_AREA_X, RENDER_AREA_Y), Color.White);

@@ -682,7 +682,7 @@ namespace RoboCritters {
                 if (!this.storedTurretAngle.HasValue) {
                     this.storedTurretAngle = turretAngle;
                 }
-                // Eases the transparency toward 1 by 1/14 of the gap each frame. Line 674 eases it
+                // Eases the transparency toward 1 by 1/14 of the gap each frame. The closed wheel eases it
                 // toward 0 by 1/7, so the wheel fades out faster than it fades in.
                 weaponWheelTrans = (weaponWheelTrans * 13 + 1) / 14;
 
