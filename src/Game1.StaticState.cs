@@ -130,7 +130,7 @@ namespace RoboCritters
         /// Subtracts the source from the destination in the green channel only. The red, blue and
         /// alpha channels are left unchanged.
         /// </summary>
-        public static readonly BlendState BelndState_SubtractGreen = new BlendState()
+        public static readonly BlendState BlendState_SubtractGreen = new BlendState()
         {
             ColorSourceBlend = Blend.One,
             ColorDestinationBlend = Blend.DestinationAlpha,

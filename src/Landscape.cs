@@ -11,7 +11,7 @@ namespace RoboCritters
 {
 	public partial class Landscape
 	{
-		private Color whiteTrans = new Color(0, 0, 0, 0);
+		private Color transparent = new Color(0, 0, 0, 0);
 
 		public static Random levelGenRandom;
 
@@ -117,8 +117,8 @@ namespace RoboCritters
 		{
 			foreach (CraterSize size in Landscape.GetValues(typeof(CraterSize)))
 			{
-				Landscape.CraterTex[size] = Landscape.createCircleText((int)size);
-				Landscape.CraterTex_DeProtect[size] = Landscape.createCircleText_DeProtect((int)size);
+				Landscape.CraterTex[size] = Landscape.createCircleTexture((int)size);
+				Landscape.CraterTex_DeProtect[size] = Landscape.createCircleTexture_DeProtect((int)size);
 			}
 		}
 
@@ -149,7 +149,7 @@ namespace RoboCritters
 		/// fades to zero over about 1.5 px past it. Blue rises from the outer edge (radius + 5)
 		/// inwards over 1.5 px, so a thin blue rim surrounds the red disc.
 		/// </summary>
-		public static Texture2D createCircleText(int radius)
+		public static Texture2D createCircleTexture(int radius)
 		{
 			int oldRadius = radius;
 			// Adds a 5 px margin for the soft rim; the texture is 2*(radius+5) square, so a radius
@@ -206,7 +206,7 @@ namespace RoboCritters
 		/// <summary>
 		/// Solid green disc with a 12 px margin past the crater radius; for radius 20 it is 64x64.
 		/// </summary>
-		public static Texture2D createCircleText_DeProtect(int radius)
+		public static Texture2D createCircleTexture_DeProtect(int radius)
 		{
 			radius += 12;
 			int diameter = radius * 2;
@@ -786,7 +786,7 @@ namespace RoboCritters
 			float ratio;
 
 			Color lightGround = Color.White;
-			Color clippedToTrans = whiteTrans;
+			Color clippedToTrans = transparent;
 
             for (int i = 0; i < overallCount; i++)
             {
@@ -887,7 +887,7 @@ namespace RoboCritters
 						depthCount = groundStart;
 						groundFound = false;
 
-						textureData[position] = whiteTrans;
+						textureData[position] = transparent;
 						colData[position] = false;
 					}
 					else
