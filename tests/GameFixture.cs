@@ -32,7 +32,8 @@ namespace RoboCritters.Tests
         {
             new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true }.Start();
             Do(() => { Game = new Game1(); Game.RunOneFrame(); });
-            Assert.True(Until(() => Game1.gameState == GameState.startScreen && Game.configMenu != null, 400), "the game did not load");
+            // The title's critters (Game1.tanks) come with the title; making a landscape reads them.
+            Assert.True(Until(() => Game1.gameState == GameState.startScreen && Game.configMenu != null && Game1.tanks != null, 400), "the game did not load");
         }
 
         public T Do<T>(Func<T> f)

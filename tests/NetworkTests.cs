@@ -227,8 +227,8 @@ namespace RoboCritters.Tests
                 // It comes back (its script joins again), stays past five answered pings, then dies.
                 Assert.True(f.Until(peerIn, 120));
                 f.Until(() => false, 8);
-                peer.Kill();
                 Stopwatch clock = Stopwatch.StartNew();
+                peer.Kill();
                 Assert.True(f.Until(() => NetworkMgr.numPlayers() == 1, 30));
                 Assert.InRange(clock.Elapsed.TotalMilliseconds, NetworkMgr.PING_NO_RESP_DISC_TIME_SOFT - 1000, NetworkMgr.PING_NO_RESP_DISC_TIME_HARD - 1000);
             }
