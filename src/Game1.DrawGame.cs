@@ -160,7 +160,7 @@ namespace RoboCritters
 				// else.
 				Game1.AlphaShader.Parameters["MaskTexture"].SetValue(this.landscape.alphaMap);
 				this.spriteBatch.End();
-				this.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, null, null, null, null, default(Matrix?));
+				this.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, default(Matrix?));
 				Game1.AlphaShader.CurrentTechnique.Passes[0].Apply();
 				this.spriteBatch.Draw(this.landscape.finishedLandscapeTex, Vector2.Zero, Color.White);
 				this.spriteBatch.End();

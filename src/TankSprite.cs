@@ -2139,6 +2139,9 @@ namespace RoboCritters {
                 commandPrecisionAim = tctemp.commandPrecisionAim;
                 commandEmoteTaunt = tctemp.commandEmoteTaunt;
                 commandEmoteScared = tctemp.commandEmoteScared;
+                commandDash = tctemp.commandDash;
+                commandHop = tctemp.commandHop;
+                commandWeaponChangeChoose = tctemp.commandWeaponChangeChoose;
             }
         }
 
@@ -2158,6 +2161,9 @@ namespace RoboCritters {
             tctemp.commandPrecisionAim = commandPrecisionAim;
             tctemp.commandEmoteTaunt = commandEmoteTaunt;
             tctemp.commandEmoteScared = commandEmoteScared;
+            tctemp.commandDash = commandDash;
+            tctemp.commandHop = commandHop;
+            tctemp.commandWeaponChangeChoose = commandWeaponChangeChoose;
             replayControls.Add(tctemp);
         }
 

@@ -149,10 +149,9 @@ namespace RoboCritters
 
         public void setLangByName(string name)
         {
-            // This also compares against NameInOwnLanguage, so only the names from
-            // getLanguageList() are accepted here.
+            // Matches on the English name, such as "German".
             Language language = this.langs.Where<Language>(delegate(Language item) {
-                return item.NameInOwnLanguage == name;
+                return item.Name == name;
             }).Select<Language, Language>(delegate(Language item) {
                 return item;
             }).First<Language>();

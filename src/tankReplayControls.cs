@@ -25,5 +25,8 @@ namespace RoboCritters
         public bool commandPrecisionAim;
         public bool commandEmoteTaunt;
         public bool commandEmoteScared;
+        public bool commandDash;
+        public bool commandHop;
+        public bool commandWeaponChangeChoose;
     };
 }

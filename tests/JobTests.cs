@@ -137,6 +137,9 @@ namespace RoboCritters.Tests
                     Assert.Equal("de", tr.getCurLang().LangCode);
                     Assert.Equal("MENU_BACK:de", tr.get(LangPhrase.MENU_BACK));
                     Assert.Equal("OPTIONS_MONEY_2:de", tr.get("OPTIONS_MONEY", 2));
+                    // setLangByName takes the English name.
+                    tr.setLangByName("Finnish");
+                    Assert.Equal("fi", tr.getCurLang().LangCode);
                 }
                 finally
                 {

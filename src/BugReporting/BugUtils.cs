@@ -107,15 +107,19 @@ namespace RoboCritters.BugReporting
             // code.
             ZipFile.CreateFromDirectory( "BugReport", bugZip );
 
-            // Upload file
+            // Upload file, over TLS, with the account from the settings BUG_UPLOAD_USER and
+            // BUG_UPLOAD_PASSWORD (environment variables)
             try
             {
-                using ( WebClient client = new WebClient() )
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create( "ftp://crashdrop.example:21/" + bugZip );
+                request.Method = WebRequestMethods.Ftp.UploadFile;
+                request.EnableSsl = true;
+                request.Credentials = new NetworkCredential( Environment.GetEnvironmentVariable( "BUG_UPLOAD_USER" ), Environment.GetEnvironmentVariable( "BUG_UPLOAD_PASSWORD" ) );
+                using ( Stream upload = request.GetRequestStream() )
                 {
-                    client.Credentials = new NetworkCredential( "uploader@crashdrop.example", "<FTP_PASSWORD>" );
-                    byte[] responseArray = client.UploadFile( "ftp://crashdrop.example:21/" + bugZip, "STOR", bugZip );
-                    System.Text.Encoding.ASCII.GetString( responseArray );
+                    upload.Write( File.ReadAllBytes( bugZip ) );
                 }
+                request.GetResponse().Close();
             }
             catch(WebException ex)
             {

@@ -60,7 +60,7 @@ namespace RoboCritters.Menu
             Func<List<string>> videoModeItems = () => VideoModes.Select(p => tr.get(p)).ToList();
             set.add(new ItemListMenuOption(LangPhrase.CONFIG_LANGUAGE, set, v =>
             {
-                tr.setLangByName(v);
+                tr.setLangByLocalName(v);
                 videoMode.setListItems(videoModeItems());
             }, tr.getLanguageList().ToList(), null, tr.getCurLang().NameInOwnLanguage));
             videoMode = new ItemListMenuOption(LangPhrase.CONFIG_VIDEO_MODE, set, v =>

@@ -1,10 +1,11 @@
 namespace RoboCritters.Particles
 {
     /// <summary>
-    /// Fade styles for particles; Standard is the default value (zero).
+    /// What effect should be applied to fade particles in and out; None is the default value (zero).
     /// </summary>
     public enum ParticleFadeEffect
     {
+        None,
         Standard,
         QuickAtEnd,
     }

@@ -5,13 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace RoboCritters.Particles {
     /// <summary>
-    /// What effect should be applied to fade particles in and out
-    /// </summary>
-    public enum ParticleFadeEffect {
-        None, Standard, QuickAtEnd
-    }
-
-    /// <summary>
     /// Particles live in a fixed pool created in Initialize and are recycled through freeParticles.
     /// Spawning, Update and Draw all lock on this instance.
     /// </summary>
