@@ -221,9 +221,13 @@ namespace RoboCritters.Tests
                 peer.Expect("joining", 600);
                 Func<bool> peerIn = () => NetworkMgr.slots[1].LobbyRoomSlotState == LobbyRoomSlotState.OCCUPIED && NetworkMgr.slots[1].Gamer.GamerName == "Peer";
                 Assert.True(f.Until(peerIn, 600));
-                // Kicked, it leaves without a notice; the host drops it when its pings go unanswered.
+                // Kicked, it leaves and its slot opens.
+                Stopwatch sinceKick = Stopwatch.StartNew();
                 PressASlot(1);
                 Assert.True(f.Until(() => NetworkMgr.numPlayers() == 1, 30));
+                // The ping that went out as it left is never answered, and drops it, back or not, a
+                // hard timeout later; the host then takes it in afresh.
+                f.Until(() => false, NetworkMgr.PING_NO_RESP_DISC_TIME_HARD / 1000.0 + 3 - sinceKick.Elapsed.TotalSeconds);
                 // It comes back (its script joins again), stays past five answered pings, then dies.
                 Assert.True(f.Until(peerIn, 120));
                 f.Until(() => false, 8);
