@@ -67,6 +67,9 @@ namespace RoboCritters.Tests
             return true;
         }
 
+        /// <summary>Runs frames until the screen's transition has ended; a screen takes no input before.</summary>
+        public void Settle() => Assert.True(Until(() => !Game.Get<Timer>("transitionTimer").isRunning, 10), "the transition did not end");
+
         public void Hold(Keys key, int frames)
         {
             Do(() => keysDown.Add(key));

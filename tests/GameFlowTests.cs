@@ -24,6 +24,7 @@ namespace RoboCritters.Tests
                 f.Frames(30);
             }
             Assert.Equal(GameState.nameEntryScreen, Game1.gameState);
+            f.Settle();
             f.Press(Keys.Back);
             Assert.True(f.Until(() => Game1.gameState == GameState.startScreen, 5));
         }

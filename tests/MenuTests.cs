@@ -28,7 +28,7 @@ namespace RoboCritters.Tests
                 f.Frames(10);
             }
             Assert.Equal(screen, Game1.gameState);
-            f.Frames(60);
+            f.Settle();
         }
 
         /// <summary>No settings file, English, every option at its default.</summary>
@@ -75,7 +75,7 @@ namespace RoboCritters.Tests
 
             f.Press(Keys.P);
             Assert.True(f.Until(() => Game1.gameState == GameState.gameSetupScreen, 5));
-            f.Frames(60);
+            f.Settle();
             float rounds = GameVariables.NumberOfRoundsPerGame;
             f.Press(Keys.Down, Keys.Down, Keys.Right);
             Assert.Equal(rounds + 1, GameVariables.NumberOfRoundsPerGame);
@@ -83,12 +83,12 @@ namespace RoboCritters.Tests
             // B goes back to the slots, then removes the computer player, the player, and leaves.
             f.Press(Keys.Back);
             Assert.True(f.Until(() => Game1.gameState == GameState.nameEntryScreen, 5));
-            f.Frames(60);
+            f.Settle();
             f.Press(Keys.Back);
             Assert.False(slots[1].active);
             f.Press(Keys.Back, Keys.Back);
             Assert.True(f.Until(() => Game1.gameState == GameState.startScreen, 5));
-            f.Frames(60);
+            f.Settle();
         }
     }
 }
